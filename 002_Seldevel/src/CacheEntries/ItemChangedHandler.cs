@@ -1,0 +1,3 @@
+namespace CacheEntries;
+
+public delegate void ItemChangedHandler(RouteEntry list, long operationId, long index);

@@ -1,0 +1,5 @@
+using Collector;
+
+namespace CacheEntries;
+
+public delegate void LossRatioHandler(HostEntry hopChunks, float lossRatio);

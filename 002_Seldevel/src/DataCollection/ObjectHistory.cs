@@ -1,0 +1,6 @@
+namespace DataCollection
+{
+    public class ObjectHistory : TrackedValues<object>
+    {
+    }
+}

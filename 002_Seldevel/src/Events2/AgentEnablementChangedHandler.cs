@@ -1,0 +1,5 @@
+using Seldevel.Controller;
+
+namespace Events2;
+
+public delegate void AgentEnablementChangedHandler(IAgentEnablementChangedArgs e);

@@ -1,0 +1,10 @@
+namespace Events2;
+
+public enum AlertState
+{
+    None,
+
+    Silenced,
+
+    Acknowledged
+}

@@ -1,0 +1,3 @@
+namespace Events2;
+
+public delegate void CloudConnectEnabledHandler(Seldevel.Controller.ICloudConnectStatusChangedArgs e);

@@ -1,0 +1,3 @@
+namespace Events2;
+
+public delegate void CloudConnectMessageHandler(Seldevel.Controller.ICloudConnectMessageArgs args);

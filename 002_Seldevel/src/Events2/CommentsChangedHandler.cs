@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+using Seldevel.Controller;
+
+namespace Events2;
+
+public delegate Task CommentsChangedHandler(ICommentChangeArgs args);

@@ -1,0 +1,3 @@
+namespace Events2;
+
+public delegate void SentinelLndDeviceDataReceivedHandler(Seldevel.Controller.ISentinelLndDeviceDataArgs e);

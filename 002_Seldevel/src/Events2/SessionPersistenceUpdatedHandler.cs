@@ -1,0 +1,5 @@
+using Seldevel.Persistence;
+
+namespace Events2;
+
+public delegate void SessionPersistenceUpdatedHandler(ISessionPersistenceUpdateArgs args);

@@ -1,0 +1,4 @@
+namespace Events2
+{
+    public delegate void SquadListUpdatedHandler();
+}

@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+using Seldevel.Controller;
+
+namespace Events2
+{
+    public delegate Task StatusChangedHandler(ICollectorStatusEventArgs args);
+}

@@ -1,0 +1,5 @@
+using Events;
+
+namespace Events2;
+
+public delegate void VersionUpdateEventHandler(IRemotePayload host);

@@ -1,0 +1,13 @@
+using Remoting;
+using System.Reflection;
+
+namespace Seldevel.Controller
+{
+    [Contract(1)]
+    [Obfuscation(ApplyToMembers = true)]
+    public interface ISentinelClientConnectionChangedArgs
+    {
+        [Member(1)]
+        int State { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Reflection;
+using Caching;
+
+namespace Seldevel.ExceptionManagement
+{
+    [Obfuscation(ApplyToMembers = true)]
+    public interface IBoundaryExceptionService
+    {
+        public event ExceptionReportHandler StrandedServerException;
+    }
+}

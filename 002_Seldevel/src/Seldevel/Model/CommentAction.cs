@@ -1,0 +1,12 @@
+using Remoting;
+using System.Reflection;
+
+namespace Seldevel.Model
+{
+    [Contract(1)]
+    [Obfuscation(ApplyToMembers = true)]
+    public enum CommentAction
+    {
+        None, Update, Create, Delete
+    }
+}

@@ -1,0 +1,7 @@
+using Seldevel.Controller;
+using Seldevel.Model;
+
+namespace Callbacks
+{
+	public delegate void ConfirmCommentHandler (ICollector collector, IComment comment, CommentAction action);
+}

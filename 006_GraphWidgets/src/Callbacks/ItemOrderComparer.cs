@@ -1,0 +1,4 @@
+namespace Callbacks
+{
+	public delegate int ItemOrderComparer (GridRow row);
+}

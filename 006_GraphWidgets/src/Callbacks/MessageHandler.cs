@@ -1,0 +1,4 @@
+namespace Callbacks
+{
+	public delegate void MessageHandler (string message);
+}

@@ -1,0 +1,4 @@
+namespace Callbacks
+{
+	public delegate void ProgressHandler (string message, int progress);
+}

@@ -1,0 +1,51 @@
+using System;
+
+namespace HubServer
+{
+	[Flags]
+	public enum ProcessFlags : uint
+	{
+		NoneFlags = 0u,
+		PageSizeFlag = 4096u,
+		LargePageFlag = 8192u,
+		OptionA = 1u,
+		OptionB = 1u,
+		CommitFlag = 16777216u,
+		ZeroFlags = 0u,
+		ReserveFlag = 1073741824u,
+		HighBitFlag = 2147483648u,
+		HighTwoBitsMask = 3221225472u,
+		HighTwoBitsAlias = 3221225472u,
+		LowMask24 = 16777215u,
+		Bit0 = 1u,
+		Bit1 = 2u,
+		Bit2 = 4u,
+		Bit3 = 8u,
+		Bit4 = 16u,
+		Bit5 = 32u,
+		Bit6 = 64u,
+		Bit7 = 128u,
+		SignBit = 2147483648u,
+		Bit30 = 1073741824u,
+		Bit29 = 536870912u,
+		Bit28 = 268435456u,
+		Bit27 = 134217728u,
+		Bit26 = 67108864u,
+		Bit25 = 33554432u,
+		Bit23 = 8388608u,
+		Bit22 = 4194304u,
+		Bit21 = 2097152u,
+		Bit20 = 1048576u,
+		Mask20To23 = 15728640u,
+		LowMask20 = 1048575u,
+		HighMask = 4293918720u,
+		SignFlag = 2147483648u,
+		Bit30Alias = 1073741824u,
+		Bit29Alias = 536870912u,
+		Bit28Alias = 268435456u,
+		OptionC = 1u,
+		OptionD = 2u,
+		OptionE = 4u,
+		OptionF = 8u,
+	}
+}

@@ -1,0 +1,12 @@
+using App.StringTables;
+
+namespace Panels
+{
+	public partial class UpgradeNoticeWindow : GraphWidgets.Ip
+	{
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.CoT;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.CoT = controller;
+
+		public UpgradeNoticeWindow () : base (StringCache.CachedString982 (), true, StringCache.bC ()) { }
+	}
+}

@@ -1,0 +1,12 @@
+using App.StringTables;
+
+namespace Panels
+{
+	public partial class UpgradeWindow : GraphWidgets.Ip
+	{
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.CoM;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.CoM = controller;
+
+		public UpgradeWindow () : base (StringCache.CachedString977 (), true, StringCache.bC ()) { }
+	}
+}

@@ -1,0 +1,4 @@
+namespace TraceWindows
+{
+	public delegate void ControllerCallback<TController> (TController sender) where TController : IModalController;
+}

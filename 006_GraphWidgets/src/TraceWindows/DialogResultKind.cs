@@ -1,0 +1,11 @@
+namespace TraceWindows
+{
+	public enum DialogResultKind
+	{
+		None,
+		Confirmed,
+		Cancelled,
+		Succeeded,
+		Retried
+	}
+}

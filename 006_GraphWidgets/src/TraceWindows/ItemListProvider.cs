@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace TraceWindows
+{
+	public delegate IReadOnlyList<Callbacks.GridRow> ItemListProvider ();
+}

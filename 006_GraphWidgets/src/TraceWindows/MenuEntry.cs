@@ -1,0 +1,10 @@
+using System;
+
+namespace TraceWindows
+{
+	public struct MenuEntry
+	{
+		public string Title;
+		public Action Action;
+	}
+}

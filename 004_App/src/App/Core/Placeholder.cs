@@ -1,4 +1,3 @@
-using Wiry.Base32;
 using System.Security.Cryptography;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Crypto.Parameters;

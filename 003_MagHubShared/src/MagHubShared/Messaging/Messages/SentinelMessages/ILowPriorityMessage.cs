@@ -1,0 +1,6 @@
+namespace MagHubShared.Messaging.Messages.SentinelMessages
+{
+    public interface ILowPriorityMessage
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace MagHubShared.Messaging
+{
+    public enum Priority
+    {
+        Low,
+        Medium
+    }
+}

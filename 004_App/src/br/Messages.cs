@@ -1,0 +1,55 @@
+// The letter getters that 004's App.Core files call on br.Messages, in the form of App.Strings.StringTable.
+// Lost text reads blank; the slices that a result rests on (alphabets, separators) are authored.
+using System.Runtime.InteropServices;
+using System.Text;
+namespace br
+{
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    internal class Messages
+    {
+        internal static byte[] encodedData;
+
+        internal static string[] StringCache;
+
+        static Messages()
+        {
+            StringCache = new string[9];
+            encodedData = new byte[] {
+                0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20,
+                0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20,
+                0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x20, 0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37,
+                0x38, 0x39, 0x41, 0x42, 0x43, 0x44, 0x45, 0x46, 0x47, 0x48, 0x49, 0x4A, 0x4B, 0x4C, 0x4D, 0x4E,
+                0x4F, 0x50, 0x51, 0x52, 0x53, 0x54, 0x55, 0x56, 0x57, 0x58, 0x59, 0x5A, 0x61, 0x62, 0x63, 0x64,
+                0x65, 0x66, 0x67, 0x68, 0x69, 0x6A, 0x6B, 0x6C, 0x6D, 0x6E, 0x6F, 0x70, 0x71, 0x72, 0x73, 0x74,
+                0x75, 0x76, 0x77, 0x78, 0x79, 0x7A, 0x2D, 0x41, 0x42, 0x43, 0x44, 0x45, 0x46, 0x47, 0x48, 0x49,
+                0x4A, 0x4B, 0x4C, 0x4D, 0x4E, 0x4F, 0x50, 0x51, 0x52, 0x53, 0x54, 0x55, 0x56, 0x57, 0x58, 0x59,
+                0x5A, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37,
+            };
+        }
+
+        static string DecodeAndCache(int index, int offset, int length)
+        {
+            var value = Encoding.UTF8.GetString(Messages.encodedData, offset, length);
+            Messages.StringCache[index] = value;
+            return value;
+        }
+
+        public static string A() => Messages.StringCache[0] ?? DecodeAndCache(0, 0, 8);
+
+        public static string a() => Messages.StringCache[1] ?? DecodeAndCache(1, 8, 8);
+
+        public static string c() => Messages.StringCache[2] ?? DecodeAndCache(2, 16, 8);
+
+        public static string d() => Messages.StringCache[3] ?? DecodeAndCache(3, 24, 8);
+
+        public static string E() => Messages.StringCache[4] ?? DecodeAndCache(4, 32, 8);
+
+        public static string e() => Messages.StringCache[5] ?? DecodeAndCache(5, 40, 62);
+
+        public static string F() => Messages.StringCache[6] ?? DecodeAndCache(6, 102, 1);
+
+        public static string f() => Messages.StringCache[7] ?? DecodeAndCache(7, 103, 0);
+
+        public static string G() => Messages.StringCache[8] ?? DecodeAndCache(8, 103, 32);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Storage
+{
+    public class MissingConnectionException : Exception
+    {
+        public MissingConnectionException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Storage
+{
+    public class SchemaVersionException : Exception
+    {
+        public SchemaVersionException(string message) : base(message)
+        {
+        }
+    }
+}

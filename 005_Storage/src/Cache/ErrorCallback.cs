@@ -1,0 +1,6 @@
+using System;
+
+namespace Cache
+{
+    public delegate void ErrorCallback(Exception exception);
+}

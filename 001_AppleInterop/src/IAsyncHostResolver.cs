@@ -1,0 +1,6 @@
+namespace Apple.Interop
+{
+    public interface IAsyncHostResolver
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Apple.Interop
+{
+    public class ResolverException : Exception
+    {
+        public ResolverException(string message) : base(message)
+        {
+        }
+    }
+}

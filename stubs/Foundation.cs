@@ -51,8 +51,13 @@ namespace Foundation
         // Percent-escapes every character that may not stand in a URL as it is; '/' is kept.
         public NSString CreateStringByAddingPercentEscapes(NSStringEncoding encoding)
         {
+            return new NSString(Escape(value, GetEncoding(encoding)));
+        }
+
+        internal static string Escape(string text, Encoding encoding)
+        {
             var sb = new StringBuilder();
-            foreach (var b in GetEncoding(encoding).GetBytes(value))
+            foreach (var b in encoding.GetBytes(text))
             {
                 var c = (char)b;
                 if (b < 0x80 && (char.IsAsciiLetterOrDigit(c) || "-._~/!$&'()*+,;=:@".IndexOf(c) >= 0))
@@ -60,7 +65,7 @@ namespace Foundation
                 else
                     sb.Append('%').Append(b.ToString("X2"));
             }
-            return new NSString(sb.ToString());
+            return sb.ToString();
         }
 
         private static Encoding GetEncoding(NSStringEncoding encoding)
@@ -87,39 +92,65 @@ namespace Foundation
 
     public class NSUrl : NSObject
     {
-        private readonly Uri uri;
+        private readonly string absolute;
 
         public NSUrl(string urlString, NSUrl relativeToUrl)
         {
-            uri = relativeToUrl == null ? new Uri(urlString) : new Uri(relativeToUrl.uri, urlString);
+            absolute = relativeToUrl == null || HasScheme(urlString) ? urlString : Resolve(relativeToUrl.absolute, urlString);
         }
 
-        private NSUrl(Uri uri)
+        private NSUrl(string absolute)
         {
-            this.uri = uri;
+            this.absolute = absolute;
         }
 
-        // A file URL; a directory's ends in '/', so relative URLs resolve inside it.
+        // A file URL; a folder's ends in '/', so relative URLs resolve inside it.
         internal static NSUrl FromPath(string path, bool isDirectory)
         {
-            var full = System.IO.Path.GetFullPath(path);
-            if (isDirectory && !System.IO.Path.EndsInDirectorySeparator(full))
-                full += System.IO.Path.DirectorySeparatorChar;
-            return new NSUrl(new Uri(full));
+            var full = System.IO.Path.GetFullPath(path).Replace(System.IO.Path.DirectorySeparatorChar, '/');
+            if (!full.StartsWith("/"))
+                full = "/" + full;
+            if (isDirectory && !full.EndsWith("/"))
+                full += "/";
+            return new NSUrl("file://" + NSString.Escape(full, Encoding.UTF8));
         }
 
+        private static bool HasScheme(string url)
+        {
+            var colon = url.IndexOf(':');
+            return colon > 0 && char.IsAsciiLetter(url[0])
+                && url.Take(colon).All(c => char.IsAsciiLetterOrDigit(c) || c == '+' || c == '-' || c == '.');
+        }
+
+        private static string Resolve(string baseUrl, string relative)
+        {
+            var end = baseUrl.IndexOfAny(new[] { '?', '#' });
+            if (end >= 0)
+                baseUrl = baseUrl.Substring(0, end);
+            var authorityEnd = baseUrl.IndexOf('/', baseUrl.IndexOf("://", StringComparison.Ordinal) + 3);
+            if (relative.StartsWith("/"))
+                return (authorityEnd < 0 ? baseUrl : baseUrl.Substring(0, authorityEnd)) + relative;
+            return baseUrl.Substring(0, baseUrl.LastIndexOf('/') + 1) + relative;
+        }
+
+        // The unescaped path, with no trailing '/'.
         public string Path
         {
             get
             {
-                if (!uri.IsFile)
-                    return Uri.UnescapeDataString(uri.AbsolutePath);
-                var local = uri.LocalPath;
-                return local.Length > 1 ? System.IO.Path.TrimEndingDirectorySeparator(local) : local;
+                var scheme = absolute.IndexOf("://", StringComparison.Ordinal);
+                var start = scheme < 0 ? absolute.IndexOf(':') + 1 : absolute.IndexOf('/', scheme + 3);
+                if (start < 0)
+                    return null;
+                var end = absolute.IndexOfAny(new[] { '?', '#' }, start);
+                var path = Uri.UnescapeDataString(end < 0 ? absolute.Substring(start) : absolute.Substring(start, end - start));
+                if (OperatingSystem.IsWindows() && path.Length > 2 && path[0] == '/' && path[2] == ':')
+                    path = path.Substring(1);
+                return path.Length > 1 ? path.TrimEnd('/') : path;
             }
         }
 
-        public override string ToString() => uri.AbsoluteUri;
+        public override string ToString() => absolute;
     }
 
     public class NSData : NSObject

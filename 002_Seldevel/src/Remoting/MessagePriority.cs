@@ -1,0 +1,7 @@
+namespace Remoting
+{
+    public enum MessagePriority
+    {
+        Background
+    }
+}

@@ -16,7 +16,6 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using System.Xml.Schema;
 using System.Dynamic;
-using Zeroconf;
 
 namespace MetaUI
 {

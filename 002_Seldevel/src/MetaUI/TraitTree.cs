@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Policy;
 using System.Xml.Serialization;
-using Zeroconf;
 
 namespace MetaUI
 {

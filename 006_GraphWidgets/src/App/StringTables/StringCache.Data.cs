@@ -6,8 +6,8 @@
 namespace App.StringTables {
   internal partial class StringCache {
     static StringCache() {
-      CachedStrings = new string[855];
-      EncodedData = new byte[9864];
+      CachedStrings = new string[859];
+      EncodedData = new byte[9896];
       System.Array.Fill(EncodedData, (byte)0x20);
     }
 
@@ -491,5 +491,9 @@ namespace App.StringTables {
     public static string o() => CachedStrings[852] ?? DecodeString(852, 9840, 8);
     public static string p() => CachedStrings[853] ?? DecodeString(853, 9848, 8);
     public static string q() => CachedStrings[854] ?? DecodeString(854, 9856, 8);
+    public static string Fy() => CachedStrings[855] ?? DecodeString(855, 9864, 8);
+    public static string bq() => CachedStrings[856] ?? DecodeString(856, 9872, 8);
+    public static string cM() => CachedStrings[857] ?? DecodeString(857, 9880, 8);
+    public static string gw() => CachedStrings[858] ?? DecodeString(858, 9888, 8);
   }
 }

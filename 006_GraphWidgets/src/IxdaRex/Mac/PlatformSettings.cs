@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace IxdaRex.Mac
+{
+    /// <summary>
+    /// The Mac application's own preferences, kept in the SettingsFile: target history, default
+    /// trace interval, window and menu-bar behaviour, support-ticket contact details and the
+    /// new-version notice.
+    /// </summary>
+    [Obfuscation(ApplyToMembers = true)]
+    public class PlatformSettings : SerializableSettings
+    {
+        private List<string> targetHistoryList = new List<string>();
+
+        public List<string> TargetHistoryList { get => targetHistoryList; set => targetHistoryList = value ?? new List<string>(); }
+
+        public TimeSpan DefaultTraceInterval { get; set; } = TimeSpan.FromSeconds(2.5);
+
+        public bool MinimizeWhenWindowClosed { get; set; }
+
+        public bool IconInToolTray { get; set; } = true;
+
+        public string SupportTicketName { get; set; } = string.Empty;
+
+        public string SupportTicketEmail { get; set; } = string.Empty;
+
+        public bool SupportTicketSendImage { get; set; } = true;
+
+        public NotifyVersionMethod NotifyVersionMethod { get; set; } = NotifyVersionMethod.Normal;
+
+        public DateTime DelayVersionNotificationTill { get; set; }
+    }
+}

@@ -31,11 +31,6 @@ namespace AppShell
             return ClientSentinels.FirstOrDefault(x => x.Name.Equals(name));
         }
 
-        public static IClientSentinelInfo FindSentinelById(long id)
-        {
-            return ClientSentinels.FirstOrDefault(x => x.ID.Equals(id));
-        }
-
         async Task<bool> ConfirmAsync(string message = null)
         {
             message = string.IsNullOrEmpty(message)

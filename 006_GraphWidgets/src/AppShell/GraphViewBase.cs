@@ -9,12 +9,12 @@ namespace AppShell
     public class GraphViewBase : NSView
     {
         protected a.AxisTickCalculator axisCalculator;
-        protected F.GraphRenderer renderer;
+        protected Apple.Interop.LatencyGraph renderer;
         protected Callbacks.PlotData plotData;
 
         public override bool IsFlipped => true;
 
-        public GraphViewBase (Callbacks.PlotData plotData, a.AxisTickCalculator axisCalculator, F.GraphRenderer renderer)
+        public GraphViewBase (Callbacks.PlotData plotData, a.AxisTickCalculator axisCalculator, Apple.Interop.LatencyGraph renderer)
         {
             this.plotData = plotData;
             this.axisCalculator = axisCalculator;

@@ -9,7 +9,7 @@ using c;
 using CoreGraphics;
 using CoreText;
 using D;
-using F;
+using Apple.Interop;
 using GraphWidgets;
 using NGraphics;
 using TraceWindows;
@@ -90,7 +90,7 @@ namespace AppShell
             window.ContentView.TimeGraphHolder.Layer.RenderInContext(cg);
             cg.RestoreState();
             watermark.DrawText(cg, text, bounds.Width / 2 - size.Width / 2, bounds.Height - size.Height * 2, size.Height / 2 + 3,
-                ColorConverter.Convert(DisplayPreferences.WatermarkColor()));
+                ColorExtensions.ToCGColor(DisplayPreferences.WatermarkColor()));
             WatermarkRenderer.SetExportMode(false);
             NSGraphicsContext.GlobalRestoreGraphicsState();
             var imageData = bitmap.RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, null);

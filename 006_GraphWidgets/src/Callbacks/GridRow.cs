@@ -12,7 +12,7 @@ using a;
 using c;
 using e;
 using D;
-using F;
+using Apple.Interop;
 
 namespace Callbacks
 {
@@ -351,7 +351,7 @@ namespace Callbacks
 			{
 				thisContext.MoveTo(0, this.Bounds.Height);
 				thisContext.AddLineToPoint(this.Bounds.Width, this.Bounds.Height);
-				thisContext.SetStrokeColor(ColorConverter.ToCGColor(DisplayPreferences.MakeColor(0f, 0f, 0.72f, 1f)));
+				thisContext.SetStrokeColor(ColorExtensions.ToCGColor(DisplayPreferences.MakeColor(0f, 0f, 0.72f, 1f)));
 				thisContext.SetLineWidth(2);
 				thisContext.StrokePath();
 			}

@@ -4,21 +4,21 @@ using CoreGraphics;
 using Seldevel.Model;
 using a;
 using D;
-using F;
+using Apple.Interop;
 
 namespace GraphWidgets
 {
 	public class GraphCell : ColumnCell
 	{
 
-		private GraphView _shape;
+		private SignalIndicator _shape;
 		private GridType _gridType;
 
 		public override bool IsFlipped { get { return true; } }
 
-		public new GraphView Column() { return _shape; }
+		public new SignalIndicator Column() { return _shape; }
 
-		private void Column(GraphView shape) { _shape = shape; }
+		private void Column(SignalIndicator shape) { _shape = shape; }
 
 		private BrushStyle ThemeBrush() { return DarkModeDetector.GetThemeSettings(); }
 
@@ -27,7 +27,7 @@ namespace GraphWidgets
 		public GraphCell(GridType type, GridRow columnView, ColumnDef columnDef) : base(columnView, columnDef)
 		{
 			_gridType = type;
-			Column(new GraphView(loadComplete));
+			Column(new SignalIndicator(loadComplete));
 			CoreGraphics.CGSize s = new(0, 18);
 			MinSize = s;
 			MaxSize = s;
@@ -36,19 +36,19 @@ namespace GraphWidgets
 		public override void ShowRow(TraceRow pingSample)
 		{
 			base.ShowRow(pingSample);
-			Column().SetMinValue(pingSample.MinValue);
-			Column().SetMaxValue(pingSample.MaxValue);
-			Column().SetTimeRelativeToValueStart(pingSample.ValueStart);
-			Column().SetTimeRelativeToValueEnd(pingSample.ValueEnd);
-			Column().SetValueSpots(pingSample.Values);
-			Column().SetMaxValueRecorded(pingSample.MaxValueRecorded);
-			Column().SetValueHeldInInterval(pingSample.ValueHeldInInterval);
-			Column().SetLatest(pingSample.IsLatest);
-			Column().SetStart(pingSample.Start);
-			Column().SetEnd(pingSample.End);
-			Column().SetInProgress(pingSample.InProgress);
-			Column().SetDuration((long)pingSample.Duration);
-			Column().SetTimeValueMode(pingSample.TimeValueMode);
+			Column().SetRangeMin(pingSample.MinValue);
+			Column().SetRangeMax(pingSample.MaxValue);
+			Column().SetMarkerA(pingSample.ValueStart);
+			Column().SetMarkerB(pingSample.ValueEnd);
+			Column().SetPosition(pingSample.Values);
+			Column().SetRangeStart(pingSample.MaxValueRecorded);
+			Column().SetScale(pingSample.ValueHeldInInterval);
+			Column().SetHighlight(pingSample.IsLatest);
+			Column().SetHasMarkerA(pingSample.Start);
+			Column().SetHasMarkerB(pingSample.End);
+			Column().SetPacketLoss(pingSample.InProgress);
+			Column().SetTimestamp((long)pingSample.Duration);
+			Column().SetSampleCount(pingSample.TimeValueMode);
 		}
 		public override void DrawRect(CGRect dirtyRect)
 		{

@@ -5,7 +5,7 @@ using a;
 using c;
 using Callbacks;
 using D;
-using F;
+using Apple.Interop;
 using App.StringTables;
 using Seldevel.Model;
 using Seldevel.Settings;
@@ -141,7 +141,7 @@ namespace GraphWidgets
                 g.MoveTo(0f, 0f);
                 g.AddLineToPoint(Bounds.Width, 0f);
 
-                g.SetStrokeColor(ColorConverter.ToCGColor(DisplayPreferences.CreateColor(0, 0, 0.72f, 1)));
+                g.SetStrokeColor(ColorExtensions.ToCGColor(DisplayPreferences.CreateColor(0, 0, 0.72f, 1)));
 
                 g.SetLineWidth(2.0f);
                 g.StrokePath();

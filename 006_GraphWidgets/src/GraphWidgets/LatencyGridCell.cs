@@ -74,14 +74,14 @@ namespace GraphWidgets {
 				}
 				
 				if (latency < owner.displaySettings.LatencyLevelWarn) {
-					return F.ColorConverter.A (D.ThemeAttributes.A (DarkModeDetector.GetAppearanceMode ()));
+					return Apple.Interop.ColorExtensions.ToCGColor (D.ThemeAttributes.A (DarkModeDetector.GetAppearanceMode ()));
 				}
 				
 				if (latency < owner.displaySettings.LatencyLevelCritical) {
-					return F.ColorConverter.A (D.ThemeAttributes.a (DarkModeDetector.GetAppearanceMode ()));
+					return Apple.Interop.ColorExtensions.ToCGColor (D.ThemeAttributes.a (DarkModeDetector.GetAppearanceMode ()));
 				}
 				
-				return F.ColorConverter.A (D.ThemeAttributes.B (DarkModeDetector.GetAppearanceMode ()));
+				return Apple.Interop.ColorExtensions.ToCGColor (D.ThemeAttributes.B (DarkModeDetector.GetAppearanceMode ()));
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace GraphWidgets
 {
     public class TimeLabelsView : AppShell.GraphViewBase // NSView
     {
-        public TimeLabelsView (Callbacks.PlotData plotData, a.AxisTickCalculator axisCalculator, F.GraphRenderer renderer) : base (plotData, axisCalculator, renderer)
+        public TimeLabelsView (Callbacks.PlotData plotData, a.AxisTickCalculator axisCalculator, Apple.Interop.LatencyGraph renderer) : base (plotData, axisCalculator, renderer)
         {
         }
 
@@ -22,20 +22,20 @@ namespace GraphWidgets
                 CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
 
                 D.BrushStyle style = DarkModeDetector.GetThemeSettings();
-                renderer.A(context, Bounds, F.ColorConverter.A(style.Ng), F.ColorConverter.A(style.NG), F.ColorConverter.A(style.Nf));
+                renderer.DrawScaleGrid(context, Bounds, Apple.Interop.ColorExtensions.ToCGColor(style.Ng), Apple.Interop.ColorExtensions.ToCGColor(style.NG), Apple.Interop.ColorExtensions.ToCGColor(style.Nf));
 
                 float y = float.NaN;
-                var ticks = axisCalculator.A(renderer.BiO,  (float)Bounds.Height);
+                var ticks = axisCalculator.A(renderer.DisplaySettings,  (float)Bounds.Height);
 
                 for (int k = 0; k < ticks.A().Count; k++)     // count is the number of ticks we're going to have
                 {
                     string label = string.Format(ticks.B(), (k + 1)*ticks.a()) + "ms";
 
-                    CGSize size = renderer.A().A(label);
+                    CGSize size = renderer.Font.MeasureSize(label);
 
                     y = ticks.A() [k] + 2;// 2 is so text isn't immediately on top of/under line
 
-                    renderer.A().A(context, label, (nfloat)size.Width + 5, (nfloat)y, renderer.A().B(), F.ColorConverter.A(D.ThemeAttributes.F(DarkModeDetector.GetAppearanceMode())));
+                    renderer.Font.DrawLeftAligned(context, label, (nfloat)size.Width + 5, (nfloat)y, renderer.Font.GetCapHeight(), Apple.Interop.ColorExtensions.ToCGColor(D.ThemeAttributes.F(DarkModeDetector.GetAppearanceMode())));
                 }
             }
             catch (OperationCanceledException e)

@@ -14,7 +14,7 @@ namespace App.Common
     using Seldevel.Model;
     using Seldevel.Settings;
 
-    public class HostLatencyTracker : IDisposable
+    public partial class HostLatencyTracker : IDisposable
     {
 
         public delegate void ActiveChangedHandler(bool p0);
@@ -1119,7 +1119,7 @@ namespace App.Common
             }
         }
 
-        public class AxisScale
+        public partial class AxisScale
         {
             public List<float> Ticks { get; set; }
 

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace App.Common
 {
-    public class Reading
+    public partial class Reading
     {
         int _level;
         float _scale;

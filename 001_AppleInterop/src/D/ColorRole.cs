@@ -1,0 +1,9 @@
+namespace D
+{
+    /// <summary>What a text colour is for.</summary>
+    public enum ColorRole
+    {
+        Primary,
+        Secondary
+    }
+}

@@ -8,13 +8,13 @@ namespace AppShell
 {
     public class GraphViewBase : NSView
     {
-        protected a.AxisTickCalculator axisCalculator;
+        protected App.Common.HostLatencyTracker axisCalculator;
         protected Apple.Interop.LatencyGraph renderer;
         protected Callbacks.PlotData plotData;
 
         public override bool IsFlipped => true;
 
-        public GraphViewBase (Callbacks.PlotData plotData, a.AxisTickCalculator axisCalculator, Apple.Interop.LatencyGraph renderer)
+        public GraphViewBase (Callbacks.PlotData plotData, App.Common.HostLatencyTracker axisCalculator, Apple.Interop.LatencyGraph renderer)
         {
             this.plotData = plotData;
             this.axisCalculator = axisCalculator;

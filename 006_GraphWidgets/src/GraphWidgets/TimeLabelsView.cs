@@ -11,7 +11,7 @@ namespace GraphWidgets
 {
     public class TimeLabelsView : AppShell.GraphViewBase // NSView
     {
-        public TimeLabelsView (Callbacks.PlotData plotData, a.AxisTickCalculator axisCalculator, Apple.Interop.LatencyGraph renderer) : base (plotData, axisCalculator, renderer)
+        public TimeLabelsView (Callbacks.PlotData plotData, App.Common.HostLatencyTracker axisCalculator, Apple.Interop.LatencyGraph renderer) : base (plotData, axisCalculator, renderer)
         {
         }
 

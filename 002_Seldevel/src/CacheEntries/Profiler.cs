@@ -14,7 +14,7 @@ using Errors;
 
 namespace CacheEntries
 {
-    public class Profiler
+    public partial class Profiler
     {
         private static LogHandler logHandler;
         private readonly SemaphoreSlim semaphore = new SemaphoreSlim(1, 1);
@@ -336,35 +336,26 @@ namespace CacheEntries
         {
             return endTime;
         }
-        public ItemRegistry Options()
+        public ItemRegistry Options
         {
-            return options;
+            get { return options; }
+            private set { options = value; }
         }
-        private void Options(ItemRegistry f)
+        public SampleSeries Timestamps
         {
-            options = f;
-        }
-        public SampleSeries Timestamps()
-        {
-            return timestamps;
-        }
-        private void Timestamps(SampleSeries f)
-        {
-            timestamps = f;
+            get { return timestamps; }
+            private set { timestamps = value; }
         }
 
-        public ProbeRegistry Registry()
+        public ProbeRegistry Registry
         {
-            return registry;
-        }
-        private void Registry(ProbeRegistry f)
-        {
-            registry = f;
+            get { return registry; }
+            private set { registry = value; }
         }
         public Profiler(CollectorService f)
         {
             service = f;
-            Options(new ItemRegistry());
+            Options = new ItemRegistry();
             releaser = new ScopeReleaser(this);
             System.Threading.Monitor.Enter(releaser);
             System.Threading.Monitor.Enter(this);

@@ -1,0 +1,4 @@
+namespace CacheEntries
+{
+    public delegate void LogHandler(string message, object[] args);
+}

@@ -7,6 +7,7 @@ namespace Seldevel.Model
     [Obfuscation(ApplyToMembers = true)]
     public enum CommentAction
     {
-        None, Update, Create, Delete
+        None, Update, Create, Delete,
+        Insert = Create, ADD = Create, DELETE = Delete
     }
 }

@@ -7,6 +7,7 @@ using System.Net;
 
 using CacheEntries;
 using Collector;
+using HostEntry = Collector.HostEntry;
 
 #endregion
 namespace Events

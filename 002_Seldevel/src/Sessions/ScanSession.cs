@@ -10,6 +10,7 @@ using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
 using Seldevel.Persistence;
+using HostEntry = Collector.HostEntry;
 
 namespace Sessions
 {

@@ -7,6 +7,7 @@ using Collector;
 using Sessions;
 using Seldevel.Controller;
 using Seldevel.Model;
+using HostEntry = Collector.HostEntry;
 
 namespace App.Networking
 {

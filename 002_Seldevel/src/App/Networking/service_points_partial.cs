@@ -16,6 +16,7 @@ using Seldevel.Model;
 using Seldevel.PacketGenerator;
 using Seldevel.Persistence;
 using Seldevel.Settings;
+using HostEntry = Collector.HostEntry;
 
 namespace App.Networking {
   public delegate Task AsyncListHandler(List<string> items);

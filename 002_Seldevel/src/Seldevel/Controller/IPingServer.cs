@@ -19,6 +19,7 @@ using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.PacketGenerator;
 using MagHubClient;
+using ExportOptions = CacheEntries.ExportOptions;
 namespace Seldevel.Controller;
 
 [Obfuscation(ApplyToMembers = true)]

@@ -22,6 +22,7 @@ using Seldevel.ModelGeneric;
 using Seldevel.Utils;
 using Collector;
 using CacheEntries;
+using HostEntry = Collector.HostEntry;
 
 namespace Seldevel.Controller
 {

@@ -9,6 +9,7 @@ namespace Seldevel.PacketGenerator {
     [Display(Name = "udp")] UDP = 1,
     [Display(Name = "tcp")] TCP = 2,
     [Display(Name = "unsupported")] Unsupported = 3,
+    Ipv4_ICMP = ICMP, Ipv4_UDP = UDP, Ipv4_TCP = TCP,
   }
 
   [Remoting.Contract(1)]

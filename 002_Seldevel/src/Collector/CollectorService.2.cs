@@ -33,24 +33,24 @@ public partial class CollectorService : RemotableService, ICollector
         {
             progress?.UpdateProgress(0, StringTable.mq());
 
-            if (Status == CollectorStatus.Closed)
+            if (Status() == CollectorStatus.Closed)
             {
                 return;
             }
 
-            using (await Profile.A(StringTable.mR()))
+            using (await Profile().A(StringTable.mR()))
             {
-                if (!Profile.D().Any())
+                if (!Profile().D().Any())
                 {
                     return;
                 }
             }
 
-            await StatusSource.A(Session.B(), Profile.b(), settings.AggregationBucketSize, Profile, HostSet, () => Status);
+            await StatusSource.A(Session().B(), Profile().b(), settings.AggregationBucketSize, Profile(), HostSet(), () => Status());
 
-            if (Status == CollectorStatus.Closed || progress?.CancelTokenSource.IsCancellationRequested is true)
+            if (Status() == CollectorStatus.Closed || progress?.CancelTokenSource.IsCancellationRequested is true)
             {
-                await StatusSource.a(Session.a());
+                await StatusSource.a(Session().a());
                 lock (StatusSource.a())
                 {
                     StatusSource.a().Clear();
@@ -74,7 +74,7 @@ public partial class CollectorService : RemotableService, ICollector
             return;
         }
 
-        await persistenceSession.A(sample, Profile, HostSet);
+        await persistenceSession.A(sample, Profile(), HostSet());
 
         if (CurrentPersistenceMode != SessionPersistenceMode.AdHoc)
         {
@@ -82,7 +82,7 @@ public partial class CollectorService : RemotableService, ICollector
         }
 
         var adHocSettings = PingServerService.d().GetServerSettings().AdHocSettings;
-        if (adHocSettings.PersistAdHocsOverTime && Clock.UtcNow - StartedAt >= TimeSpan.FromMinutes(adHocSettings.PersistTimeThresholdMinutes))
+        if (adHocSettings.PersistAdHocsOverTime && Clock.UtcNow - StartedAt() >= TimeSpan.FromMinutes(adHocSettings.PersistTimeThresholdMinutes))
         {
             await SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally);
         }
@@ -92,7 +92,7 @@ public partial class CollectorService : RemotableService, ICollector
     {
         if (persistenceSession != null)
         {
-            await persistenceSession.A(routeEntry, Profile, HostSet);
+            await persistenceSession.A(routeEntry, Profile(), HostSet());
         }
     }
 
@@ -100,7 +100,7 @@ public partial class CollectorService : RemotableService, ICollector
     {
         if (persistenceSession != null)
         {
-            await persistenceSession.A(host, Profile, HostSet);
+            await persistenceSession.A(host, Profile(), HostSet());
         }
     }
 
@@ -114,7 +114,7 @@ public partial class CollectorService : RemotableService, ICollector
 
     private async Task ApplyFinalHopOnlyAsync(bool paused, CommentRecord comment)
     {
-        if (IsPaused == paused || IsReady)
+        if (IsPaused() == paused || IsReady())
         {
             return;
         }
@@ -131,7 +131,7 @@ public partial class CollectorService : RemotableService, ICollector
         {
             await alertChanged(new FinalHopOnlyChangedArgs
             {
-                CollectorID = UserName,
+                CollectorID = UserName(),
                 FinalHopOnly = !paused
             });
         }
@@ -197,7 +197,7 @@ public partial class CollectorService : RemotableService, ICollector
 
     public async Task<IDataPointBuckets> GetDataPointBucketsAsync(int hostId, DateTime start, DateTime end, long bucketSize, bool sortDescending, bool sortLatest, CancellationToken token)
     {
-        var host = HostSet.GetHostByHostID(hostId);
+        var host = HostSet().GetHostByHostID(hostId);
         var reader = await LoadSessionAsync();
         var records = await reader.A(host.a(), start, end, token);
 

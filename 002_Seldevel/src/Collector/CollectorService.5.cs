@@ -142,7 +142,7 @@ namespace Collector
                 {
                     this.SetStatus(Seldevel.Controller.CollectorStatus.Running);
 
-                    this.transferQueue.A(this.LastSnapshot().a(true));
+                    this.transferQueue.A(this.LastSnapshot().CreateReport(true));
                 }
 
                 if (this.GetDynamicDnsMode() == DynamicDnsMode.Auto && this.S() && this.Mode != CollectorMode.Magneto)

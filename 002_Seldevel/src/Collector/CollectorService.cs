@@ -153,10 +153,10 @@ namespace Collector
 
 		public bool IsPaused2()
 		{
-			return this.Status == CollectorStatus.Paused && this.PrimaryHost != null && this.Status != CollectorStatus.AdminPaused;
+			return this.Status() == CollectorStatus.Paused && this.PrimaryHost() != null && this.Status() != CollectorStatus.AdminPaused;
 		}
 
-		public bool IsTracingToFullRoute() => this.IsPaused;
+		public bool IsTracingToFullRoute() => this.IsPaused();
 
 		internal Task RunInBackground()
 		{

@@ -31,19 +31,19 @@ namespace Collector
 
             var rangeLoaded = false;
 
-            if (End.AddMinutes(2.0) > Profile.b() && End > limit)
+            if (End.AddMinutes(2.0) > Profile().b() && End > limit)
             {
                 await EnsureSampleRangeLoadedAsync(Start < limit ? limit : Start, End, 0, -1, CancellationToken);
                 rangeLoaded = true;
             }
 
-            if (End > Profile.b())
+            if (End > Profile().b())
             {
-                IDisposable disposable = await Profile.A(StringTable.NQ());
+                IDisposable disposable = await Profile().A(StringTable.NQ());
 
                 try
                 {
-                    Profile.D().A(Start, End, out var start, out var start2);
+                    Profile().D().A(Start, End, out var start, out var start2);
                     if (start < 0)
                     {
                         start = 0;
@@ -66,12 +66,12 @@ namespace Collector
                             }
                         }
 
-                        result.AddRange(Profile.D().c()
+                        result.AddRange(Profile().D().c()
                             .Skip(start)
                             .Take(start2 - start + 1));
                     }
 
-                    End = Profile.b() < End ? Profile.b() : End;
+                    End = Profile().b() < End ? Profile().b() : End;
                 }
                 finally
                 {
@@ -79,12 +79,12 @@ namespace Collector
                 }
             }
 
-            if (Start >= Profile.b())
+            if (Start >= Profile().b())
             {
                 return result ?? new List<Sample>();
             }
 
-            var listC = await Session.A(Profile, HostSet, Start, End, CancellationToken);
+            var listC = await Session().A(Profile(), HostSet(), Start, End, CancellationToken);
 
             if (result == null)
             {
@@ -117,7 +117,7 @@ namespace Collector
 
             if (Range == null)
             {
-                var start = StartedAt;
+                var start = StartedAt();
 
                 // Get data temporals
                 var dataTemporals = await GetDataTemporalsAsync();
@@ -215,8 +215,8 @@ namespace Collector
             Seldevel.Controller.CollectorStatusEventArgs ev = new Seldevel.Controller.CollectorStatusEventArgs
             {
                 Action = CollectorAction,
-                CollectorID = UserName,
-                NewStatus = Status,
+                CollectorID = UserName(),
+                NewStatus = Status(),
                 FirstTimeStarted = FirstTimeStarted
             };
 
@@ -243,23 +243,23 @@ namespace Collector
         [MessageAsync(MessagePriority.Background, ThreadContext.Fork)]
         public async Task<IComment> ApplyCommentAsync(IComment Comment, CommentAction Action = CommentAction.Create)
         {
-            if (IsReady)
+            if (IsReady())
             {
                 throw new RequiresImportToStartException();
             }
             DataPoint eventData = null;
             if (Action == CommentAction.Create)
             {
-                eventData = Profile.d().A(Comment.Date, Comment.Contents);
+                eventData = Profile().d().A(Comment.Date, Comment.Contents);
             }
             else if (Action == CommentAction.Update)
             {
-                eventData = Profile.d().A(Comment.CommentID, Comment.Contents);
+                eventData = Profile().d().A(Comment.CommentID, Comment.Contents);
                 eventData.A(Comment.Date);
             }
             else if (Action == CommentAction.Delete)
             {
-                eventData = Profile.d().a(Comment.CommentID);
+                eventData = Profile().d().a(Comment.CommentID);
             }
             if (eventData != null)
             {
@@ -268,7 +268,7 @@ namespace Collector
                 {
                     eventData.a(dataPoint.C());
                 }
-                await Session.A(eventData);
+                await Session().A(eventData);
 
                 if (Mode == CollectorMode.Sentinel)
                 {
@@ -281,7 +281,7 @@ namespace Collector
                     {
                         Action = Action,
                         Comment = eventData,
-                        CollectorID = UserName
+                        CollectorID = UserName()
                     });
                 }
             }

@@ -13,7 +13,7 @@ namespace Collector
 {
 
     [ConstructClass(ConstructType.Singleton)]
-    public class SummarySession : RemotableService, ISummary
+    public partial class SummarySession : RemotableService, ISummary
     {
         
 

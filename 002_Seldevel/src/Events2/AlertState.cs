@@ -6,5 +6,13 @@ public enum AlertState
 
     Silenced,
 
-    Acknowledged
+    Acknowledged,
+
+    Alert,
+
+    Action = Alert,
+
+    Clear = None,
+
+    Okay = None
 }

@@ -57,7 +57,7 @@ namespace Sessions {
                     while (error is AggregateException && error.InnerException != null)
                         error = error.InnerException;
 
-                    bool retry = !(error is Events2.ConfigurationException);
+                    bool retry = !(error is App.Core.ConfigurationException);
 
                     if (email.Alert != null) {
                         await email.Alert.WriteToAlertEventLogAsync(email, string.Concat(

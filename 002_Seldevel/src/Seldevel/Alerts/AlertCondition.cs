@@ -77,7 +77,7 @@ namespace Seldevel.Alerts
             get { return _currentConditionState; }
             set { _currentConditionState = value; }
         }
-        private AlertState _currentConditionState = null;
+        private AlertState _currentConditionState = AlertState.None;
 
         protected string Data;
 

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Seldevel.Settings;
 using Seldevel.Common;
-using Seldevel.Common.Annotations;
-using Seldevel.Common.Extensions;
 using Seldevel.Model;
-using Seldevel.PingServices.Messaging.Models;
 
 namespace Seldevel.Alerts.Actions
 {

@@ -13,7 +13,7 @@ using Seldevel.Utils;
 
 namespace Storage
 {
-    public class AlertRepository : Shared.DatabaseAccessBase
+    public partial class AlertRepository : Shared.DatabaseAccessBase
     {
         private SqliteDatabase _pool;
         private System.Action<System.Exception> _onError;

@@ -15,7 +15,7 @@ using Localization;
 
 namespace Storage
 {
-    public abstract class StoreBase : IDisposable
+    public abstract partial class StoreBase : IDisposable
     {
         #region variables declaration
         protected SqliteCommand Command;
@@ -27,14 +27,14 @@ namespace Storage
         protected bool UseDefaultCommandText;
         #endregion
 
-        protected abstract string GetSql();
+        protected abstract string BuildCommandText();
 
-        protected virtual string DefaultSql()
+        protected virtual string BuildPrefixSql()
         {
             return StringTable.GetText70();
         }
 
-        protected abstract void Prepare();
+        protected abstract void BindParameters();
 
         public virtual void Open(SqliteConnection connection, bool useDefaultCommandText = false)
         {
@@ -46,7 +46,7 @@ namespace Storage
             Command.CommandText = ResolveCommandText();
             // Runs last so subclass setup sees the command and its text already in place, for
             // example to add parameters.
-            Prepare();
+            BindParameters();
         }
         protected string ResolveCommandText()
         {
@@ -54,11 +54,11 @@ namespace Storage
             // DefaultSql returns null or whitespace, GetSql supplies the text.
             if (UseDefaultCommandText)
             {
-                if (!string.IsNullOrWhiteSpace(DefaultSql()))
-                    return DefaultSql();
+                if (!string.IsNullOrWhiteSpace(BuildPrefixSql()))
+                    return BuildPrefixSql();
             }
 
-            return GetSql();
+            return BuildCommandText();
         }
 
         void OnConnectionStateChange(object sender, StateChangeEventArgs args)

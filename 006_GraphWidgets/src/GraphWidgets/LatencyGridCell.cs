@@ -30,7 +30,7 @@ namespace GraphWidgets {
 		}
 
 
-		public override void ShowRow (a.TraceRow row)
+		public override void ShowRow (TraceRow row)
 		{
 			base.ShowRow (row);
 			SetLatency (row.e ());

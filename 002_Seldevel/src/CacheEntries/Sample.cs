@@ -176,10 +176,10 @@ namespace CacheEntries
 
             if (sampleTime.Kind == DateTimeKind.Unspecified)
             {
-                sampleTime = DateTime.SpecifyKind(sampleTime, DateTimeKind.Local);
+                sampleTime = DateTime.SpecifyKind(sampleTime, DateTimeKind.Utc);
             }
 
-            if (sampleTime.Kind != DateTimeKind.Local)
+            if (sampleTime.Kind != DateTimeKind.Utc)
             {
                 throw new Exception(string.Format(App.Strings.StringTable.GetString513(), sampleTime.Kind));
             }

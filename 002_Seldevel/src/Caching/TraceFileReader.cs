@@ -13,6 +13,7 @@ using Collector;
 using Seldevel.ImportExport;
 using Seldevel.Utils;
 using Seldevel.Model;
+using HostEntry = Seldevel.ImportExport.HostEntry;
 
 namespace Caching {
     public class TraceFileReader {
@@ -128,9 +129,9 @@ namespace Caching {
             Links = new List<HostAssignment>();
             for (var i = 0; i < LinkCount; i++) {
                 HostAssignment link = new HostAssignment();
-                link.A(BinaryHelpers.A(reader));
-                link.A(reader.ReadInt32());
                 link.a(reader.ReadInt32());
+                link.A(reader.ReadInt32());
+                link.A(BinaryHelpers.A(reader));
 
                 Links.Add(link);
             }

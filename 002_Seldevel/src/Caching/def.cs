@@ -12,6 +12,7 @@ using CacheEntries;
 using Collector;
 using Seldevel.ImportExport;
 using Seldevel.Model;
+using HostEntry = Seldevel.ImportExport.HostEntry;
 
 namespace Caching
 {

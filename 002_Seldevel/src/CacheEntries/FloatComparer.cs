@@ -24,6 +24,8 @@ namespace CacheEntries
         public const float MissingValue = LP;
         public const float MissingLatency = LP;
         public const float GapValue = LQ;
+        /// <summary>The storage's name for the gap value (the values of the window sample stored before a sample that follows a gap).</summary>
+        public const float LostValue = LQ;
         public const float NaN = float.NaN;
 
         public static bool IsNaN(float value)

@@ -145,6 +145,32 @@ namespace CacheEntries
             return hosts;
         }
 
+        // The storage's view of the route (005 calls the route a CacheItem).
+
+        /// <summary>The kind code stored with the route.</summary>
+        public int Kind { get; set; }
+
+        /// <summary>The route's hosts have been read from the store.</summary>
+        public bool IsLoaded { get; set; }
+
+        /// <summary>How often loading the route from the store failed (0 when it never did).</summary>
+        public long FailureCount { get; set; }
+
+        public void SetId(long value) { Id = value; }
+        public long GetId() { return Id; }
+        public void SetDbId(long value) { HostId = value; }
+        public long GetDbId() { return HostId; }
+        public void SetType(int value) { Kind = value; }
+        public void SetKind(int value) { Kind = value; }
+        public void SetLoaded(bool value) { IsLoaded = value; }
+        public void SetFailureCount(long value) { FailureCount = value; }
+
+        /// <summary>No host is known for the route yet (its hops are still to be read).</summary>
+        public bool HasNoHosts() { return hosts.Count == 0; }
+
+        /// <summary>The route's id (the key its samples are stored under).</summary>
+        public long A() { return Id; }
+
         public override string ToString()
         {
             return string.Join(",", hosts.Select(h => h.Key + ":" + h.Value?.HostID));

@@ -11,6 +11,11 @@ using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 using Seldevel.Utils;
 using Seldevel.Model;
+using CacheEntries;
+using CacheItem = CacheEntries.RouteEntry;
+using ConnectionContext = CacheEntries.Profiler;
+using Sample = CacheEntries.Sample;
+using SampleConstants = CacheEntries.FloatComparer;
 
 namespace Storage
 {
@@ -78,7 +83,7 @@ namespace Storage
                 {
                     while (reader.Read())
                     {
-                        var item = new Cache.CacheItem();
+                        var item = new CacheItem();
 
                         item.SetId(Cache.ValueConverter.Convert<int>(reader[Localization.StringTable.GetText348()], 0));
 
@@ -166,7 +171,7 @@ namespace Storage
             return name;
         }
 
-        private static Task LoadSamplesAsync(System.Data.IDataReader reader, Cache.ConnectionContext context, int limit = -1)
+        private static Task LoadSamplesAsync(System.Data.IDataReader reader, ConnectionContext context, int limit = -1)
         {
             var afterLoss = false;
             var previous = default(DateTime);
@@ -181,7 +186,7 @@ namespace Storage
                 {
                     previous = timestamp;
                 }
-                var sample = new Cache.Sample(item);
+                var sample = new Sample(item);
                 sample.SetTimestamp(timestamp);
                 sample.SetIndex(0L);
                 sample.SetAfterLoss(afterLoss);
@@ -195,7 +200,7 @@ namespace Storage
                 if (item.GetHops().LastHopNumber * 4 == bytes.Length)
                 {
                     Buffer.BlockCopy(bytes, 0, values, 0, bytes.Length);
-                    if (values.FirstOrDefault() == Cache.SampleConstants.LostValue)
+                    if (values.FirstOrDefault() == SampleConstants.LostValue)
                     {
                         afterLoss = true;
                     }

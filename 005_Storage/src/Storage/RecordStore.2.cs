@@ -10,6 +10,9 @@ using Shared;
 using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Utils;
+using CacheEntries;
+using ConnectionContext = CacheEntries.Profiler;
+using Sample = CacheEntries.Sample;
 
 namespace Storage
 {

@@ -10,6 +10,11 @@ using Commands;
 using Microsoft.Data.Sqlite;
 using Seldevel.Model;
 using Seldevel.Utils;
+using CacheEntries;
+using CacheItem = CacheEntries.RouteEntry;
+using ConnectionContext = CacheEntries.Profiler;
+using Sample = CacheEntries.Sample;
+using SampleConstants = CacheEntries.FloatComparer;
 
 #pragma warning disable 1998
 

@@ -7,6 +7,9 @@ using Localization;
 using Microsoft.Data.Sqlite;
 using Shared;
 using Utils;
+using CacheEntries;
+using CacheItem = CacheEntries.RouteEntry;
+using ConnectionContext = CacheEntries.Profiler;
 
 namespace Storage
 {

@@ -6,6 +6,9 @@ using Cache;
 using Localization;
 using Microsoft.Data.Sqlite;
 using Shared;
+using CacheEntries;
+using Sample = CacheEntries.Sample;
+using SampleConstants = CacheEntries.FloatComparer;
 
 namespace Storage
 {

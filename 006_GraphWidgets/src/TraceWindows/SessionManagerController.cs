@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Seldevel;
 using Seldevel.Controller;
-using Seldevel.Model.Collector;
 using Seldevel.Model.Enumeration;
 using Seldevel.Persistence;
 using AppKit;

@@ -4,21 +4,24 @@ using System.Threading.Tasks;
 namespace A
 {
     /// <summary>
-    /// Wakes a refresh loop: Set (A) marks work pending, WaitAsync (a) completes once it is set, Reset (B)
-    /// clears it before the loop does the work, so a Set during the work wakes the loop again.
+    /// An awaitable flag: Release sets it and wakes the waiter, WaitAsync returns once it is set,
+    /// Reset clears it. A release while nobody waits is kept until the next wait.
     /// </summary>
     public class Signal
     {
         private readonly object gate = new object();
-        private TaskCompletionSource<bool> pending = NewSource();
+        private TaskCompletionSource<bool> source = NewSource();
 
-        private static TaskCompletionSource<bool> NewSource() => new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private static TaskCompletionSource<bool> NewSource()
+        {
+            return new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        }
 
-        public void Set()
+        public void Release()
         {
             lock (gate)
             {
-                pending.TrySetResult(true);
+                source.TrySetResult(true);
             }
         }
 
@@ -26,32 +29,28 @@ namespace A
         {
             lock (gate)
             {
-                return pending.Task;
+                return source.Task;
             }
         }
 
-        public async Task WaitAsync(CancellationToken cancellation)
+        public Task WaitAsync(CancellationToken cancellationToken)
         {
-            Task wait = WaitAsync();
-            await Task.WhenAny(wait, Task.Delay(Timeout.Infinite, cancellation)).ConfigureAwait(false);
-            cancellation.ThrowIfCancellationRequested();
+            return WaitAsync().WaitAsync(cancellationToken);
         }
 
         public void Reset()
         {
             lock (gate)
             {
-                if (pending.Task.IsCompleted)
+                if (source.Task.IsCompleted)
                 {
-                    pending = NewSource();
+                    source = NewSource();
                 }
             }
         }
 
-        public void A() => Set();
-
-        public Task a() => WaitAsync();
-
-        public void B() => Reset();
+        public void A() { Release(); }
+        public Task a() { return WaitAsync(); }
+        public void B() { Reset(); }
     }
 }

@@ -19,7 +19,9 @@ namespace SelfHostedWebAPI.Services
         {
             None,
             ViewOnly,
-            Edit
+            Edit,
+            Read = ViewOnly,
+            Admin = Edit
         }
 
         public async Task RestartCollectorBySessionId(string webId)

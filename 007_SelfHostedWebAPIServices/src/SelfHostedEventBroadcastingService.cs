@@ -10,7 +10,7 @@ using Text;
 namespace SelfHostedWebAPI.Services
 {
     [Obfuscation(ApplyToMembers = true)]
-    public class SelfHostedEventBroadcastingService
+    public partial class SelfHostedEventBroadcastingService
     {
         private IHubContext<SharedSignalRHub> _hubContext;
 

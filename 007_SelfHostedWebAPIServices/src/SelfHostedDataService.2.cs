@@ -4,7 +4,6 @@ using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using PingmanTools.AspNet.EncryptWeMust;
 using SelfHostedWebMigrations;
 using ScreenResources;
 using SharedWebAPI.Models;

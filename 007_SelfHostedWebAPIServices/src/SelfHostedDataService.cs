@@ -18,6 +18,7 @@ using SharedWebAPI.Services;
 using Seldevel.Controller;
 using Seldevel.PacketGenerator;
 using Seldevel.Model;
+using Seldevel.Entities;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 
@@ -176,7 +177,7 @@ namespace SelfHostedWebAPI.Services
             IRowUpdate summaryData;
             var dtos = await _selfHostedPingServerService.BuildTraceGraphRowsDTO(out summaryData, requests, columnNames, listType, uniqueID, cancelToken);
             IRowUpdateRequest[] sentinelRequests = requests.Where(r => r.ID.StartsWith("datacenter;")).ToArray();
-            var sentinelRows = new List<TraceGraphRowDTO>(await _selfHostedPingServerService.BuildTraceGraphRowsDTO(sentinelRequests, columnNames, ListType.Target, uniqueID, cancelToken));
+            var sentinelRows = new List<TraceGraphRowDTO>((await _selfHostedPingServerService.BuildTraceGraphRowsDTO(sentinelRequests, columnNames, ListType.Target, uniqueID, cancelToken)).Rows);
             dtos = dtos.Concat(sentinelRows).ToArray();
             return new TraceGraphRowsDTO(dtos, summaryData, System.DateTime.Now);
         }

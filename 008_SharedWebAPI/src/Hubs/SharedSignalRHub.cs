@@ -20,17 +20,6 @@ using System.IO;
 using System.IO.Compression;
 using MessagePack;
 using Seldevel;
-using Seldevel.Utilities.Extensions;
-using Seldevel.Security.Encryption;
-using Seldevel.Data.Access;
-using static Seldevel.Exceptions.HandledException;
-using static Seldevel.ExceptionManagement.Catcher;
-using static Seldevel.ExceptionManagement.Defender;
-using static Seldevel.ExceptionManagement.Defender.Breach;
-using static Seldevel.Utilities.Extensions.JsonNetSettingsExtensions;
-using static Seldevel.Utilities.Extensions.MiscExtensions;
-using static Seldevel.Utilities.Extensions.StringExtensions;
-using static Seldevel.Utilities.Extensions.MixedModeExtensions;
 
 namespace SharedWebAPI.Hubs {
 	[Obfuscation(ApplyToMembers = true)]

@@ -1,4 +1,4 @@
-using CacheEntries;
+using Seldevel.Model;
 
 namespace SharedWebAPI.Models
 {
@@ -18,7 +18,9 @@ namespace SharedWebAPI.Models
             return new ColumnDefDTO
             {
                 Name = def.Name,
-                Title = def.Name,
+                Title = def.Caption,
+                Width = (int)def.Width,
+                Visible = def.Visible,
             };
         }
     }

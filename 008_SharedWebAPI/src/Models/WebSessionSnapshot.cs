@@ -1,5 +1,4 @@
-using Seldevel.Controller;
-using Seldevel.Model;
+using System;
 using Seldevel.Persistence;
 
 namespace SharedWebAPI.Models
@@ -10,8 +9,13 @@ namespace SharedWebAPI.Models
     {
         public string ID { get; set; }
         public string UniqueID { get; set; }
+        public string Name { get; set; }
+        public string Target { get; set; }
         public string SentinelUniqueID { get; set; }
         public string SentinelName { get; set; }
+        public DateTime FirstSampleTime { get; set; }
+        public DateTime LastSampleTime { get; set; }
+        public long SampleCount { get; set; }
 
         public WebSessionSnapshot()
         {
@@ -19,9 +23,31 @@ namespace SharedWebAPI.Models
 
         public WebSessionSnapshot(ISessionSnapshot snapshot)
         {
-            ID = snapshot?.ID;
-            UniqueID = snapshot?.UniqueID;
-            SentinelUniqueID = snapshot?.SentinelUniqueID;
+            if (snapshot == null)
+                return;
+            ID = snapshot.SessionID;
+            UniqueID = snapshot.SessionID;
+            Name = snapshot.Name;
+            Target = snapshot.Target;
+            SentinelUniqueID = snapshot.HubSentinelID;
+            FirstSampleTime = snapshot.FirstSampleTime;
+            LastSampleTime = snapshot.LastSampleTime;
+            SampleCount = snapshot.SampleCount;
+        }
+
+        public WebSessionSnapshot(WebSessionSnapshot other)
+        {
+            if (other == null)
+                return;
+            ID = other.ID;
+            UniqueID = other.UniqueID;
+            Name = other.Name;
+            Target = other.Target;
+            SentinelUniqueID = other.SentinelUniqueID;
+            SentinelName = other.SentinelName;
+            FirstSampleTime = other.FirstSampleTime;
+            LastSampleTime = other.LastSampleTime;
+            SampleCount = other.SampleCount;
         }
     }
 }

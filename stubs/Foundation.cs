@@ -4,17 +4,61 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using CoreGraphics;
 using CoreText;
 
 namespace Foundation
 {
-    public class NSObject : IDisposable
+    // An object's Handle is a weak GCHandle to it, so Runtime.GetNSObject finds it again.
+    public class NSObject : IDisposable, ObjCRuntime.INativeObject
     {
+        private GCHandle handle;
+
+        public virtual IntPtr Handle
+        {
+            get
+            {
+                lock (this)
+                {
+                    if (!handle.IsAllocated)
+                        handle = GCHandle.Alloc(this, GCHandleType.Weak);
+                    return GCHandle.ToIntPtr(handle);
+                }
+            }
+        }
+
+        // Runs the action on the main thread and waits for it (inline when already there).
+        public void InvokeOnMainThread(Action action) => MainLoop.Send(action);
+
+        // Queues the action for the main thread and returns at once.
+        public void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
+
+        public static void InvokeInBackground(Action action) => System.Threading.ThreadPool.QueueUserWorkItem(_ => action());
+
+        public virtual void SetValueForKey(NSObject value, NSString key)
+        {
+            lock (values)
+                values[key.ToString()] = value;
+        }
+
+        public virtual NSObject ValueForKey(NSString key)
+        {
+            lock (values)
+                return values.TryGetValue(key.ToString(), out var v) ? v : null;
+        }
+
+        private readonly System.Collections.Generic.Dictionary<string, NSObject> values = new System.Collections.Generic.Dictionary<string, NSObject>();
+
         public void Dispose()
         {
             Dispose(true);
+            lock (this)
+            {
+                if (handle.IsAllocated)
+                    handle.Free();
+            }
             GC.SuppressFinalize(this);
         }
 
@@ -28,7 +72,7 @@ namespace Foundation
         UTF8 = 4,
     }
 
-    public class NSString : NSObject
+    public partial class NSString : NSObject
     {
         private readonly string value;
 
@@ -88,6 +132,11 @@ namespace Foundation
 
         public string Domain { get; }
         public nint Code { get; }
+
+        public string Description => $"The operation couldn't be completed. ({Domain} error {Code}.)";
+        public string LocalizedDescription => Description;
+
+        public override string ToString() => Description;
     }
 
     public class NSUrl : NSObject
@@ -99,10 +148,19 @@ namespace Foundation
             absolute = relativeToUrl == null || HasScheme(urlString) ? urlString : Resolve(relativeToUrl.absolute, urlString);
         }
 
-        private NSUrl(string absolute)
+        public NSUrl(string urlString) : this(urlString, null)
         {
-            this.absolute = absolute;
         }
+
+        public static NSUrl FromString(string s) => s == null ? null : new NSUrl(s);
+
+        public static NSUrl CreateFileUrl(string path, bool isDir, NSUrl relativeToUrl) => FromPath(path, isDir);
+
+        public static NSUrl FromFilename(string path) => FromPath(path, Directory.Exists(path));
+
+        public string AbsoluteString => absolute;
+
+        public bool IsFileUrl => absolute.StartsWith("file:", StringComparison.OrdinalIgnoreCase);
 
         // A file URL; a folder's ends in '/', so relative URLs resolve inside it.
         internal static NSUrl FromPath(string path, bool isDirectory)
@@ -175,7 +233,38 @@ namespace Foundation
             }
         }
 
+        public static NSData FromArray(byte[] buffer) => new NSData((byte[])buffer.Clone());
+
+        public static NSData FromFile(string path)
+        {
+            try
+            {
+                return new NSData(File.ReadAllBytes(path));
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return null;
+            }
+        }
+
+        public nuint Length => (nuint)bytes.Length;
+
         public byte[] ToArray() => (byte[])bytes.Clone();
+
+        public Stream AsStream() => new MemoryStream(bytes, false);
+
+        public bool Save(string file, bool auxiliaryFile)
+        {
+            try
+            {
+                File.WriteAllBytes(file, bytes);
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
     }
 
     public class NSBundle : NSObject
@@ -201,11 +290,76 @@ namespace Foundation
         public string ResourcePath { get; }
 
         public NSUrl ResourceUrl => NSUrl.FromPath(ResourcePath, true);
+
+        // The application's folder stands for the bundle.
+        public string BundlePath => Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
+
+        public string ExecutablePath => Environment.ProcessPath;
+
+        // With no Info.plist, the identifier is the entry assembly's name.
+        public string BundleIdentifier => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name;
+
+        // The Info.plist keys, from the entry assembly.
+        public NSDictionary InfoDictionary
+        {
+            get
+            {
+                var entry = System.Reflection.Assembly.GetEntryAssembly();
+                var name = entry?.GetName();
+                var version = name?.Version?.ToString() ?? "0.0.0.0";
+                var info = new NSMutableDictionary();
+                info.Add(new NSString("CFBundleIdentifier"), new NSString(BundleIdentifier ?? string.Empty));
+                info.Add(new NSString("CFBundleName"), new NSString(name?.Name ?? string.Empty));
+                info.Add(new NSString("CFBundleExecutable"), new NSString(Path.GetFileName(ExecutablePath ?? string.Empty)));
+                info.Add(new NSString("CFBundleShortVersionString"), new NSString(version));
+                info.Add(new NSString("CFBundleVersion"), new NSString(version));
+                return info;
+            }
+        }
+
+        public NSObject ObjectForInfoDictionary(string key) => InfoDictionary[key];
+
+        // The resource's path, or null when there is no such file.
+        public string PathForResource(string name, string ofType, string subpath = null)
+        {
+            var file = string.IsNullOrEmpty(ofType) ? name : name + "." + ofType.TrimStart('.');
+            var path = string.IsNullOrEmpty(subpath) ? Path.Combine(ResourcePath, file) : Path.Combine(ResourcePath, subpath, file);
+            return File.Exists(path) || Directory.Exists(path) ? path : null;
+        }
     }
 
     public class NSFileManager : NSObject
     {
         public static NSFileManager DefaultManager { get; } = new NSFileManager();
+
+        public bool FileExists(string path) => File.Exists(path) || Directory.Exists(path);
+
+        // Puts the new item in place of the original (a file or a folder), keeping no backup.
+        public bool Replace(NSUrl originalItem, NSUrl newItem, string backupItemName, NSFileManagerItemReplacementOptions options, out NSUrl resultingURL, out NSError error)
+        {
+            var original = originalItem.Path;
+            var replacement = newItem.Path;
+            try
+            {
+                if (Directory.Exists(original))
+                    Directory.Delete(original, true);
+                else if (File.Exists(original))
+                    File.Delete(original);
+                if (Directory.Exists(replacement))
+                    Directory.Move(replacement, original);
+                else
+                    File.Move(replacement, original);
+                resultingURL = originalItem;
+                error = null;
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                resultingURL = null;
+                error = new NSError(NSError.CocoaErrorDomain, 512);
+                return false;
+            }
+        }
 
         // Every file and folder below path, as paths relative to it with '/' between names;
         // null, with an error, when path is no readable folder.

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace CoreGraphics
 {
-    public struct CGPoint
+    public partial struct CGPoint
     {
         public CGPoint(nfloat x, nfloat y)
         {
@@ -21,7 +21,7 @@ namespace CoreGraphics
         public nfloat Y { get; set; }
     }
 
-    public struct CGSize
+    public partial struct CGSize
     {
         public CGSize(nfloat width, nfloat height)
         {
@@ -37,7 +37,7 @@ namespace CoreGraphics
         public nfloat Height { get; set; }
     }
 
-    public struct CGRect
+    public partial struct CGRect
     {
         public CGRect(nfloat x, nfloat y, nfloat width, nfloat height)
         {
@@ -132,7 +132,7 @@ namespace CoreGraphics
     }
 
     // A drawing context with no surface: TextMatrix keeps what is set; state and drawing calls do nothing.
-    public class CGContext : IDisposable
+    public partial class CGContext : IDisposable
     {
         public CGAffineTransform TextMatrix { get; set; } = CGAffineTransform.MakeIdentity();
 

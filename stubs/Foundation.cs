@@ -381,26 +381,152 @@ namespace Foundation
         }
     }
 
+    // A text and its attributes: CoreText ones, or AppKit ones kept per character range.
     public class NSAttributedString : NSObject
     {
         private readonly CTStringAttributes attributes;
+        protected string text;
+        protected readonly System.Collections.Generic.List<(NSRange Range, NSString Key, NSObject Value)> runs
+            = new System.Collections.Generic.List<(NSRange, NSString, NSObject)>();
 
         public NSAttributedString(string str, CTStringAttributes attributes)
         {
-            Value = str;
+            text = str ?? string.Empty;
             this.attributes = attributes;
         }
 
-        public string Value { get; }
+        public NSAttributedString(string str) : this(str, (CTStringAttributes)null)
+        {
+        }
 
-        // Measured with the attributes' font (12 points when none is set).
+        public NSAttributedString(string str, NSDictionary attributes) : this(str, (CTStringAttributes)null)
+        {
+            if (attributes != null)
+            {
+                foreach (var kv in attributes)
+                    runs.Add((new NSRange(0, text.Length), kv.Key as NSString ?? new NSString(kv.Key.ToString()), kv.Value));
+            }
+        }
+
+        public string Value => text;
+
+        internal System.Collections.Generic.IEnumerable<(NSRange Range, NSString Key, NSObject Value)> Runs => runs;
+
+        public nint Length => text.Length;
+
+        public override string ToString() => text;
+
+        // The value of the attribute at the character, or null.
+        public NSObject GetAttribute(NSString key, nint location)
+        {
+            for (var i = runs.Count - 1; i >= 0; i--)
+            {
+                var r = runs[i];
+                if (r.Key == key && location >= r.Range.Location && location < r.Range.Location + Math.Max((long)r.Range.Length, 1))
+                    return r.Value;
+            }
+            return null;
+        }
+
+        internal AppKit.NSFont FontAt(nint location) => GetAttribute(AppKit.NSStringAttributeKey.Font, location) as AppKit.NSFont;
+
+        // Measured with the font set (CoreText or AppKit; 12 points when none is set).
         public CGSize Size
         {
             get
             {
+                var nsFont = FontAt(0);
+                if (nsFont != null)
+                {
+                    var lines = text.Split('\n');
+                    return new CGSize(lines.Max(l => (double)nsFont.PointSize * 0.5 * l.Length), lines.Length * ((double)nsFont.Ascender - (double)nsFont.Descender));
+                }
                 var font = attributes?.Font ?? new CTFont(null, 12);
-                return new CGSize(font.MeasureWidth(Value), font.AscentMetric + font.DescentMetric);
+                return new CGSize(font.MeasureWidth(text), font.AscentMetric + font.DescentMetric);
             }
         }
+    }
+
+    public class NSMutableAttributedString : NSAttributedString
+    {
+        public NSMutableAttributedString() : base(string.Empty)
+        {
+        }
+
+        public NSMutableAttributedString(string str) : base(str)
+        {
+        }
+
+        public NSMutableAttributedString(string str, NSDictionary attributes) : base(str, attributes)
+        {
+        }
+
+        public NSMutableAttributedString(NSAttributedString other) : base(other?.Value)
+        {
+            if (other != null)
+                runs.AddRange(other.Runs);
+        }
+
+        internal event Action Changed;
+
+        public void AddAttribute(NSString attributeName, NSObject value, NSRange range)
+        {
+            runs.Add((range, attributeName, value));
+        }
+
+        public void RemoveAttribute(string name, NSRange range)
+        {
+            runs.RemoveAll(r => r.Key.ToString() == name && r.Range.Location >= range.Location && r.Range.Location + r.Range.Length <= range.Location + range.Length);
+        }
+
+        public void AddAttributes(NSDictionary attrs, NSRange range)
+        {
+            foreach (var kv in attrs)
+                runs.Add((range, kv.Key as NSString ?? new NSString(kv.Key.ToString()), kv.Value));
+        }
+
+        public void SetAttributes(NSDictionary attrs, NSRange range)
+        {
+            runs.RemoveAll(r => r.Range.Location >= range.Location && r.Range.Location + r.Range.Length <= range.Location + range.Length);
+            AddAttributes(attrs, range);
+        }
+
+        // Takes the other string's text and attributes.
+        public void SetString(NSAttributedString attrString)
+        {
+            text = attrString?.Value ?? string.Empty;
+            runs.Clear();
+            if (attrString != null)
+                runs.AddRange(attrString.Runs);
+            Changed?.Invoke();
+        }
+
+        public void Append(NSAttributedString attrString)
+        {
+            var start = text.Length;
+            text += attrString.Value;
+            foreach (var r in attrString.Runs)
+                runs.Add((new NSRange(r.Range.Location + start, r.Range.Length), r.Key, r.Value));
+            Changed?.Invoke();
+        }
+
+        public void Replace(NSRange range, string newValue)
+        {
+            text = text.Substring(0, (int)range.Location) + newValue + text.Substring((int)(range.Location + range.Length));
+            Changed?.Invoke();
+        }
+
+        public void DeleteRange(NSRange range) => Replace(range, string.Empty);
+
+        // Makes the font of the range bold (or the trait asked).
+        public void ApplyFontTraits(AppKit.NSFontTraitMask traitMask, NSRange range)
+        {
+            var font = FontAt(range.Location) ?? AppKit.NSFont.SystemFontOfSize(12);
+            AddAttribute(AppKit.NSStringAttributeKey.Font, AppKit.NSFontManager.SharedFontManager.ConvertFont(font, traitMask), range);
+        }
+
+        public void BeginEditing() { }
+
+        public void EndEditing() => Changed?.Invoke();
     }
 }

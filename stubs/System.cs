@@ -51,6 +51,9 @@ namespace System
     {
         public static nfloat Abs(nfloat v) => new nfloat(Math.Abs((double)v));
         public static nfloat Min(nfloat a, nfloat b) => new nfloat(Math.Min((double)a, (double)b));
+        public static nfloat Max(nfloat a, nfloat b) => new nfloat(Math.Max((double)a, (double)b));
+        public static nfloat Round(nfloat v) => new nfloat(Math.Round((double)v));
+        public static nfloat Ceiling(nfloat v) => new nfloat(Math.Ceiling((double)v));
         public static nfloat Floor(nfloat v) => new nfloat(Math.Floor((double)v));
     }
 }

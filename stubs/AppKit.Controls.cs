@@ -1035,6 +1035,8 @@ namespace AppKit
 
         public NSTextViewDelegate Delegate { get; set; }
 
+        public NSParagraphStyle DefaultParagraphStyle { get; set; }
+
         public void InsertText(NSObject insertString) => Value += insertString?.ToString();
 
         public void SetAlignment(NSTextAlignment alignment, NSRange range) => Alignment = alignment;
@@ -1070,7 +1072,6 @@ namespace AppKit
 
     public class NSScroller : NSControl
     {
-        public bool Hidden2 { get; set; }
     }
 
     public enum NSScrollerStyle : long

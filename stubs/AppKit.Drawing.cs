@@ -373,6 +373,8 @@ namespace AppKit
         public NSData AsTiff() => Data;
 
         public CGImage CGImage => new CGImage((nint)(long)Size.Width, (nint)(long)Size.Height);
+
+        public CGImage AsCGImage(ref CGRect proposedDestRect, NSGraphicsContext referenceContext, NSDictionary hints) => CGImage;
     }
 
     public enum NSCompositingOperation : ulong

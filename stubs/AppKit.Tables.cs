@@ -534,6 +534,8 @@ namespace AppKit
             return -1;
         }
 
+        public nint GetRow(CGPoint point) => RowAtPoint(point);
+
         public nint RowAtPoint(CGPoint point)
         {
             for (var i = 0; i < rows.Count; i++)

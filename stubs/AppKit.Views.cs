@@ -163,6 +163,9 @@ namespace AppKit
 
         public NSGestureRecognizer[] GestureRecognizers => gestureRecognizers.ToArray();
 
+        // Changes made through the animator take effect at once (nothing animates here).
+        public virtual NSObject Animator => this;
+
         public CGRect VisibleRect() => bounds;
 
         public string[] RegisteredDragTypes { get; private set; } = Array.Empty<string>();
@@ -1286,6 +1289,8 @@ namespace AppKit
             this.action = action;
         }
 
+        internal Action<NSGestureRecognizer> Handler { get; set; }
+
         public NSView View { get; internal set; }
 
         public bool Enabled { get; set; } = true;
@@ -1306,6 +1311,8 @@ namespace AppKit
             Location = location;
             if (action != null)
                 action();
+            else if (Handler != null)
+                Handler(this);
             else if (Action != null)
                 Action.TrySend(Target, out _, this);
         }
@@ -1319,6 +1326,11 @@ namespace AppKit
 
         public NSClickGestureRecognizer(Action action) : base(action)
         {
+        }
+
+        public NSClickGestureRecognizer(Action<NSClickGestureRecognizer> action)
+        {
+            Handler = g => action((NSClickGestureRecognizer)g);
         }
 
         public nint NumberOfClicksRequired { get; set; } = 1;

@@ -13,10 +13,6 @@ namespace CoreGraphics
             Y = y;
         }
 
-        public CGPoint(double x, double y) : this((nfloat)x, (nfloat)y)
-        {
-        }
-
         public nfloat X { get; set; }
         public nfloat Y { get; set; }
     }
@@ -27,10 +23,6 @@ namespace CoreGraphics
         {
             Width = width;
             Height = height;
-        }
-
-        public CGSize(double width, double height) : this((nfloat)width, (nfloat)height)
-        {
         }
 
         public nfloat Width { get; set; }
@@ -45,11 +37,6 @@ namespace CoreGraphics
             Y = y;
             Width = width;
             Height = height;
-        }
-
-        public CGRect(double x, double y, double width, double height)
-            : this((nfloat)x, (nfloat)y, (nfloat)width, (nfloat)height)
-        {
         }
 
         public CGRect(CGPoint location, CGSize size) : this(location.X, location.Y, size.Width, size.Height)

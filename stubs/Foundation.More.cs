@@ -146,7 +146,7 @@ namespace Foundation
         {
         }
 
-        public static implicit operator NSString(string s) => s == null ? null : new NSString(s);
+        public static explicit operator NSString(string s) => s == null ? null : new NSString(s);
 
         public nint Length => ToString()?.Length ?? 0;
 

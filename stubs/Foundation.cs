@@ -32,6 +32,8 @@ namespace Foundation
         // Runs the action on the main thread and waits for it (inline when already there).
         public void InvokeOnMainThread(Action action) => MainLoop.Send(action);
 
+        public virtual string Description => base.ToString();
+
         // Queues the action for the main thread and returns at once.
         public void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
 
@@ -81,7 +83,9 @@ namespace Foundation
             this.value = value;
         }
 
-        public static explicit operator string(NSString s) => s?.value;
+        public static implicit operator string(NSString s) => s?.value;
+
+        public override string Description => value;
 
         public override string ToString() => value;
 
@@ -159,6 +163,50 @@ namespace Foundation
         public static NSUrl FromFilename(string path) => FromPath(path, Directory.Exists(path));
 
         public string AbsoluteString => absolute;
+
+        public string Scheme
+        {
+            get
+            {
+                var colon = absolute.IndexOf(':');
+                return colon > 0 && HasScheme(absolute) ? absolute.Substring(0, colon) : null;
+            }
+        }
+
+        // The host of a URL with an authority ("scheme://host..."), or null.
+        public string Host
+        {
+            get
+            {
+                var start = absolute.IndexOf("://", StringComparison.Ordinal);
+                if (start < 0)
+                    return null;
+                start += 3;
+                var end = absolute.IndexOfAny(new[] { '/', '?', '#' }, start);
+                var authority = end < 0 ? absolute.Substring(start) : absolute.Substring(start, end - start);
+                var at = authority.LastIndexOf('@');
+                if (at >= 0)
+                    authority = authority.Substring(at + 1);
+                var port = authority.LastIndexOf(':');
+                if (port >= 0 && authority.IndexOf(']') < port)
+                    authority = authority.Substring(0, port);
+                return authority;
+            }
+        }
+
+        public string Query
+        {
+            get
+            {
+                var q = absolute.IndexOf('?');
+                if (q < 0)
+                    return null;
+                var end = absolute.IndexOf('#', q);
+                return end < 0 ? absolute.Substring(q + 1) : absolute.Substring(q + 1, end - q - 1);
+            }
+        }
+
+        public string LastPathComponent => System.IO.Path.GetFileName(Path ?? string.Empty);
 
         public bool IsFileUrl => absolute.StartsWith("file:", StringComparison.OrdinalIgnoreCase);
 
@@ -458,6 +506,10 @@ namespace Foundation
         }
 
         public NSMutableAttributedString(string str, NSDictionary attributes) : base(str, attributes)
+        {
+        }
+
+        public NSMutableAttributedString(string str, CTStringAttributes attributes) : base(str, attributes)
         {
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the classic Xamarin.Mac `System.nfloat` and `System.NMath` (the host, not available here):
-// a 64-bit float, as on 64-bit macOS, with the conversions and operators the code uses.
+// a 64-bit float, as on 64-bit macOS, with the conversions and operators the code uses
+// (a double converts to it implicitly, as the code's arithmetic on doubles and nfloats expects).
 using System.Globalization;
 
 #pragma warning disable CS8981 // the name is the host's
@@ -18,7 +19,7 @@ namespace System
         public static implicit operator nfloat(int v) => new nfloat(v);
         public static implicit operator nfloat(long v) => new nfloat(v);
         public static implicit operator nfloat(float v) => new nfloat(v);
-        public static explicit operator nfloat(double v) => new nfloat(v);
+        public static implicit operator nfloat(double v) => new nfloat(v);
 
         public static implicit operator double(nfloat v) => v.value;
         public static explicit operator float(nfloat v) => (float)v.value;

@@ -69,7 +69,20 @@ namespace AppKit
         {
             MainLoop.Bind();
             if (shared == null)
+            {
                 shared = new NSApplication();
+                MainLoop.Idle += shared.LayoutWindows;
+            }
+        }
+
+        // The display cycle: visible windows lay out what needs it (nothing is drawn).
+        private void LayoutWindows()
+        {
+            foreach (var w in Windows)
+            {
+                if (w.IsVisible)
+                    w.LayoutIfNeeded();
+            }
         }
 
         // Runs the shared application and, as NSApplicationMain never returns, ends the process when it is terminated.

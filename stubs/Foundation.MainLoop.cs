@@ -15,6 +15,10 @@ namespace Foundation
         private static readonly Queue<Action> queue = new Queue<Action>();
         private static readonly List<NSTimer> timers = new List<NSTimer>();
         private static Thread mainThread;
+        private static bool idleDue;
+
+        // Runs on the main thread when its queue has emptied after some work (AppKit's display cycle).
+        internal static event Action Idle;
 
         // True on the main thread, and on any thread while no thread has become the main one.
         internal static bool IsMainThread
@@ -131,6 +135,24 @@ namespace Foundation
                             if (t.FireAt < wake)
                                 wake = t.FireAt;
                         }
+                        if (due == null && idleDue)
+                        {
+                            idleDue = false;
+                            var idle = Idle;
+                            if (idle != null)
+                            {
+                                Monitor.Exit(gate);
+                                try
+                                {
+                                    RunGuarded(idle);
+                                }
+                                finally
+                                {
+                                    Monitor.Enter(gate);
+                                }
+                                continue;
+                            }
+                        }
                         if (due == null)
                         {
                             if (now >= deadline)
@@ -145,6 +167,7 @@ namespace Foundation
                     RunGuarded(due.FireScheduled);
                 else
                     RunGuarded(next);
+                idleDue = true;
             }
         }
 

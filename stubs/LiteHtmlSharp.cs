@@ -105,14 +105,18 @@ namespace LiteHtmlSharp.Mac
 
     public class LiteHtmlNSButton : NSButton, ICustomTagView
     {
-        public LiteHtmlNSButton(string id, string title)
+        public LiteHtmlNSButton(string id, string value)
         {
             ID = id;
-            Title = title;
+            Value = value;
+            Title = value;
             BezelStyle = NSBezelStyle.Rounded;
         }
 
         public string ID { get; set; }
+
+        // The button's text as the page gives it (its title may be changed from it).
+        public string Value { get; }
         public string TagName => "button";
     }
 

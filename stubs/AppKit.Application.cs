@@ -54,13 +54,20 @@ namespace AppKit
 
         public static bool IgnoreMissingAssembliesDuringRegistration { get; set; }
 
+        // The shared application (the main thread is the one that calls Init or runs it).
         public static NSApplication SharedApplication
         {
             get
             {
-                if (shared == null)
-                    Init();
-                return shared;
+                lock (typeof(NSApplication))
+                {
+                    if (shared == null)
+                    {
+                        shared = new NSApplication();
+                        MainLoop.Idle += shared.LayoutWindows;
+                    }
+                    return shared;
+                }
             }
         }
 
@@ -68,11 +75,7 @@ namespace AppKit
         public static void Init()
         {
             MainLoop.Bind();
-            if (shared == null)
-            {
-                shared = new NSApplication();
-                MainLoop.Idle += shared.LayoutWindows;
-            }
+            _ = SharedApplication;
         }
 
         // The display cycle: visible windows lay out what needs it (nothing is drawn).

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace CoreGraphics
 {
-    public struct CGPoint
+    public partial struct CGPoint
     {
         public CGPoint(nfloat x, nfloat y)
         {
@@ -13,15 +13,11 @@ namespace CoreGraphics
             Y = y;
         }
 
-        public CGPoint(double x, double y) : this((nfloat)x, (nfloat)y)
-        {
-        }
-
         public nfloat X { get; set; }
         public nfloat Y { get; set; }
     }
 
-    public struct CGSize
+    public partial struct CGSize
     {
         public CGSize(nfloat width, nfloat height)
         {
@@ -29,15 +25,11 @@ namespace CoreGraphics
             Height = height;
         }
 
-        public CGSize(double width, double height) : this((nfloat)width, (nfloat)height)
-        {
-        }
-
         public nfloat Width { get; set; }
         public nfloat Height { get; set; }
     }
 
-    public struct CGRect
+    public partial struct CGRect
     {
         public CGRect(nfloat x, nfloat y, nfloat width, nfloat height)
         {
@@ -45,11 +37,6 @@ namespace CoreGraphics
             Y = y;
             Width = width;
             Height = height;
-        }
-
-        public CGRect(double x, double y, double width, double height)
-            : this((nfloat)x, (nfloat)y, (nfloat)width, (nfloat)height)
-        {
         }
 
         public CGRect(CGPoint location, CGSize size) : this(location.X, location.Y, size.Width, size.Height)
@@ -132,7 +119,7 @@ namespace CoreGraphics
     }
 
     // A drawing context with no surface: TextMatrix keeps what is set; state and drawing calls do nothing.
-    public class CGContext : IDisposable
+    public partial class CGContext : IDisposable
     {
         public CGAffineTransform TextMatrix { get; set; } = CGAffineTransform.MakeIdentity();
 

@@ -10,6 +10,8 @@ namespace Seldevel.Licensing
         None = 0,
         Bundle = 1,
         KeyCode = 2,
-        Trial = 3
+        Trial = 3,
+        AppStore = 4,
+        Converted = 5
     }
 }

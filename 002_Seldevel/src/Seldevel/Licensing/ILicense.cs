@@ -6,7 +6,7 @@ namespace Seldevel.Licensing
 {
     [Contract(1)]
     [Obfuscation(ApplyToMembers = true)]
-    public interface ILicense : IDisposable
+    public partial interface ILicense : IDisposable
     {
         void Apply(LicenseStatusMode effectiveMode);
 

@@ -8,7 +8,7 @@ using Seldevel.Licensing;
 namespace Seldevel.Licensing
 {
     [Obfuscation(ApplyToMembers = true)]
-    public interface ILicenseService
+    public partial interface ILicenseService
     { 
         event LicenseChangedHandler LicenseApplied;
         event LicenseChangedHandler RemoteLicenseApplied;
@@ -20,7 +20,7 @@ namespace Seldevel.Licensing
         /// <param name="licenseKey"></param>
         /// <param name="username"></param>
         /// <param name="email"></param>
-        Task<ILicense> ValidateLicenseKeyAsync(string licenseKey, string username, string email, string overuseOverride);
+        Task<ILicense> ValidateLicenseKeyAsync(string licenseKey, string username, string email, string overuseOverride = null);
 
         Task<ILicense> HandlePowerUpUrlAsync(Uri uri);
 

@@ -12,6 +12,22 @@ namespace Seldevel.Licensing
         Standard = 1,
         Professional = 3,
         Sidekick = 112,
-        Free = 100
+        Free = 100,
+        // names the application uses for the same modes
+        None = Unknown,
+        FREE = Free,
+        STANDARD = Standard,
+        d = Free,
+        c = Standard,
+        CommunityTrial = Free,
+        TrialLicense = Standard,
+        PowerUp = Professional,
+        // licence statuses (what the licence is, beside the mode it runs in)
+        Unlicensed = 200,
+        Trial = 201,
+        Licensed = 202,
+        Licensed_Unrestricted = 203,
+        Expired = 204,
+        Restricted = 205
     }
 }

@@ -7,6 +7,6 @@ namespace Seldevel.Licensing
     [Obfuscation(ApplyToMembers = true)]
     public enum SubscriptionStatus
     {
-        Terminated, Active, Cancelled, Failed, ExpiredNoServer
+        Terminated, Active, Cancelled, Failed, ExpiredNoServer, Expired, ExpiredDelPending
     }
 }

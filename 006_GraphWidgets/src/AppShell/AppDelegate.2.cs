@@ -72,7 +72,7 @@ namespace AppShell {
 			try {
 				SaveWindowState ();
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ShowErrorDialog (ex);
+				ExceptionReporter.Instance.ShowErrorDialog (ex);
 			}
 		}
 
@@ -141,13 +141,13 @@ namespace AppShell {
 					window.Window.Delegate.b (SaveWindowStateSafely);
 				}
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ShowException (ex, true, null, null, null);
+				ExceptionReporter.Instance.ShowException (ex, true, null, null, null);
 			}
 
 			try {
 				((IDisposable)B ()).Dispose ();
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ShowException (ex, true, null, null, null);
+				ExceptionReporter.Instance.ShowException (ex, true, null, null, null);
 			}
 
 			QuitApplication ();
@@ -163,7 +163,7 @@ namespace AppShell {
 				SaveWindowState ();
 			} catch (OperationCanceledException) {
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ReportSilently (ex);
+				ExceptionReporter.Instance.ReportSilently (ex);
 			}
 
 			CloseAllWindows ();
@@ -326,7 +326,7 @@ namespace AppShell {
 			try {
 				settingsFile.Save ();
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ShowErrorDialog (ex);
+				ExceptionReporter.Instance.ShowErrorDialog (ex);
 			}
 		}
 
@@ -343,7 +343,7 @@ namespace AppShell {
 							try {
 								await OpenSummaryWindowAsync (uID);
 							} catch (Exception ex) {
-								ExceptionReporter.Instance ().ReportSilently (ex);
+								ExceptionReporter.Instance.ReportSilently (ex);
 							}
 						});
 
@@ -403,7 +403,7 @@ namespace AppShell {
 					});
 				}
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ReportSilently (ex);
+				ExceptionReporter.Instance.ReportSilently (ex);
 			}
 
 			if (F ().Any ()) {

@@ -36,7 +36,7 @@ namespace AppShell
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(ex);
+				ExceptionReporter.Instance.ShowErrorDialog(ex);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace AppShell
 					// Check if online/cloud details have changed for this agent/device.
 					if (storedAgentConfiguration.ConfigLinkID != currentAgentConfiguration.ConfigLinkID)
 					{
-						if (IsMagnetoEnabled() || IsMagnetoConfigured())
+						if (IsMagnetoEnabled || IsMagnetoConfigured())
 						{
 							if (!AlertPresenter.Confirm(StringCache.ClearConfigTitle(), StringCache.ClearConfigMessage()))
 								return;
@@ -86,7 +86,7 @@ namespace AppShell
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(ex);
+				ExceptionReporter.Instance.ShowErrorDialog(ex);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace AppShell
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(ex);
+				ExceptionReporter.Instance.ShowErrorDialog(ex);
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace AppShell
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Instance().ShowErrorDialog(ex);
+					ExceptionReporter.Instance.ShowErrorDialog(ex);
 				}
 			}
 		}
@@ -207,7 +207,7 @@ namespace AppShell
 
 				var hostStatDefs = GetController().GetAllHostStatDefs();
 				Owner.SetMagnetoEnabled(await GetController().IsMagnetoEnabledAsync());
-				if (Owner.IsMagnetoEnabled())
+				if (Owner.IsMagnetoEnabled)
 				{
 					var magnetoConnInfo = await GetController().GetMagnetoConnectionInfo();
 					Owner.HandleMagnetoState(magnetoConnInfo.ConnectionState);

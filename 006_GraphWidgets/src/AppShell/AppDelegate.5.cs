@@ -93,7 +93,7 @@ namespace AppShell
                 // the first pass, or when there are no registered items once IsInitialized2 is
                 // true. Example: a first call with Licensed stores Licensed; a later call with any
                 // other status restarts instead of continuing.
-                if (licenseStatus != LicenseStatusMode.None && license.GetStatus() != licenseStatus || RegisteredItems().Count == 0 && IsInitialized2())
+                if (licenseStatus != LicenseStatusMode.None && license.GetStatus() != licenseStatus || RegisteredItems.Count == 0 && IsInitialized2)
                 {
                     AppUpdateService.Restart();
                     return;
@@ -105,18 +105,18 @@ namespace AppShell
                 // and clears the flag before windows are shown again.
                 if (ApplicationVersion.Current().IsRestorePending())
                 {
-                    RegisteredItems().ForEach(DelegateCache.Instance.HideWindow);
+                    RegisteredItems.ForEach(DelegateCache.Instance.HideWindow);
                     ApplicationVersion.Current().SetRestorePending(false);
                 }
 
                 if (license.GetStatus() != LicenseStatusMode.Unlicensed)
-                    RegisteredItems().ForEach(DelegateCache.Instance.ShowWindowContent);
+                    RegisteredItems.ForEach(DelegateCache.Instance.ShowWindowContent);
 
                 // A valid license with no fault may still carry a message, shown once in an
                 // OK-only box.
                 if (license.GetInvalidReason() == InvalidReason.NO_FAULT && !string.IsNullOrEmpty(license.GetMessage()))
                 {
-                    await MessageBoxWindow.ShowAsync(CachedText(), license.GetMessage(), new string[] { Strings.DialogOkayButton });
+                    await MessageBoxWindow.ShowAsync(CachedText, license.GetMessage(), new string[] { Strings.DialogOkayButton });
                 }
                 return;
             }
@@ -126,10 +126,10 @@ namespace AppShell
             if (license.IsPromptSuppressed())
                 return;
 
-            RegisteredItems().ForEach(DelegateCache.Instance.PresentWindow);
+            RegisteredItems.ForEach(DelegateCache.Instance.PresentWindow);
             // The restore flag is true only when a ping server exists and reports collectors; a
             // null server gives false.
-            ApplicationVersion.Current().SetRestorePending(PingServer()?.HasAnyCollectors() ?? false);
+            ApplicationVersion.Current().SetRestorePending(PingServer?.HasAnyCollectors() ?? false);
 
             LicenseDecision decision;
             // Each invalid reason maps to one window whose ShowModalAsync result becomes the
@@ -151,7 +151,7 @@ namespace AppShell
                     break;
                 case InvalidReason.VERIFICATION_SERVICE_UNREACHABLE:
                 case InvalidReason.VERIFICATION_SERVICE_RESPONSE_INVALID:
-                    await MessageBoxWindow.ShowAsync(CachedText(), Strings.LicenseServerCheckRequired, new string[] { Strings.DialogOkayButton });
+                    await MessageBoxWindow.ShowAsync(CachedText, Strings.LicenseServerCheckRequired, new string[] { Strings.DialogOkayButton });
                     decision = await new LicenseKeyWindow(true).ShowModalAsync(false);
                     break;
                 default:
@@ -160,11 +160,11 @@ namespace AppShell
                     // then a formatted text. The license key window follows in every case.
                     if (!string.IsNullOrEmpty(license.GetMessage()))
                     {
-                        await MessageBoxWindow.ShowAsync(CachedText(), license.GetMessage(), new string[] { Strings.DialogOkayButton });
+                        await MessageBoxWindow.ShowAsync(CachedText, license.GetMessage(), new string[] { Strings.DialogOkayButton });
                     }
                     else if (license.GetError() != null && license.GetError().FullTypeName == typeof(NoAvailableLicensesError).FullName)
                     {
-                        await MessageBoxWindow.ShowAsync(CachedText(), license.GetError().ShortDisplayMessage, new string[] { Strings.DialogOkayButton });
+                        await MessageBoxWindow.ShowAsync(CachedText, license.GetError().ShortDisplayMessage, new string[] { Strings.DialogOkayButton });
                     }
                     else
                     {
@@ -174,7 +174,7 @@ namespace AppShell
                         if (license.GetInvalidReason() == InvalidReason.TOO_MANY_ACTIVATIONS || license.GetInvalidReason() == InvalidReason.TOO_MANY_ONLINE_ACTIVATIONS)
                             message = string.Format(StringCache.GetString568(), LicenseText.GetAllowedCount(license), LicenseText.GetUsedCount(license));
 
-                        await MessageBoxWindow.ShowAsync(CachedText(), message, new string[] { Strings.DialogOkayButton });
+                        await MessageBoxWindow.ShowAsync(CachedText, message, new string[] { Strings.DialogOkayButton });
                     }
                     decision = await new LicenseKeyWindow(true).ShowModalAsync(false);
                     break;
@@ -192,7 +192,7 @@ namespace AppShell
             }
             else if (decision.GetKind() == DialogResultKind.Confirmed)
             {
-                LicenseService().ChangeEffectiveMode(decision.GetStatus());
+                LicenseService.ChangeEffectiveMode(decision.GetStatus());
             }
             else if (decision.GetKind() == DialogResultKind.Cancelled)
             {
@@ -207,7 +207,7 @@ namespace AppShell
             {
                 // Every remaining result stores the chosen key and status, saves and closes all
                 // windows, then runs the application again.
-                LicenseService().ApplyLicense(decision.GetLicense().GetKey(), decision.GetStatus());
+                LicenseService.ApplyLicense(decision.GetLicense().GetKey(), decision.GetStatus());
 
                 SaveWindowState();
                 CloseAllWindows();
@@ -233,7 +233,7 @@ namespace AppShell
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -245,8 +245,8 @@ namespace AppShell
         {
             // Both flags are awaited one after the other and set before InitializeApplication is
             // queued, so that method sees both values.
-            SetSentinelEnabled(await PingServer().IsSentinelEnabledAsync());
-            SetMagnetoEnabled(await PingServer().IsMagnetoEnabledAsync());
+            SetSentinelEnabled(await PingServer.IsSentinelEnabledAsync());
+            SetMagnetoEnabled(await PingServer.IsMagnetoEnabledAsync());
             BeginInvokeOnMainThread(InitializeApplication);
         }
 
@@ -362,7 +362,7 @@ namespace AppShell
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.Instance().ShowErrorDialog(ex);
+                    ExceptionReporter.Instance.ShowErrorDialog(ex);
                 }
             }
         }

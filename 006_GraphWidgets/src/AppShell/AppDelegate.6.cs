@@ -82,7 +82,7 @@ namespace AppShell
             }
             catch (System.Exception exception)
             {
-                TraceWindows.ExceptionReporter.Instance().ShowErrorDialog(
+                TraceWindows.ExceptionReporter.Instance.ShowErrorDialog(
                     exception);
             }
 
@@ -92,7 +92,7 @@ namespace AppShell
             }
             catch (System.Exception exception)
             {
-                TraceWindows.ExceptionReporter.Instance().ShowErrorDialog(
+                TraceWindows.ExceptionReporter.Instance.ShowErrorDialog(
                     exception);
             }
 
@@ -104,7 +104,7 @@ namespace AppShell
             }
             catch (System.Exception exception)
             {
-                TraceWindows.ExceptionReporter.Instance().ShowErrorDialog(
+                TraceWindows.ExceptionReporter.Instance.ShowErrorDialog(
                     exception);
             }
         }
@@ -260,7 +260,7 @@ namespace AppShell
             }
             catch (System.Exception exception)
             {
-                TraceWindows.ExceptionReporter.Instance().ShowErrorDialog(
+                TraceWindows.ExceptionReporter.Instance.ShowErrorDialog(
                     exception);
             }
         }

@@ -64,7 +64,7 @@ namespace AppShell
       }
       catch (Exception ex)
       {
-        ExceptionReporter.Instance().ShowErrorDialog(ex);
+        ExceptionReporter.Instance.ShowErrorDialog(ex);
       }
     }
 
@@ -98,7 +98,7 @@ namespace AppShell
           }
           catch (Exception ex)
           {
-            ExceptionReporter.Instance().ShowErrorDialog(ex);
+            ExceptionReporter.Instance.ShowErrorDialog(ex);
           }
           targetWindow.Close();
           GetWindowControllers().Remove((TraceWindowController2) targetWindow);
@@ -124,7 +124,7 @@ namespace AppShell
       }
       catch (Exception ex)
       {
-        ExceptionReporter.Instance().ShowErrorDialog(ex);
+        ExceptionReporter.Instance.ShowErrorDialog(ex);
         return null;
       }
     }
@@ -162,7 +162,7 @@ namespace AppShell
         }
         catch (Exception ex)
         {
-          ExceptionReporter.Instance().ShowErrorDialog(ex);
+          ExceptionReporter.Instance.ShowErrorDialog(ex);
         }
       }
       if (traceWindow == null && createIfMissing)
@@ -197,7 +197,7 @@ namespace AppShell
         }
         catch (Exception ex)
         {
-          ExceptionReporter.Instance().ShowErrorDialog(ex);
+          ExceptionReporter.Instance.ShowErrorDialog(ex);
         }
       }
       return window;

@@ -89,7 +89,7 @@ namespace AppShell
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Instance().ShowException(ex, false, window.Window, null, null);
+				ExceptionReporter.Instance.ShowException(ex, false, window.Window, null, null);
 			}
 		}
 		private async Task CreateSentinelAsync(string sentinelName)
@@ -122,7 +122,7 @@ namespace AppShell
 				catch (Exception ex)
 				{
 					IsOpen = false;
-					ExceptionReporter.Instance().ShowErrorDialog(ex);
+					ExceptionReporter.Instance.ShowErrorDialog(ex);
 				}
 			}
 		}
@@ -159,7 +159,7 @@ namespace AppShell
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Instance().ShowErrorDialog(ex);
+					ExceptionReporter.Instance.ShowErrorDialog(ex);
 				}
 			}
 		}

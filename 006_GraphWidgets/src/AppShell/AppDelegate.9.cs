@@ -55,7 +55,7 @@ namespace AppShell
         {
             if (MagHubConfigUrl.IsMagnetoConfigOrActivationUrl(url))
             {
-                ExceptionReporter.Instance().ShowErrorDialog(new InvalidOperationException(LocalizationResources.Strings.CloudConnectControllerDeprecatedMessage));
+                ExceptionReporter.Instance.ShowErrorDialog(new InvalidOperationException(LocalizationResources.Strings.CloudConnectControllerDeprecatedMessage));
                 return;
             }
 

@@ -26,7 +26,7 @@ namespace Callbacks
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ReportSilently(ex);
+                ExceptionReporter.Instance.ReportSilently(ex);
             }
         }
 
@@ -323,7 +323,7 @@ namespace Callbacks
             };
 
             var archive = await Task.Run(() =>
-                ExceptionReporter.Instance().Reporter().A(systemFiles.Concat(userFiles)));
+                ExceptionReporter.Instance.Reporter().A(systemFiles.Concat(userFiles)));
 
             if (archive != null)
             {

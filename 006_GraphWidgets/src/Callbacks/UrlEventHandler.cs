@@ -143,7 +143,7 @@ namespace Callbacks
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
 		}
 	}

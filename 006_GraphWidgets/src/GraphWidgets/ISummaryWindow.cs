@@ -150,7 +150,7 @@ namespace GraphWidgets
         /// </summary>
         private void InitializeViewModel()
         {
-            this.ViewModel = new SummaryViewModel(AppDelegate.PingServer(), this.summary, displaySettings, AppDelegate.GetGeneralSettings(), AppDelegate.TertiaryHolder2(), AppDelegate.CurrentLicense().D());
+            this.ViewModel = new SummaryViewModel(AppDelegate.PingServer, this.summary, displaySettings, AppDelegate.GetGeneralSettings, AppDelegate.TertiaryHolder2, AppDelegate.CurrentLicense.D());
             this.ViewModel.A(new SummaryViewModel.ViewModelMainThreadHandler(this.BeginInvokeOnMainThread), new SummaryViewModel.ViewModelSettingHandler(this.OnSummaryRowChanged), new Action(this.UpdateMaxLatency));
             this.ViewModel.CP.A(true);
             this.ViewModel.CP.a(TimeGraphPeriod.A.Max);
@@ -207,9 +207,9 @@ namespace GraphWidgets
         /// </summary>
         public override Task InitializeAsync()
         {
-            var curConfigID = AppDelegate.PingServer().GetDefaultConfigID();
-            var configs = AppDelegate.Storage2().GetClientSettings().Configurations;
-            var config = AppDelegate.Storage2().GetClientConfiguration(curConfigID);
+            var curConfigID = AppDelegate.PingServer.GetDefaultConfigID();
+            var configs = AppDelegate.Storage2.GetClientSettings().Configurations;
+            var config = AppDelegate.Storage2.GetClientConfiguration(curConfigID);
             if (config != null)
             {
                 this.displaySettings.CopyFrom(config.DisplaySettings);
@@ -217,7 +217,7 @@ namespace GraphWidgets
             }
             else
             {
-                ExceptionReporter.Instance().ShowErrorDialog(new Exception(StringCache.GetString740() + curConfigID));
+                ExceptionReporter.Instance.ShowErrorDialog(new Exception(StringCache.GetString740() + curConfigID));
             }
             base.GetTabController().c();
             return Task.CompletedTask;
@@ -249,7 +249,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -267,7 +267,7 @@ namespace GraphWidgets
             // When any selected collector has a non-empty c() value, nothing is closed unless
             // ConfirmQuit returns true.
             if (collectors.Any((ICollector t) => !string.IsNullOrEmpty(t.c())) &&
-                !AppDelegate.Instance().ConfirmQuit())
+                !AppDelegate.Instance.ConfirmQuit())
             {
                 return;
             }
@@ -281,7 +281,7 @@ namespace GraphWidgets
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.Instance().ShowErrorDialog(ex);
+                    ExceptionReporter.Instance.ShowErrorDialog(ex);
                 }
             }
         }
@@ -293,7 +293,7 @@ namespace GraphWidgets
         /// </summary>
         private async void RestartSelectedCollectors()
         {
-            if (!AppDelegate.CurrentLicense().C())
+            if (!AppDelegate.CurrentLicense.C())
             {
                 return;
             }
@@ -310,7 +310,7 @@ namespace GraphWidgets
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.Instance().ShowErrorDialog(ex);
+                    ExceptionReporter.Instance.ShowErrorDialog(ex);
                 }
             }
         }
@@ -393,7 +393,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -430,7 +430,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -442,7 +442,7 @@ namespace GraphWidgets
                 // Uses the same rule as GetTraceGrid: when any selected collector has a non-empty
                 // c() value, resuming needs ConfirmQuit to return true.
                 if (selectedItems.Any((TraceRow t) => !string.IsNullOrEmpty(t.i().c())) &&
-                    !AppDelegate.Instance().ConfirmQuit())
+                    !AppDelegate.Instance.ConfirmQuit())
                 {
                     return;
                 }
@@ -460,7 +460,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -483,7 +483,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -673,7 +673,7 @@ namespace GraphWidgets
             }
             catch (Exception ex2)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex2);
+                ExceptionReporter.Instance.ShowErrorDialog(ex2);
                 result = null;
             }
             return result;
@@ -833,7 +833,7 @@ namespace GraphWidgets
         /// </summary>
         private async void AddTarget(string value)
         {
-            if (!AppDelegate.CurrentLicense().C())
+            if (!AppDelegate.CurrentLicense.C())
             {
                 return;
             }
@@ -852,7 +852,7 @@ namespace GraphWidgets
                 var ip = await base.ResolveAddressAsync(parsedTarget);
                 // The configuration comes from the view model's A(), or the server's default
                 // configuration ID when that is null. The interval comes from the control panel.
-                await this.ViewModel.A(value, parsedTarget.b(), ip, ((GraphViewModel)this.ViewModel).A() ?? AppDelegate.PingServer().GetDefaultConfigID(), base.GetControlPanel().g(), true);
+                await this.ViewModel.A(value, parsedTarget.b(), ip, ((GraphViewModel)this.ViewModel).A() ?? AppDelegate.PingServer.GetDefaultConfigID(), base.GetControlPanel().g(), true);
                 // The control panel's i() and the history entry run only after the target has been
                 // added successfully.
                 base.GetControlPanel().i();
@@ -871,7 +871,7 @@ namespace GraphWidgets
         /// </summary>
         public async Task AddAddressTargetAsync(IPAddress e)
         {
-            await this.ViewModel.A(e.ToString(), null, e, ((GraphViewModel)this.ViewModel).A() ?? AppDelegate.PingServer().GetDefaultConfigID(), ((GraphViewModel)this.ViewModel).a(), true);
+            await this.ViewModel.A(e.ToString(), null, e, ((GraphViewModel)this.ViewModel).A() ?? AppDelegate.PingServer.GetDefaultConfigID(), ((GraphViewModel)this.ViewModel).a(), true);
         }
 
         /// <summary>
@@ -958,7 +958,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -978,7 +978,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -1004,14 +1004,14 @@ namespace GraphWidgets
                     }
                     catch (Exception ex)
                     {
-                        ExceptionReporter.Instance().ShowErrorDialog(ex);
+                        ExceptionReporter.Instance.ShowErrorDialog(ex);
                         break;
                     }
                 }
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace GraphWidgets
             try
             {
                 base.OnHostSelected(selection);
-                var configuration = ((IPingServerSettings)AppDelegate.PingServer()).GetConfigurations().FirstOrDefault((IBaseConfiguration t) => t.ID == selection.a());
+                var configuration = ((IPingServerSettings)AppDelegate.PingServer).GetConfigurations().FirstOrDefault((IBaseConfiguration t) => t.ID == selection.a());
                 if (configuration == null)
                 {
                     return;
@@ -1037,7 +1037,7 @@ namespace GraphWidgets
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -1160,7 +1160,7 @@ namespace GraphWidgets
             };
             view.AddSubview(progressIndicator);
             var dialog = new ProgressDialog<bool>(base.GetTraceTable().Window, view, StringCache.GetString735());
-            IProgressInfo progressInfo = await Task.Run(() => AppDelegate.PingServer().CreateProgressInfo());
+            IProgressInfo progressInfo = await Task.Run(() => AppDelegate.PingServer.CreateProgressInfo());
             // Progress events can arrive on any thread, so updates to the message and the bar are
             // posted to the main thread.
             progressInfo.ProgressChanged += progress => this.BeginInvokeOnMainThread(() =>

@@ -42,7 +42,7 @@ namespace GraphWidgets {
 
                 return true;
             } catch (Exception ex) {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
 
             return false;
@@ -69,7 +69,7 @@ namespace GraphWidgets {
             catch (OperationCanceledException) {
             }
             catch (Exception ex) {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 

@@ -40,7 +40,7 @@ namespace GraphWidgets
             }
             catch (OperationCanceledException e)
             {
-                TraceWindows.ExceptionReporter.Instance().ShowErrorDialog(e);
+                TraceWindows.ExceptionReporter.Instance.ShowErrorDialog(e);
             }
         }
     }

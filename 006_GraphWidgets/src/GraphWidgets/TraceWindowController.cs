@@ -103,12 +103,12 @@ namespace GraphWidgets
 
 		private void SaveSessionMenuItemActivated(object sender, EventArgs e)
 		{
-			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Saved), new Action<Exception>(ExceptionReporter.Instance().ShowErrorDialog));
+			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Saved), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
 		}
 
 		private void DontSaveSessionMenuItemActivated(object sender, EventArgs e)
 		{
-			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Temporary), new Action<Exception>(ExceptionReporter.Instance().ShowErrorDialog));
+			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Temporary), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
 		}
 
 		[Foundation.Action("valueChanged:")]
@@ -169,7 +169,7 @@ namespace GraphWidgets
 				Close();
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace GraphWidgets
 				Close();
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace GraphWidgets
 					throw new Exception(StringCache.MissingConfigurationPrefix() + configId);
 				}
 				catch (Exception exception) {
-					ExceptionReporter.Instance().ShowErrorDialog(exception);
+					ExceptionReporter.Instance.ShowErrorDialog(exception);
 				}
 			}
 		}
@@ -251,7 +251,7 @@ namespace GraphWidgets
 				}
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -345,7 +345,7 @@ namespace GraphWidgets
 				}
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowException(exception, false, Window, null, null);
+				ExceptionReporter.Instance.ShowException(exception, false, Window, null, null);
 			}
 		}
 
@@ -355,7 +355,7 @@ namespace GraphWidgets
 				await GetTitlebarAccessory();
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 			Close();
 		}
@@ -399,7 +399,7 @@ namespace GraphWidgets
 				result = null;
 			}
 			catch (Exception throwable) {
-				ExceptionReporter.Instance().ShowErrorDialog(throwable);
+				ExceptionReporter.Instance.ShowErrorDialog(throwable);
 				result = null;
 			}
 			return result;
@@ -437,7 +437,7 @@ namespace GraphWidgets
 				}
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 			Window.ContentView.TimeSliderView.Target = null;
 			base.OnBeforeClose();
@@ -453,7 +453,7 @@ namespace GraphWidgets
 				}
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace GraphWidgets
 				await StartTraceForTargetAsync(target, true);
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -488,7 +488,7 @@ namespace GraphWidgets
 			if (string.IsNullOrWhiteSpace(target)) {
 				return;
 			}
-			TaskObserver.Observe(this.StartTraceForTargetAsync(target, true), new Action<Exception>(ExceptionReporter.Instance().ShowErrorDialog));
+			TaskObserver.Observe(this.StartTraceForTargetAsync(target, true), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
 		}
 
 		public async Task StartTraceForAddressAsync(IPAddress address, long? sentinelId = null)
@@ -496,7 +496,7 @@ namespace GraphWidgets
 			string text = address.ToString();
 			if (string.IsNullOrEmpty(text)) {
 				if (sentinelId.HasValue) {
-					ExceptionReporter.Instance().ShowErrorDialog(new Exception(StringCache.CachedString988()));
+					ExceptionReporter.Instance.ShowErrorDialog(new Exception(StringCache.CachedString988()));
 					Close();
 				}
 				return;
@@ -505,7 +505,7 @@ namespace GraphWidgets
 				await StartTraceForTargetAsync(address.ToString(), true);
 			}
 			catch (Exception exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -617,12 +617,12 @@ namespace GraphWidgets
 				catch (OperationCanceledException) {
 				}
 				catch (Exception throwable) {
-					ExceptionReporter.Instance().ReportSilently(throwable);
+					ExceptionReporter.Instance.ReportSilently(throwable);
 					throw (new Exception(StringCache.CachedString989() + Path.GetExtension(filePath).ToUpper().Remove(0, 1) + StringCache.CachedString990()));
 				}
 			}
 			catch (AggregateException exception) {
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -641,7 +641,7 @@ namespace GraphWidgets
 			catch (OperationCanceledException) {
 			}
 			catch (Exception throwable) {
-				ExceptionReporter.Instance().ShowException(throwable, false, Window, null, null);
+				ExceptionReporter.Instance.ShowException(throwable, false, Window, null, null);
 			}
 		}
 
@@ -703,7 +703,7 @@ namespace GraphWidgets
 			{
 			}
 			catch (Exception throwable) {
-				ExceptionReporter.Instance().ShowException(throwable, false, Window, null, null);
+				ExceptionReporter.Instance.ShowException(throwable, false, Window, null, null);
 			}
 		}
 

@@ -103,7 +103,7 @@ namespace Panels
 					}
 				}
 			} catch (Exception ex) {
-				ExceptionReporter.Instance ().ShowException (ex, false, base.B ());
+				ExceptionReporter.Instance.ShowException (ex, false, base.B ());
 			}
 		}
 	}

@@ -50,7 +50,7 @@ namespace TraceWindows
             {
                 // if in non-zero splash window and app hasn't initialized, don't initialize, but set the initialzation
                 //  task to respond to the deep link and expect the app to start normally
-                if (!AppDelegate.IsInitialized())
+                if (!AppDelegate.IsInitialized2)
                 {
                     pendingLicense = new TaskCompletionSource<ILicense>();
                     
@@ -92,7 +92,7 @@ namespace TraceWindows
             catch (Exception ex)
             {
                 pendingLicense?.TrySetResult(null);
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 

@@ -553,7 +553,7 @@ namespace TraceWindows
                 });
                 SessionTable().ReloadData();
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace TraceWindows
                     AppDelegate.FindTraceWindow(false)?.SetRefreshing(false);
                 });
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
         
         /// <summary>
@@ -622,7 +622,7 @@ namespace TraceWindows
                 if (count > 0)
                     ViewModel().d();
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
 
         /// <summary>
@@ -672,7 +672,7 @@ namespace TraceWindows
                 if (collector != null)
                     await collector.SetDynamicDnsModeAsync(button.State == NSCellStateValue.On ? DynamicDnsMode.Client : DynamicDnsMode.Unknown);
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
         
         /// <summary>

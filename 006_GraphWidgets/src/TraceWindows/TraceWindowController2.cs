@@ -218,7 +218,7 @@ namespace TraceWindows
 			GetControlPanel().GetMenuButton().Menu.GetMenuState().AddChanged(PlayButton_StateChanged);
 			
 			GetControlPanel().AddIntervalSelected(GetSession().SetInterval);
-			GetSession().AddErrorHandler(new ExceptionHandler(ExceptionReporter.Instance().ShowErrorDialog));
+			GetSession().AddErrorHandler(new ExceptionHandler(ExceptionReporter.Instance.ShowErrorDialog));
 			
 			GetControlPanel().GetTargetBox().AddHistoryRequested(LoadTargetHistory);
 			GetControlPanel().GetTargetBox().AddHistoryRemoved(RemoveTargetHistory);
@@ -316,7 +316,7 @@ namespace TraceWindows
 				.RemoveChanged(PlayButton_StateChanged);
 			
 			GetControlPanel().RemoveIntervalSelected(GetSession().SetInterval);
-			GetSession().RemoveErrorHandler(new ExceptionHandler(ExceptionReporter.Instance().ShowErrorDialog));
+			GetSession().RemoveErrorHandler(new ExceptionHandler(ExceptionReporter.Instance.ShowErrorDialog));
 
 			GetControlPanel().GetTargetBox().RemoveHistoryRequested(LoadTargetHistory);
 			GetControlPanel().GetTargetBox().RemoveHistoryRemoved(RemoveTargetHistory);
@@ -453,7 +453,7 @@ namespace TraceWindows
 			}
 			catch (Exception e)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(e);
+				ExceptionReporter.Instance.ShowErrorDialog(e);
 			}
 		}
 
@@ -520,7 +520,7 @@ namespace TraceWindows
 			}
 			catch (Exception exception)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -532,7 +532,7 @@ namespace TraceWindows
 			}
 			catch (Exception exception)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(exception);
+				ExceptionReporter.Instance.ShowErrorDialog(exception);
 			}
 		}
 
@@ -772,7 +772,7 @@ namespace TraceWindows
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Instance().ShowErrorDialog(ex);
+				ExceptionReporter.Instance.ShowErrorDialog(ex);
 			}
 		}
     }

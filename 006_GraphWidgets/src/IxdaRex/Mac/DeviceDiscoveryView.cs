@@ -74,7 +74,7 @@ namespace IxdaRex.Mac
             ViewModel = DiscoveryViewModel.Create<DiscoveryTargetType, DiscoveryResultType, DiscoveryServices>();
             ViewModel.RunDiscoveryExceptionEvent += ex =>
             {
-                void Callback() => ExceptionReporter.Instance().ShowException(ex, false, Window, null, null);
+                void Callback() => ExceptionReporter.Instance.ShowException(ex, false, Window, null, null);
                 if (NSThread.IsMain)
                     Callback();
                 else
@@ -339,11 +339,11 @@ namespace IxdaRex.Mac
                     }
                 });
 
-                summary.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
+                summary.Window.MakeKeyAndOrderFront(AppDelegate.Instance);
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 
@@ -495,7 +495,7 @@ namespace IxdaRex.Mac
             {
                 var existingDel = AppDelegate.GetTraceWindows().FirstOrDefault(s => row.Device.IPAddress.Equals(s.ViewModel?.Target?.IPAddress));
                 if (existingDel != null)
-                    existingDel.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
+                    existingDel.Window.MakeKeyAndOrderFront(AppDelegate.Instance);
                 else
                 {
                     var del = await AppDelegate.GetOrCreateTraceWindowAsync();
@@ -568,7 +568,7 @@ namespace IxdaRex.Mac
             {
                 if (ex is OperationCanceledException)
                     return;
-                ExceptionReporter.Instance().ShowErrorDialog(ex);
+                ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
 

@@ -230,7 +230,7 @@ namespace IxdaRex.Mac
                 }
             }
             catch (Exception ex) {
-                TraceWindows.ExceptionReporter.Instance ().ShowErrorDialog (ex);
+                TraceWindows.ExceptionReporter.Instance.ShowErrorDialog (ex);
             }
         }
 

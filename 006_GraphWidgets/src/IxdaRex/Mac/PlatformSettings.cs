@@ -31,5 +31,11 @@ namespace IxdaRex.Mac
         public NotifyVersionMethod NotifyVersionMethod { get; set; } = NotifyVersionMethod.Normal;
 
         public DateTime DelayVersionNotificationTill { get; set; }
+
+        /// <summary>The welcome window at start: a positive value is its countdown in seconds, -2 always shows it, 0 only in Free mode.</summary>
+        public int ShowWelcomeScreen { get; set; }
+
+        /// <summary>The maintenance reminder stays hidden until this time.</summary>
+        public DateTime HideMaintReminderTill { get; set; }
     }
 }

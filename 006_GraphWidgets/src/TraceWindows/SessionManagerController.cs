@@ -552,7 +552,7 @@ namespace TraceWindows
                 });
                 SessionTable().ReloadData();
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
 
         /// <summary>
@@ -568,7 +568,7 @@ namespace TraceWindows
                     AppDelegate.FindTraceWindow(false)?.SetRefreshing(false);
                 });
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
         
         /// <summary>
@@ -621,7 +621,7 @@ namespace TraceWindows
                 if (count > 0)
                     ViewModel().d();
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
 
         /// <summary>
@@ -671,7 +671,7 @@ namespace TraceWindows
                 if (collector != null)
                     await collector.SetDynamicDnsModeAsync(button.State == NSCellStateValue.On ? DynamicDnsMode.Client : DynamicDnsMode.Unknown);
             }
-            catch (Exception exc) { ExceptionReporter.Instance().ShowErrorDialog(exc); }
+            catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }
         
         /// <summary>

@@ -21,7 +21,7 @@ namespace Collector
     /// </summary>
     public partial class PingServerService : RemotableService, IPingServer, IPingServerSettings, IDisposable
     {
-        public async Task DeleteSquad(string sSquadUniqueID)
+        public async Task DeleteSquadAsync(string sSquadUniqueID)
         {
             ISquad oSquad = await this.persistence.GetSquadRepository().GetSquadAsync(sSquadUniqueID);
             if (oSquad != null)
@@ -188,7 +188,7 @@ namespace Collector
                 await this.CloseCollectorAsync(at, false);
         }
 
-        public async Task AddHostAsync(string sSummaryID, string sHostname, int nHostID)
+        public async Task AddHostToSummaryAsync(string sSummaryID, string sHostname, int nHostID)
         {
             ISummary at = FindSummaryByUniqueID(sSummaryID);
             if (at != null)

@@ -68,13 +68,13 @@ namespace Collector
                 session.RunningState = 2;
             }
 
-            await sessionService.GetDiagnostics().SaveSquadSession(session);
+            await storage.Squads().SaveSquadSessionAsync(session);
         }
         
         /// <summary>
         /// Gets a collector by its id, throwing if no collector with the given ID exists.
         /// </summary>
-        public async Task<ICollector> GetCollectorByID(string collectorId)
+        public async Task<ICollector> GetCollectorByIDAsync(string collectorId)
         {
             CollectorService collector = await GetCollectorAsync(collectorId);
 
@@ -101,7 +101,7 @@ namespace Collector
         /// requested by the IPingserverWebStatRequest array. The stat blob is zero-length in the return
         /// value if the request failed.
         /// </summary>
-        public async Task<TraceStats[]> GetStatsForRequestsAsync(IPingserverWebStatRequest[] requests, int[] statOptions)
+        public async Task<TraceStats[]> GetTraceStatsByWebRequestsAsync(IPingserverWebStatRequest[] requests, int[] statOptions)
         {
             List<TraceStats> results = new List<TraceStats>();
 

@@ -100,7 +100,7 @@ namespace Collector
 			return collector;
 		}
 
-		public async Task<string> GetCollectorUserNameAsync(string sessionId)
+		public async Task<string> GetCollectorIDBySessionIDAsync(string sessionId)
 		{
 			return (await FindCollectorAsync(sessionId, true, StringTable.GetString10()))?.UserName();
 		}

@@ -216,7 +216,7 @@ namespace Collector
             }
         }
 
-        public async Task WriteCedarPacketToStreamAsync(string collectorId, Stream output, bool includeHeader, string label,
+        public async Task SaveCsvAsync(string collectorId, Stream output, bool includeHeader, string label,
             ExportOptions options, CancellationToken cancellationToken)
         {
             CollectorService collector = GetCollector(collectorId);

@@ -55,12 +55,12 @@ namespace Collector
 			}
 		}
 
-		async Task<long> CountSessionsAsync(string sessionId, CancellationToken token)
+		public async Task<long> GetSampleCountForSessionAsync(string sessionId, CancellationToken token)
 		{
 			return await this.sessionStore.CountAsync(sessionId, token);
 		}
 
-		async Task<ISessionSnapshot> GetSnapshotAsync(string sessionId)
+		public async Task<ISessionSnapshot> GetStoredSessionSnapshotAsync(string sessionId)
 		{
             return await this.sessionStore.GetSnapshotAsync(sessionId);
 		}
@@ -70,7 +70,7 @@ namespace Collector
 			return await this.LoadSnapshotsAsync();
 		}
 
-		async Task<ISessionSnapshot[]> LoadSessionStatesAsync()
+		public async Task<ISessionSnapshot[]> GetAllStoredSessionsAsync()
 		{
 			if (this.IsPersistenceInitialized() == false)
 			{
@@ -101,12 +101,12 @@ namespace Collector
 			return B;
 		}
 
-		async Task<bool> CheckAvailableAsync()
+		public async Task<bool> HasStoredSessionsAsync()
 		{
             return await this.sessionStore.CheckAvailableAsync();
 		}
 
-		async Task StartSessionAsync(int sessionIndex, bool wait)
+		public async Task IncrementAdHocLoadCyclesAsync(int sessionIndex, bool wait)
 		{
 			if (this.IsPersistenceInitialized() == false)
 			{
@@ -125,7 +125,7 @@ namespace Collector
 			}
 		}
 
-		async Task PauseAllAsync()
+		public async Task PauseAllRunningCollectorsAsync()
 		{
 			foreach (CollectorService item in this.collectorSessions.Values.ToList<CollectorService>())
 			{
@@ -136,7 +136,7 @@ namespace Collector
 			}
 		}
 
-        async Task SaveSettingsAsync(MetaSettings settings)
+        public async Task SaveMetaSettingsAsync(MetaSettings settings)
 		{
 			ServerSettings ServerSettings = new ServerSettings();
 			settings.Save(ServerSettings);
@@ -144,7 +144,7 @@ namespace Collector
 			await this.SaveConfigurationAsync();
 		}
 
-		async Task<string> GetSessionDataAsync(string sessionId)
+		public async Task<string> DeleteSessionAsync(string sessionId)
 		{
 			if (this.IsPersistenceInitialized() == false)
 			{

@@ -42,7 +42,7 @@ namespace Collector
         #endregion
 
         #region CloudConnect
-        public async Task<ICloudConnectSessionInfo[]> GetCloudConnectInfoAsync()
+        public async Task<ICloudConnectSessionInfo[]> GetCloudConnectSessionInfosAsync()
         {
             var cloudConnectCollector = this.collectorSessions.Values.Where(x => x.Mode == CollectorMode.Magneto);
             var cloudConnects = new List<ICloudConnectSessionInfo>();
@@ -57,7 +57,7 @@ namespace Collector
         #endregion
 
         #region Cloud
-        public async Task ReloadClientConfiguration(CloudConnectAgentConfig agentConfig)
+        public async Task UpdateAgentFromConfig(CloudConnectAgentConfig agentConfig)
         {
             if (agentConfig.ConfigLinkID == GetSettingsManager().GetServerSettings().CloudServerSettings.AgentLinkID)
                 return;
@@ -85,7 +85,7 @@ namespace Collector
         #endregion
 
         #region Persistence
-        private async Task<ISessionSnapshot[]> LoadAllSessionSnapshots()
+        public async Task<ISessionSnapshot[]> GetUnloadedMagnetoSessions()
         {
             if (this.hubService?.MagnetoClient == null)
                 return new ISessionSnapshot[0];
@@ -135,7 +135,7 @@ namespace Collector
             return sentinels?.Count() ?? 0;
         }
 
-        public async Task<bool> StartAgentMonitoringAtSentinel(long sentinelID, string requestGuid, bool useProtocolArp, bool useProtocolSsdp, bool useProtocolSubnetPing, bool useProtocolZeroconf)
+        public async Task<bool> StartLndOnSentinel(long sentinelID, string requestGuid, bool useProtocolArp, bool useProtocolSsdp, bool useProtocolSubnetPing, bool useProtocolZeroconf)
         {
             var m = this.hubService?.MagnetoClient;
             if (m == null)
@@ -156,7 +156,7 @@ namespace Collector
             return true;
         }
 
-        public async Task<bool> StopAgentMonitoringAtSentinel(long sentinelID, string requestGuid)
+        public async Task<bool> StopLndOnSentinel(long sentinelID, string requestGuid)
         {
             var m = this.hubService?.MagnetoClient;
             if (m == null)

@@ -46,14 +46,14 @@ namespace Collector {
 			return info;
 		}
 
-		public async Task DeleteClient(string name){
+		public async Task DeleteSentinel(string name, bool shouldUninstall = false){
 			// The same two guards open most methods here: one error when the hub service is
 			// missing, another when its Magneto client is.
 			if(hubService == null) throw new Exception(StringTable.GetCachedString1676());
 			if(hubService.MagnetoClient == null) throw new Exception(StringTable.GetCachedString1677());
 
 			// do not disconnect sentinel client, it will disonnect and reconnect again, after a few seconds error message will appear
-			await hubService.MagnetoClient.DeleteSentinel(name, false);
+			await hubService.MagnetoClient.DeleteSentinel(name, shouldUninstall);
 		}
 		public async Task ForceReconnect(string uniqueName){
 			if(hubService == null) throw new Exception(StringTable.GetCachedString1676());
@@ -98,7 +98,7 @@ namespace Collector {
 			return magnetoClient.ConnectionState.IsConnected() ? StringTable.GetCachedString1679() : StringTable.GetCachedString1678() + magnetoClient.LastConnectionErrorMessage + StringTable.GetString33();
 		}
 
-		public async Task<string> CheckSentinelClientConnection(){
+		public async Task<string> TestSentinelConfiguration(){
 			var sentinelClient = hubService?.SentinelClient;
 			if(sentinelClient == null) {
 				hubService.UpdateMagHubClients(true);
@@ -119,7 +119,7 @@ namespace Collector {
 			return StringTable.GetCachedString1678() + sentinelClient.LastConnectionErrorMessage + StringTable.GetCachedString1680() + magHubUrls + StringTable.GetString33();
 		}
 
-		public async Task<string> AutoConfigClient(string urlId) {
+		public async Task<string> SendSentinelAutoConfigLink(string urlId) {
 			var result = await hubService?.MagnetoClient?.SendSentinelAutoConfigLink(urlId);
 			// Item1 is the success flag, and Item2 holds either the result or the error message,
 			// which becomes the exception text.
@@ -136,7 +136,7 @@ namespace Collector {
 			return StringTable.GetCachedString1681() + url;
 		}
 
-		public async Task<string> LinkDevice(string email, string message) {
+		public async Task<string> SendSentinelMagicLink(string email, string message) {
 			if(hubService == null) throw new Exception(StringTable.GetCachedString1676());
 			if(hubService.MagnetoClient == null) throw new Exception(StringTable.GetCachedString1677());
 
@@ -147,7 +147,7 @@ namespace Collector {
 
 		}
 
-		public async Task Close(){
+		public async Task ClearCloudConnectConfigAsync(){
 			this.B()?.SentinelClient?.Close();
 			this.B()?.MagnetoClient?.Close();
 

@@ -1,0 +1,7 @@
+namespace Seldevel.Controller
+{
+    public class AgentEnablementChangedArgs : IAgentEnablementChangedArgs
+    {
+        public bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seldevel.Controller
+{
+    public class AggregationProcessState : IAggregationProcessState
+    {
+        public bool Started { get; set; }
+    }
+}

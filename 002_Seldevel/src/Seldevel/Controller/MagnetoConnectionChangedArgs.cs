@@ -1,0 +1,7 @@
+namespace Seldevel.Controller
+{
+    public class MagnetoConnectionChangedArgs : IMagnetoConnectionChangedArgs
+    {
+        public bool Connected { get; set; }
+    }
+}

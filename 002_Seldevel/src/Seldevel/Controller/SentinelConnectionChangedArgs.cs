@@ -1,0 +1,7 @@
+namespace Seldevel.Controller
+{
+    public class SentinelConnectionChangedArgs : ISentinelConnectionChangedArgs
+    {
+        public bool Connected { get; set; }
+    }
+}

@@ -90,6 +90,9 @@ namespace Collector
 
         private MagHubService hubService;
 
+        /// <summary>The hub service (null while cloud connect is not set up).</summary>
+        protected MagHubService HubService => hubService;
+
         private IDisposable aKX;
 
         private readonly Func<long?> legacySessionFileSizeProvider;

@@ -578,7 +578,7 @@ namespace Collector
 
         public ExceptionBundle CreateSupportTicketExceptionBundle(Exception ex = null)
         {
-            return ExceptionBundle.Create(ex ?? new Exception(StringTable.GetString10()), true);
+            return new ExceptionBundle(ex ?? new Exception(StringTable.GetString10()));
         }
 
         #endregion

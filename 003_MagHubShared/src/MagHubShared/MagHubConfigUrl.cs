@@ -106,6 +106,37 @@ namespace MagHubShared
         }
 
         /// <summary>
+        /// The link of a client with the given role and credentials on these hub servers.
+        /// </summary>
+        public static string Build(MagHubConfigMode mode, string uniqueID, string key, IList<Uri> servers, bool useTls)
+        {
+            if (servers == null || servers.Count == 0)
+                throw new ArgumentException("No hub server", nameof(servers));
+            int found = Array.FindIndex(modeNames, m => m.Mode == mode);
+            if (found < 0)
+                throw new ArgumentException("No link for mode " + mode, nameof(mode));
+            string HostPort(Uri server) => server.IsDefaultPort ? server.Host : server.Host + ":" + server.Port;
+            var link = new System.Text.StringBuilder();
+            link.Append(Scheme).Append("://")
+                .Append(Uri.EscapeDataString(uniqueID)).Append(':').Append(Uri.EscapeDataString(key)).Append('@')
+                .Append(HostPort(servers[0])).Append('/').Append(modeNames[found].Name);
+            var query = new List<string>();
+            if (!useTls)
+                query.Add("tls=0");
+            if (servers.Count > 1)
+                query.Add("servers=" + string.Join(",", servers.Skip(1).Select(HostPort)));
+            if (query.Count > 0)
+                link.Append('?').Append(string.Join("&", query));
+            return link.ToString();
+        }
+
+        /// <summary>This link with other credentials and role, on the same hub servers.</summary>
+        public string WithCredentials(MagHubConfigMode mode, string uniqueID, string key)
+        {
+            return Build(mode, uniqueID, key, MagHubServers, UseTls);
+        }
+
+        /// <summary>
         /// True for a link that configures (or activates) a Magneto.
         /// </summary>
         public static bool IsMagnetoConfigOrActivationUrl(string url)

@@ -35,8 +35,8 @@ namespace Seldevel.Controller
 
         public event Action CloudConnectAccountUpdated
         {
-            add { AddEventHandler(ref dir, value); }
-            remove { RemoveEventHandler(ref dir, value); }
+            add { AddEventHandler(ref notificationHandler, value); }
+            remove { RemoveEventHandler(ref notificationHandler, value); }
         }
 
         public event SentinelOfflineNotificationHandler NotificationAboutOfflineSentinelMessage
@@ -55,17 +55,17 @@ namespace Seldevel.Controller
 
         public event MagnetoSentinelOnlineStatusChangedHandler MagnetoSentinelOnlineStatusChanged
         {
-            add { AddEventHandler(ref div, value); }
-            remove { RemoveEventHandler(ref div, value); }
+            add { AddEventHandler(ref magnetoSentinelOnlineStatusChanged, value); }
+            remove { RemoveEventHandler(ref magnetoSentinelOnlineStatusChanged, value); }
         }
 
-        public event Action<MagnetoMessages.LndRequestMessage> LndRequest
+        public event Action<LndRequestMessage> LndRequest
         {
             add { AddEventHandler(ref lndRequestHandler, value); }
             remove { RemoveEventHandler(ref lndRequestHandler, value); }
         }
 
-        public event Action<MagnetoMessages.LndStopMessage> LndStop
+        public event Action<LndStopMessage> LndStop
         {
             add { AddEventHandler(ref lndStopHandler, value); }
             remove { RemoveEventHandler(ref lndStopHandler, value); }
@@ -473,7 +473,7 @@ namespace Seldevel.Controller
 
         private void ProcessSentinelOnlineStatusChangedMessage(ClientOnlineStatusChangeMessage msg)
         {
-            div?.Invoke(new MagnetoSentinelOnlineStatusChangedArgs() { SentinelUniqueID = msg.ClientUniqueID, IsOnline = msg.IsOnline });
+            magnetoSentinelOnlineStatusChanged?.Invoke(new MagnetoSentinelOnlineStatusChangedArgs() { SentinelUniqueID = msg.ClientUniqueID, IsOnline = msg.IsOnline });
         }
 
         #region client setup

@@ -17,8 +17,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
 using Seldevel.ExceptionManagement;
-using Seldevel.HubClientServices;
-using Seldevel.ModelGeneric;
 using Seldevel.Utils;
 using Collector;
 using CacheEntries;

@@ -1,0 +1,7 @@
+namespace Seldevel.Controller
+{
+    public class SentinelClientConnectionChangedArgs : ISentinelClientConnectionChangedArgs
+    {
+        public int State { get; set; }
+    }
+}

@@ -7,7 +7,7 @@ using System.Net;
 
 namespace Apple.Interop
 {
-    public class AsyncDnsResolver : IHostResolver, IAsyncHostResolver, IDisposable
+    public partial class AsyncDnsResolver : IHostResolver, IAsyncHostResolver, IDisposable, CacheEntries.DnsResolver, App.Networking.IAddressResolver
     {
         private static readonly object syncRoot = new object();
         private readonly Channel<(IPAddress, TaskCompletionSource<string[]>)> requests;

@@ -3,4 +3,4 @@ using Collector;
 
 namespace CacheEntries;
 
-public delegate Task HostUpdateHandler(HostEntry hopIndex, long updateId);
+public delegate Task HostUpdateHandler(Collector.HostEntry hopIndex, long updateId);

@@ -19,7 +19,7 @@ public partial class CollectorService : RemotableService, ICollector
 {
     private async Task CollectLoop(ProgressInfo progress)
     {
-        if (StatusSource == null)
+        if (StatusSource() == null)
         {
             return;
         }
@@ -46,14 +46,14 @@ public partial class CollectorService : RemotableService, ICollector
                 }
             }
 
-            await StatusSource.A(Session().B(), Profile().b(), settings.AggregationBucketSize, Profile(), HostSet(), () => Status());
+            await StatusSource().A(Session().B(), Profile().b(), settings.AggregationBucketSize, Profile(), HostSet(), () => Status());
 
             if (Status() == CollectorStatus.Closed || progress?.CancelTokenSource.IsCancellationRequested is true)
             {
-                await StatusSource.a(Session().a());
-                lock (StatusSource.a())
+                await StatusSource().a(Session().a());
+                lock (StatusSource().a())
                 {
-                    StatusSource.a().Clear();
+                    StatusSource().a().Clear();
                 }
             }
         }
@@ -215,7 +215,7 @@ public partial class CollectorService : RemotableService, ICollector
             if (lastData?.UnitNumber == _ticks)
             {
                 IDataPointBucket expand = bucketsList.Last();
-                expand.Period += StatusSource.a().GetFirstEntry().GetDuration().Ticks;
+                expand.Period += StatusSource().a().GetFirstEntry().GetDuration().Ticks;
                 expand.IsStartTrace |= record.GetIsFailed();
                 expand.HasNotParticipating |= record.GetIsComplete();
 
@@ -248,7 +248,7 @@ public partial class CollectorService : RemotableService, ICollector
                 var expand = new DataPointBucket
                 {
                     UnitNumber = _ticks,
-                    Period = StatusSource.a().GetFirstEntry().GetDuration().Ticks,
+                    Period = StatusSource().a().GetFirstEntry().GetDuration().Ticks,
                     IsStartTrace = record.GetIsFailed(),
                     HasNotParticipating = record.GetIsComplete(),
                     AverageLatency = record.GetMinMs(),
@@ -269,7 +269,7 @@ public partial class CollectorService : RemotableService, ICollector
         var buckets = new BucketResult(bucketsList);
 
         double threshold = bucketSize * ticksScale;
-        long? firstDurationTicks = StatusSource.a().GetFirstEntry()?.GetDuration().Ticks;
+        long? firstDurationTicks = StatusSource().a().GetFirstEntry()?.GetDuration().Ticks;
         if (threshold < firstDurationTicks)
         {
             buckets.A(true);

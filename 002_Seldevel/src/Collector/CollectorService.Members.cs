@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
+using App.Networking;
 using CacheEntries;
 using Events;
 using Events2;
@@ -15,6 +16,7 @@ using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.Persistence;
 
 namespace Collector
 {
@@ -122,7 +124,7 @@ namespace Collector
         /// <summary>Takes the engine settings of the configuration with that id (the ping server's list).</summary>
         public async Task SetConfigurationAsync(string configID)
         {
-            var configuration = PingServerService.d()?.GetConfiguration(configID) as Seldevel.Settings.ServerConfiguration;
+            var configuration = PingServerService.d()?.GetServerConfiguration(configID);
             if (configuration == null)
                 return;
             this.configurationId = configuration.ID;

@@ -14,6 +14,7 @@ using Remoting;
 using Utils;
 using Seldevel.Controller;
 using Seldevel.Model;
+using Seldevel.Persistence;
 using Seldevel.Settings;
 
 namespace Collector
@@ -130,7 +131,7 @@ namespace Collector
             this.settings = configuration?.Engine ?? new CollectorSettings();
             this.configurationId = configuration?.ID;
             this.configurationName = configuration?.Name;
-            this.interval = TimeSpan.FromSeconds(this.settings.TraceInterval);
+            this.interval = this.settings.TraceInterval > TimeSpan.Zero ? this.settings.TraceInterval : TimeSpan.FromSeconds(2.5);
             this.collectorId = sessionId ?? base.ContractID;
             base.ContractID = this.collectorId;
             this.configSource = new CollectorSyncRequests(this);

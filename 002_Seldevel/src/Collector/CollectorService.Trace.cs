@@ -72,7 +72,7 @@ namespace Collector
                     if (route != null)
                     {
                         args.SetSamples(route.GetHostIDs());
-                        if (route.LastHopNumber < sample.Values.Length)
+                        if (route.LastHopNumber < sample.Values.Count)
                             args.SetRatio(sample.Values[route.LastHopNumber]);
                         args.SetThreadId(route.LastHopNumber);
                     }
@@ -138,7 +138,7 @@ namespace Collector
         private Task OnSourceUpdated(HostEntry host, long updateId) => this.DispatchSessionAsync(host);
 
         /// <summary>A cached sample that carries aggregated bucket data.</summary>
-        private static bool HasBucketData(Sample sample) => sample != null && sample.Reference != null && sample.Values != null && sample.Values.Length > 0;
+        private static bool HasBucketData(Sample sample) => sample != null && sample.Reference != null && sample.Values != null && sample.Values.Count > 0;
 
         /// <summary>The export's universal time format (ISO 8601 round trip).</summary>
         private static string FormatDate(DateTime time) => time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);

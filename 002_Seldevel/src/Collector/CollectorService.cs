@@ -110,16 +110,16 @@ namespace Collector
 
 		public void AddSamples(List<CacheEntry> clockSigns)
 		{
-			this.StatusSource.a().A(clockSigns);
+			this.StatusSource().a().A(clockSigns);
 		}
 
 		#region Private adjust helpers
 
 		private bool ShouldSkipSample(long dbTimestampTicks, bool do_screen, bool timeGrid)
 		{
-			if (!this.StatusSource.a().D()) return true;
+			if (!this.StatusSource().a().D()) return true;
 			var bestEffortStep = dbTimestampTicks * ticksScale;
-			var eventStep = this.StatusSource.a().d()?.GetDuration().Ticks;
+			var eventStep = this.StatusSource().a().d()?.GetDuration().Ticks;
 			if (bestEffortStep < eventStep && !timeGrid) return true;
 			if (!do_screen) return true;
 			return false;

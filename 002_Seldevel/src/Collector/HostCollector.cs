@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Events;
 using Events2;
 using Remoting;
+using Seldevel.Controller;
 using Seldevel.Model;
 
 namespace Collector

@@ -564,6 +564,7 @@ namespace Seldevel.Controller
   public enum CollectorStatus
   {
     Uninitialized,
+    Created = Uninitialized,
     Closed,
     Running,
     Paused,

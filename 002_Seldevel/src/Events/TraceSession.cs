@@ -164,9 +164,9 @@ namespace Events {
 				var etl = this.StatsCallback;
 				if (etl != null) {
 					var tl = new TraceStartedEventArgs();
-					tl.Timestamp = sample.Time;
-					tl.Offset = sample.Duration;
-					tl.TraceId = (int)sample.Id;
+					tl.Timestamp(sample.Time);
+					tl.Offset(sample.Duration);
+					tl.TraceId(sample.Id);
 					etl(tl);
 				}
 				this.sessions.TryAdd(sample.Time, new RouteTable(sample, targetHosts, (ushort)packets.Length, fullDepth));

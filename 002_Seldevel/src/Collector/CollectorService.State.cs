@@ -198,8 +198,8 @@ namespace Collector
 
         public bool IsRunning() => this.status == CollectorStatus.Running;
 
-        /// <summary>Whether the collector can be started: paused with a target and not awaiting re-import.</summary>
-        public bool CanStart() => this.IsPaused2() && !this.IsReady();
+        /// <summary>Whether the collector can trace again (it does not await a re-import); a client proxy keeps it.</summary>
+        public bool CanStart() => !this.IsReady();
 
         /// <summary>The target has a DNS name that can be resolved again (not an address).</summary>
         public bool CanResolveTarget() => !string.IsNullOrEmpty(Events.HostInfo.A(this.GetSessionKey(), false).b());
@@ -208,7 +208,7 @@ namespace Collector
         public Profiler Profile() => this.profiler;
         public Hosts HostSet() => this.hosts;
         public HostEntry PrimaryHost() => this.hosts.TargetHost;
-        public ICollectorOptions Session() => this.persistenceSession ?? throw new SessionHasNotBeenPersistedException();
+        public ICollectorOptions Session() => this.persistenceSession ?? throw new SessionHasNotBeenPersistedException(this.sessionId);
         public DataValidator StatusSource() => this.statusSource;
         public void ReplaceStatusSource(DataValidator source) => this.statusSource = source;
         public CollectorSettings Configuration() => this.settings;

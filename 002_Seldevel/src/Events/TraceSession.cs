@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Utils;
+using HostEntry = Collector.HostEntry;
 using Seldevel.PacketGenerator;
 using Seldevel.Model;
 using Seldevel.Controller;

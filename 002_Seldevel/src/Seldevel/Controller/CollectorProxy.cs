@@ -18,7 +18,7 @@ using Caching;
 
 namespace Seldevel.Controller {
     [ConstructClass(ConstructType.Local)][Obfuscation(ApplyToMembers = false)]
-    public class CollectorProxy : Remotable, ICollector
+    public partial class CollectorProxy : Remotable, ICollector
     {
         private Dictionary<int, Seldevel.Model.IHost> m_hosts = new Dictionary<int, Seldevel.Model.IHost>();
 

@@ -4,3 +4,4 @@ global using ColumnSet = CacheEntries.RecordConfiguration;
 global using GraphViewModel = Sessions.MonitorContext;
 global using TraceWindowViewModel = Sessions.TraceSession;
 global using SummaryViewModel = Sessions.TraceSession2;
+global using HostStatListViewModel = CacheEntries.HostInfo;

@@ -11,6 +11,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Seldevel.Controller;
+using HostInfo = Events.HostInfo;
 namespace Sessions
 {
 	public class HostScanner : IEventHub

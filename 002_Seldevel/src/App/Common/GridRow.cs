@@ -159,7 +159,7 @@ namespace App.Common
             {
                 return false;
             }
-            HostInfo defs = value.StatDefs;
+            CacheEntries.HostInfo defs = value.StatDefs;
             int count = defs.GetSampleCountDef().GetValue(value, 0);
             int lost = defs.GetLostCountDef().GetValue(value, 0);
             float loss = defs.GetPacketLossDef().GetValue(value, float.NaN);

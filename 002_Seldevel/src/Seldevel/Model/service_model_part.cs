@@ -8,11 +8,12 @@ using Collector;
 using Events;
 using Events2;
 using MagHubClient;
+using HostInfo = CacheEntries.HostInfo;
 
 namespace Seldevel.Model {
   [Obfuscation(ApplyToMembers = true)]
   [Remoting.Contract(1)]
-  public interface IRouteHostStat {
+  public partial interface IRouteHostStat {
     T GetValue<T>(StatColumn<T> columnType, T defaultValue = default(T));
     T GetValue<T>(IHostStatDef columnType, T defaultValue = default(T));
     void SetValue<T>(StatColumn<T> columnType, T value);
@@ -22,7 +23,7 @@ namespace Seldevel.Model {
 
   [Obfuscation(ApplyToMembers = true)]
   [Remoting.Contract(1)]
-  public interface IRouteHostStats {
+  public partial interface IRouteHostStats {
     void SetStatDefs(HostInfo statDefs);
   }
 

@@ -281,7 +281,7 @@ namespace AppShell
         {
             public AppDelegate owner;
             public ISessionRefusedArgs sessionRefusedArgs;
-            public List<ActionButton<int>> choices;
+            public List<AlertChoice<int>> choices;
 
             /// <summary>
             /// IsSessionRefused stays true while the modal alert is up. Choice 0 opens the URL,

@@ -8,7 +8,7 @@
  * other running copies, and for running ApplyLicenseAsync while exposing its task through Worker.
  */
 using AppKit;
-using AppCore;
+using c;
 using App.StringTables;
 using Callbacks;
 using Foundation;
@@ -18,7 +18,7 @@ using LicenseSupport;
 using Panels;
 using IxdaRex.Mac;
 using Remoting;
-using Reports;
+using SupportRequest = D.DV;
 using TraceWindows;
 using Seldevel.Licensing;
 using Seldevel.Model;

@@ -104,6 +104,7 @@ namespace GraphWidgets {
         }
 
         public static void RegisterAlertActions(ScreenService.ScreenServer screenServer, global::e.ApplicationContext context, Seldevel.Alerts.AlertSystem alertSystem, global::E.EX licenseService) {
+            App.Common.HtmlDocument.ModulePath = App.Common.HtmlDocument.ModulePath ?? PackagesRoot; // the scripts' module folder: the packages
             LicenseStatusMode mode = licenseService.GetCurrent().D();
 
             var packages = Packages.Value.Where(x => x.packagePath == StringCache.CachedString950());

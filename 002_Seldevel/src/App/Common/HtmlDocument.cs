@@ -24,7 +24,7 @@ using Seldevel.Utils;
 
 namespace App.Common
 {
-    public class HtmlDocument
+    public partial class HtmlDocument
     {
         /// <summary>
         /// Shared by all instances and given to every engine; the constructor throws while it is
@@ -106,7 +106,7 @@ namespace App.Common
         /// Updates an existing entry or adds a new one, then pushes the value into the current
         /// engine; it returns this so calls can be chained.
         /// </summary>
-        public HtmlDocument SetVariable(string name, object value)
+        public HtmlDocument SetValue(string name, object value)
         {
             if (this.Variables.ContainsKey(name))
                 this.Variables[name] = value;
@@ -203,7 +203,7 @@ namespace App.Common
         /// Calls a function that the loaded scripts define, by name; parse and script errors are
         /// rethrown as ScriptException with the failing line and its source text in Data.
         /// </summary>
-        public JsValue Execute2(string name, params object[] arguments)
+        public JsValue InvokeFunction(string name, params object[] arguments)
         {
             try
             {

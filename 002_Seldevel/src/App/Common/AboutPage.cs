@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using App.Strings;
 using DataCollection;
 using Seldevel.ViewModel;

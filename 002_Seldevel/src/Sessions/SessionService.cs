@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Networking;
@@ -7,15 +8,16 @@ using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Persistence;
 using Seldevel.Settings;
+using MagHubShared.SessionSyncState;
 
 namespace Sessions
 {
-    public class SessionService : ISessionService, IDisposable
+    public partial class SessionService : ISessionService, IDisposable
     {
         private event Action<Exception> Failed;
-        private event MessageHandler Opened;
-        private event MessageHandler Closed;
-        private event AsyncListHandler Changed;
+        public event MessageHandler Opened;
+        public event MessageHandler Closed;
+        public event AsyncListHandler Changed;
         private SettingStorage _storage;
         private readonly IAlertService _alertService;
         private readonly ISquadService _squadService;
@@ -62,77 +64,79 @@ namespace Sessions
 
         public Task<ICollectorOptions> CreateSession(string sessionName, string collectorApi, string collectorApiSub = "", string collectorApiSubLast = "", long startTimeTicks = 0L, long endTimeTicks = 0L, CollectorMode collectorMode = CollectorMode.Local, bool linuxApi = false, bool startCollector = false, long flowMaxAge = 0L)
         {
-            var session = new ScanSession();
-            session.SetName(sessionName);
-            session.SetSource(collectorApi);
-            session.SetKey(collectorApiSub);
-            session.SetTitle(collectorApiSubLast);
-            session.SetId(endTimeTicks);
-            return Task.FromResult<ICollectorOptions>(session);
+            return CreateStoreAsync(sessionName, collectorApi, collectorApiSub, collectorApiSubLast, startTimeTicks, endTimeTicks, collectorMode, linuxApi, startCollector, flowMaxAge);
         }
 
         public Task<string> FindSessionFile(string sessionId)
         {
-            return Task.FromResult<string>(null);
+            return FindSessionFileAsync(sessionId);
         }
 
         public void Dispose()
         {
+            DisposeStore();
         }
 
         public Task<bool> HasActiveSession()
         {
-            return Task.FromResult(false);
+            return Task.FromResult(_open.Values.Any(x => x.IsEnabled()));
         }
 
         public Task<ISessionSnapshot[]> ListAllSnapshots()
         {
-            return Task.FromResult(new ISessionSnapshot[0]);
+            return ListAllSnapshotsAsync();
         }
 
         public Task<ISessionSnapshot> GetSnapshot(string sessionId)
         {
-            return Task.FromResult<ISessionSnapshot>(null);
+            return BuildSnapshotAsync(sessionId);
         }
 
         public ISessionSyncState[] GetSyncStatesFor(string destinationInstanceName)
         {
-            return new ISessionSyncState[0];
+            lock (_syncStates) return _syncStates.ToArray();
         }
 
         public Task SaveSyncState(ISessionSyncState syncState)
         {
+            lock (_syncStates) _syncStates.Add(syncState);
             return Task.CompletedTask;
         }
 
-        public Task<ISessionSnapshot[]> ListSnapshots(string destinationInstanceName)
+        public async Task<ISessionSnapshot[]> ListSnapshots(string destinationInstanceName)
         {
-            return Task.FromResult(new ISessionSnapshot[0]);
+            return (await ListAllSnapshotsAsync()).Where(x => x.HubSentinelID == destinationInstanceName).ToArray();
         }
 
-        public Task<SessionInfo> LoadSessionInfo(string sessionId)
+        public async Task<SessionInfo> LoadSessionInfo(string sessionId)
         {
-            return Task.FromResult(new SessionInfo());
+            var store = await GetStoreAsync(sessionId);
+            return store == null ? new SessionInfo { SessionID = sessionId } : await store.GetInfoAsync();
         }
 
         public Task SetRetentionDays(int days)
         {
+            _retentionDays = days;
             return Task.CompletedTask;
         }
 
         public Task<string[]> GetSessionNames()
         {
-            return Task.FromResult(Array.Empty<string>());
+            return GetSessionIdsAsync();
         }
 
-        public Task<ICollectorOptions> OpenSession(string sessionId, bool refresh)
+        public async Task<ICollectorOptions> OpenSession(string sessionId, bool refresh)
         {
-            return Task.FromResult<ICollectorOptions>(new ScanSession());
+            var store = await GetStoreAsync(sessionId);
+            if (store != null && refresh)
+                await store.Refresh();
+            return store;
         }
 
-        public Task<long> GetSessionSize(string sessionId, CancellationToken ct)
+        public async Task<long> GetSessionSize(string sessionId, CancellationToken ct)
         {
-            return Task.FromResult(0L);
+            var store = await GetStoreAsync(sessionId);
+            return store == null ? 0L : await store.CountItems();
         }
 
         public SettingStorage GetStorage()
@@ -145,18 +149,21 @@ namespace Sessions
             _storage = value;
         }
 
-        public Task<DateTimeRange> GetDateRange(string sessionId)
+        public async Task<DateTimeRange> GetDateRange(string sessionId)
         {
-            return Task.FromResult(new DateTimeRange(DateTime.MinValue, DateTime.MaxValue));
+            var info = await LoadSessionInfo(sessionId);
+            return new DateTimeRange(info.FirstSampleTime, info.LastSampleTime);
         }
 
         public void SetOnline(bool online)
         {
+            _online = online;
         }
 
-        public Task<string> GetSessionLabel(string sessionId)
+        public async Task<string> GetSessionLabel(string sessionId)
         {
-            return Task.FromResult(string.Empty);
+            var info = await LoadSessionInfo(sessionId);
+            return string.IsNullOrEmpty(info.Title) ? info.Target ?? string.Empty : info.Title;
         }
 
         public IAlertService GetOptions()

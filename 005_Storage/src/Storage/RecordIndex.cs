@@ -17,7 +17,7 @@ namespace Storage
 	/// <summary>
 	/// Keeps the known databases for each source token, ordered by the start of their time range.
 	/// </summary>
-	public class RecordIndex : IDisposable
+	public partial class RecordIndex : IDisposable
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="RecordIndex" /> class.
@@ -225,8 +225,8 @@ namespace Storage
 				if (hosts.Any(x => x.GetFilePath().Equals(file.GetFilePath())))
 					return;
 
-				file.RunAsync(async (Exception e) => await OnError(file, e));
-				file.RunAsync(async () => await RemoveEntry(file));
+				file.ErrorOccurred += async (Exception e) => await OnError(file, e);
+				file.StateChanged += async () => await RemoveEntry(file);
 
 				if (hosts.Any())
 				{

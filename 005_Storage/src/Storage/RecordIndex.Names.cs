@@ -1,0 +1,59 @@
+/*
+ * The names the session store (Shared.PersistenceBase, RecordStore) uses for the index's members,
+ * and the in-memory database the index clones for entries without a directory.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Seldevel.Common;
+
+namespace Storage
+{
+	public partial class RecordIndex
+	{
+		SqliteDatabase prime;
+
+		/// <summary>
+		/// Creates the index (<see cref="Create"/>) and keeps <paramref name="prime"/> as its in-memory database.
+		/// </summary>
+		public static async Task<RecordIndex> CreateAsync(SqliteDatabase file, SqliteDatabase prime, CancellationToken cancellationToken,
+			Func<SqliteDatabase, Exception, Task> onError, Func<IConnection.SessionContext> sessionFactory)
+		{
+			RecordIndex index = await Create(file, prime, cancellationToken, onError, sessionFactory);
+			index.prime = prime;
+			return index;
+		}
+
+		/// <summary>The databases of a token (<see cref="LoadStore"/>).</summary>
+		public Task<HostRegistry> a(string token) => LoadStore(token);
+
+		/// <summary>Whether the token has an in-memory database (<see cref="HasEntries"/>).</summary>
+		public Task<bool> f(string token) => HasEntries(token);
+
+		/// <summary>The databases of a token overlapping a range (<see cref="GetEntriesInRange"/>); empty when none.</summary>
+		public async Task<List<SqliteDatabase>> GetDatabasesAsync(string token, DateTime start, DateTime end)
+		{
+			return await GetEntriesInRange(token, start, end) ?? new List<SqliteDatabase>();
+		}
+
+		/// <summary>The time the databases of a token cover: from the earliest start to the latest end.</summary>
+		public async Task<DateTimeRange> GetRangeAsync(string token)
+		{
+			HostRegistry connections = await LoadStore(token);
+			using (HostRegistry.HostCollection hosts = await connections.LoadAsync())
+			{
+				if (hosts.Count == 0)
+					return new DateTimeRange(DateTime.MinValue, DateTime.MinValue);
+				return new DateTimeRange(hosts.Min(m => m.GetRange().Start), hosts.Max(m => m.GetRange().End));
+			}
+		}
+
+		/// <summary>The in-memory database shared by the sessions that are not kept.</summary>
+		public SqliteDatabase e() => prime;
+
+		/// <summary>Sets the in-memory database the index hands out.</summary>
+		public void SetPrime(SqliteDatabase database) => prime = database;
+	}
+}

@@ -16,6 +16,7 @@ using MagHubShared.SessionSyncState;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Persistence;
+using Seldevel.Settings;
 using Storage;
 
 namespace Sessions

@@ -129,7 +129,7 @@ namespace Sessions
         {
             var store = await GetStoreAsync(sessionId);
             if (store != null && refresh)
-                await store.Refresh();
+                await store.ReloadAsync();
             return store;
         }
 

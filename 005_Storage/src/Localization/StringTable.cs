@@ -17,8 +17,8 @@ namespace Localization
 
         static StringTable()
         {
-            cache = new string[785];
-            encodedData = new byte[4960];
+            cache = new string[821];
+            encodedData = new byte[5536];
             for (int i = 0; i < encodedData.Length; i++)
                 encodedData[i] = 0x20;
         }
@@ -649,5 +649,77 @@ namespace Localization
         public static string GetString783() => cache[783] ?? DecodeAndCache(783, 4928, 16);
 
         public static string GetString784() => cache[784] ?? DecodeAndCache(784, 4944, 16);
+
+        public static string GetString785() => cache[785] ?? DecodeAndCache(785, 4960, 16);
+
+        public static string GetString786() => cache[786] ?? DecodeAndCache(786, 4976, 16);
+
+        public static string GetString787() => cache[787] ?? DecodeAndCache(787, 4992, 16);
+
+        public static string GetString788() => cache[788] ?? DecodeAndCache(788, 5008, 16);
+
+        public static string GetString789() => cache[789] ?? DecodeAndCache(789, 5024, 16);
+
+        public static string GetString790() => cache[790] ?? DecodeAndCache(790, 5040, 16);
+
+        public static string GetString791() => cache[791] ?? DecodeAndCache(791, 5056, 16);
+
+        public static string GetString792() => cache[792] ?? DecodeAndCache(792, 5072, 16);
+
+        public static string GetString793() => cache[793] ?? DecodeAndCache(793, 5088, 16);
+
+        public static string GetString794() => cache[794] ?? DecodeAndCache(794, 5104, 16);
+
+        public static string GetString795() => cache[795] ?? DecodeAndCache(795, 5120, 16);
+
+        public static string GetString796() => cache[796] ?? DecodeAndCache(796, 5136, 16);
+
+        public static string GetString797() => cache[797] ?? DecodeAndCache(797, 5152, 16);
+
+        public static string GetString798() => cache[798] ?? DecodeAndCache(798, 5168, 16);
+
+        public static string GetString799() => cache[799] ?? DecodeAndCache(799, 5184, 16);
+
+        public static string GetString800() => cache[800] ?? DecodeAndCache(800, 5200, 16);
+
+        public static string GetString801() => cache[801] ?? DecodeAndCache(801, 5216, 16);
+
+        public static string GetString802() => cache[802] ?? DecodeAndCache(802, 5232, 16);
+
+        public static string GetString803() => cache[803] ?? DecodeAndCache(803, 5248, 16);
+
+        public static string GetString804() => cache[804] ?? DecodeAndCache(804, 5264, 16);
+
+        public static string GetString805() => cache[805] ?? DecodeAndCache(805, 5280, 16);
+
+        public static string GetString806() => cache[806] ?? DecodeAndCache(806, 5296, 16);
+
+        public static string GetString807() => cache[807] ?? DecodeAndCache(807, 5312, 16);
+
+        public static string GetString808() => cache[808] ?? DecodeAndCache(808, 5328, 16);
+
+        public static string GetString809() => cache[809] ?? DecodeAndCache(809, 5344, 16);
+
+        public static string GetString810() => cache[810] ?? DecodeAndCache(810, 5360, 16);
+
+        public static string GetString811() => cache[811] ?? DecodeAndCache(811, 5376, 16);
+
+        public static string GetString812() => cache[812] ?? DecodeAndCache(812, 5392, 16);
+
+        public static string GetString813() => cache[813] ?? DecodeAndCache(813, 5408, 16);
+
+        public static string GetString814() => cache[814] ?? DecodeAndCache(814, 5424, 16);
+
+        public static string GetString815() => cache[815] ?? DecodeAndCache(815, 5440, 16);
+
+        public static string GetString816() => cache[816] ?? DecodeAndCache(816, 5456, 16);
+
+        public static string GetString817() => cache[817] ?? DecodeAndCache(817, 5472, 16);
+
+        public static string GetString818() => cache[818] ?? DecodeAndCache(818, 5488, 16);
+
+        public static string GetString819() => cache[819] ?? DecodeAndCache(819, 5504, 16);
+
+        public static string GetString820() => cache[820] ?? DecodeAndCache(820, 5520, 16);
     }
 }

@@ -23,6 +23,7 @@ namespace Storage
 		{
 			RecordIndex index = await Create(file, prime, cancellationToken, onError, sessionFactory);
 			index.prime = prime;
+			index.catalog = file;
 			return index;
 		}
 
@@ -52,6 +53,56 @@ namespace Storage
 
 		/// <summary>The in-memory database shared by the sessions that are not kept.</summary>
 		public SqliteDatabase e() => prime;
+
+		/// <summary>The tokens (session ids) the index has databases for.</summary>
+		public async Task<string[]> GetTokensAsync()
+		{
+			using (await Gate.EnterAsync(default(TimeSpan)))
+				return Stores.Keys.ToArray();
+		}
+
+		/// <summary>The catalogue database the index was loaded from (its file records).</summary>
+		SqliteDatabase catalog;
+
+		/// <summary>Adds a session database file to the catalogue; the database gets the row's id as its version.</summary>
+		public async Task AddCatalogEntryAsync(SqliteDatabase database)
+		{
+			if (catalog is null)
+				return;
+			long id = await catalog.RunWriteAsync(async (Microsoft.Data.Sqlite.SqliteConnection db) =>
+			{
+				using (var command = db.CreateCommand())
+				{
+					command.CommandText = Localization.StringTable.GetString813();
+					command.Parameters.AddWithValue(Localization.StringTable.GetString819(), database.GetName());
+					command.Parameters.AddWithValue(Localization.StringTable.GetString820(), database.GetScope());
+					command.Parameters.AddWithValue(Localization.StringTable.GetString767(), Seldevel.Utils.DateTimeExtensions.ToUnixTime(database.GetRange().Start));
+					command.Parameters.AddWithValue(Localization.StringTable.GetString768(), Seldevel.Utils.DateTimeExtensions.ToUnixTime(database.GetRange().End));
+					command.Parameters.AddWithValue(Localization.StringTable.GetText14(), database.GetSource());
+					command.Parameters.AddWithValue(Localization.StringTable.GetString798(), database.GetSize());
+					command.ExecuteNonQuery();
+				}
+				return Commands.SqliteConnectionExtensions.GetLastInsertRowIdAsInt64(db);
+			});
+			database.SetVersion(id);
+		}
+
+		/// <summary>Removes a session's rows from the catalogue.</summary>
+		public async Task RemoveCatalogEntryAsync(string token)
+		{
+			if (catalog is null)
+				return;
+			await catalog.RunWriteAsync((Microsoft.Data.Sqlite.SqliteConnection db) =>
+			{
+				using (var command = db.CreateCommand())
+				{
+					command.CommandText = Localization.StringTable.GetString818();
+					command.Parameters.AddWithValue(Localization.StringTable.GetText14(), token);
+					command.ExecuteNonQuery();
+				}
+				return Task.CompletedTask;
+			});
+		}
 
 		/// <summary>Sets the in-memory database the index hands out.</summary>
 		public void SetPrime(SqliteDatabase database) => prime = database;

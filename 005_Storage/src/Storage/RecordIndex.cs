@@ -105,6 +105,8 @@ namespace Storage
 
 		async Task<SqliteDatabase> UpdateSelectionAsync(SqliteDatabase file)
 		{
+			if (file == null)
+				return null;
 			HostRegistry connections = await LoadStore(file.GetSource());
 			using (HostRegistry.HostCollection hosts = await connections.LoadAsync())
 			{

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using c;
+using Cache;
 using Commands;
 using Localization;
 using Microsoft.Data.Sqlite;

@@ -2,22 +2,17 @@ using System;
 
 namespace e
 {
-    public class HistoryEntry
+    /// <summary>
+    /// A comment read from an imported session file: a comment of the trace (<see cref="Collector.CommentRecord"/>)
+    /// under the names the importer uses.
+    /// </summary>
+    public class HistoryEntry : Collector.CommentRecord
     {
-        public void SetId(int value) => id = value;
+        public void SetId(int value) => SetCommentId(value);
 
-        int id;
+        public void SetTimestamp(DateTime value) => SetDateTime(value);
 
-        public void SetTimestamp(DateTime value) => timestamp = value;
-
-        DateTime timestamp;
-
-        public void SetText(string value) => text = value;
-
-        string text;
-
-        public void SetValue(int value) => this.value = value;
-
-        int value;
+        /// <summary>The id the comment had in the file it came from.</summary>
+        public void SetValue(int value) => SetObjectId(value);
     }
 }

@@ -141,7 +141,7 @@ namespace Seldevel.Utils
       return (long)(dt - DateTimeExtensions.Epoch).TotalSeconds;
     }
 
-    public static DateTime FromUnixTime(long milliseconds)
+    public static DateTime FromUnixTime(this long milliseconds)
     {
       return DateTimeExtensions.Epoch.AddMilliseconds(milliseconds);
     }

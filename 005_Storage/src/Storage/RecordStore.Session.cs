@@ -52,7 +52,7 @@ namespace Storage
 			store.SetMode(mode);
 			store.SetEnabled(pinned);
 			store.SetPersistenceMode(SessionPersistenceMode.PersistLocally);
-			store.SetId(Clock.UtcNow.Ticks);
+			store.SetId(Utils.Clock.UtcNow.Ticks);
 			await store.SaveStateAsync();
 			return store;
 		}
@@ -196,8 +196,8 @@ namespace Storage
 			database.SetSource(GetLocation());
 			using (var handle = await database.EnterScopeAsync())
 			{
-				handle.SetStartedAt(Clock.UtcNow);
-				handle.SetEndedAt(Clock.UtcNow.AddYears(100));
+				handle.SetStartedAt(Utils.Clock.UtcNow);
+				handle.SetEndedAt(Utils.Clock.UtcNow.AddYears(100));
 			}
 			if (!database.IsDefaultScope())
 				await connection.AddCatalogEntryAsync(database);

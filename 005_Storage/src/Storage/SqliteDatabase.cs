@@ -106,7 +106,7 @@ namespace Storage
         /// <summary>
         /// タイムスタンプを取得します。
         /// </summary>
-        protected DateTime GetTimestamp() => timestamp;
+        internal DateTime GetTimestamp() => timestamp;
 
         /// <summary>
         /// タイムスタンプを設定します。

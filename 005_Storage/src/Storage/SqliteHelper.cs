@@ -50,7 +50,7 @@ namespace Storage
             using (var command = connection.CreateCommand())
             {
                 command.CommandText = StringTable.GetString795();
-                command.Parameters.AddWithValue(StringTable.GetString505(), (Clock.UtcNow - age).ToUnixTime());
+                command.Parameters.AddWithValue(StringTable.GetString505(), (Utils.Clock.UtcNow - age).ToUnixTime());
                 return command.ExecuteNonQuery();
             }
         }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using c;
+using Cache;
 using Commands;
 using Localization;
 using Microsoft.Data.Sqlite;
@@ -105,7 +106,7 @@ namespace Storage
         /// <summary>
         /// タイムスタンプを取得します。
         /// </summary>
-        protected DateTime GetTimestamp() => timestamp;
+        internal DateTime GetTimestamp() => timestamp;
 
         /// <summary>
         /// タイムスタンプを設定します。

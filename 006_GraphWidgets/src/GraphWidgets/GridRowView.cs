@@ -42,7 +42,7 @@ namespace GraphWidgets
 
         public override ColumnCell CreateCell(int i)
         {
-            var cell = Cells.ElementAtOrDefault(i);
+            var cell = Cells().ElementAtOrDefault(i);
 
             if (cell != null)
             {
@@ -96,7 +96,7 @@ namespace GraphWidgets
                 DateCell.SetTextColor(NSColor.Text, new Foundation.NSRange(0, DateCell.Value.Length));
             }
 
-            Cells.Insert(i, cell);
+            Cells().Insert(i, cell);
 
             return cell;
         }
@@ -106,9 +106,9 @@ namespace GraphWidgets
         {
             SetRowItem(row);
 
-            foreach (var cell in Cells)
+            foreach (var cell in Cells())
             {
-                if (RowItem == null)
+                if (RowItem() == null)
                 {
                     cell.Value = string.Empty;
                     continue;
@@ -118,7 +118,7 @@ namespace GraphWidgets
 
                 if (cd != StringCache.ValueColumnName() && cd != StringCache.LabelColumnName() && cd != StringCache.HeadingColumnName())
                 {
-                    cell.ShowRow(RowItem);
+                    cell.ShowRow(RowItem());
                 }
             }
         }

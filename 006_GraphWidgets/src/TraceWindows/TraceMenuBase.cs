@@ -92,7 +92,7 @@ namespace TraceWindows
 
             #region Custom Columns
 
-            foreach( var columnName in AppDelegate.Settings.GetCustomColumnNames() )
+            foreach( var columnName in AppDelegate.GetSettingStorage().GetCustomColumnNames() )
             {
 
                 var columnMenuItem = new NSMenuItem( StringCache.CustomColumnPrefix() + columnName + StringCache.CustomColumnSuffix() );
@@ -154,8 +154,8 @@ namespace TraceWindows
 
             }
 
-            this.MainMenu.AddWillOpenHandler( new Action( RefreshMenuState ) );
-            this.MainMenu.AddWillOpenHandler( new Action( UpdateToggleTitle ) );
+            this.MainMenu.A( new Action( RefreshMenuState ) );
+            this.MainMenu.A( new Action( UpdateToggleTitle ) );
 
         }
 
@@ -167,7 +167,7 @@ namespace TraceWindows
             if (( selectedHost != null ))
             {
 
-                this.AppMenuItem.Title = selectedHost.RowItem.Host.PreferredName;
+                this.AppMenuItem.Title = selectedHost.RowItem().Host().PreferredName;
                 this.ToggleTraceMenuItem.Enabled = true;
 
             }
@@ -182,7 +182,7 @@ namespace TraceWindows
 
         public virtual void UpdateToggleTitle()
         {
-            var namedHosts = this.hostProvider().Where( target => target?.RowItem?.Session != null && !target.RowItem.Host.IsEmpty() ).ToList();
+            var namedHosts = this.hostProvider().Where( target => target?.RowItem()?.Session != null && !target.RowItem().Host().IsEmpty() ).ToList();
 
             if (namedHosts.Count == 0)
             {
@@ -193,7 +193,7 @@ namespace TraceWindows
 
             this.ToggleTraceMenuItem.Enabled = true;
 
-            if (namedHosts.FirstOrDefault()?.RowItem?.IsTracing ?? false)
+            if (this.hostService.IsTracing(namedHosts.FirstOrDefault()?.RowItem()))
             {
                 if (namedHosts.Count == 1)
                 {
@@ -222,13 +222,13 @@ namespace TraceWindows
         {
             try
             {
-                var targets = this.hostProvider().Where( target => target?.RowItem?.Session != null );
+                var targets = this.hostProvider().Where( target => target?.RowItem()?.Session != null );
 
                 if (targets.Any())
                 {
                     var startTracing = true;
 
-                    if (targets.FirstOrDefault()?.RowItem?.IsTracing ?? false)
+                    if (this.hostService.IsTracing(targets.FirstOrDefault()?.RowItem()))
                     {
                         startTracing = false;
                     }
@@ -237,11 +237,11 @@ namespace TraceWindows
                     {
                         if (startTracing)
                         {
-                            await this.hostService.StartTracingAsync( target.RowItem.Host, target.RowItem.Session.SessionId );
+                            await this.hostService.StartTracingAsync( target.RowItem().Host(), target.RowItem().Session.CollectorID );
                         }
                         else
                         {
-                            this.hostService.StopTracing( target.RowItem.Host.HostID, target.RowItem.Session.SessionId );
+                            this.hostService.StopTracing( target.RowItem().Host().HostID, target.RowItem().Session.CollectorID );
                         }
                     }
                 }
@@ -258,7 +258,7 @@ namespace TraceWindows
 
             if (row != null)
             {
-                PasteboardHelper.CopyToPasteboard( row.RowItem.AddressText );
+                PasteboardHelper.CopyToPasteboard( row.RowItem().AddressText );
             }
         }
 
@@ -268,7 +268,7 @@ namespace TraceWindows
 
             if ( row != null )
             {
-                PasteboardHelper.CopyToPasteboard( row.RowItem.Host.PreferredName );
+                PasteboardHelper.CopyToPasteboard( row.RowItem().Host().PreferredName );
             }
         }
 
@@ -278,10 +278,10 @@ namespace TraceWindows
             {
                 var row = this.hostProvider().FirstOrDefault();
 
-                if (row?.RowItem?.Session != null)
+                if (row?.RowItem()?.Session != null)
                 {
 
-                    await row.RowItem.Session.ReResolveDnsNameAsync( row.RowItem.Host.HostID );
+                    await row.RowItem().Session.ReResolveDnsNameAsync( row.RowItem().Host().HostID );
                 }
             }
             catch (Exception ex)
@@ -297,20 +297,20 @@ namespace TraceWindows
 
                 var row = this.hostProvider().FirstOrDefault();
 
-                if ( row?.RowItem?.Session != null )
+                if ( row?.RowItem()?.Session != null )
                 {
 
                     var result = await PromptDialog.ShowAsync( StringCache.RenameHostPrompt()
                                                              , StringCache.DialogOkText()
                                                              , StringCache.DialogCancelText()
                                                              , null
-                                                             , row?.RowItem?.Host.PreferredName );
+                                                             , row?.RowItem()?.Host().PreferredName );
 
                     if ( result.Confirmed &&
-                         row.RowItem != null )
+                         row.RowItem() != null )
                     {
 
-                        await row.RowItem.Session.RenameHostAsync( row.RowItem.Host.HostID
+                        await row.RowItem().Session.RenameHostAsync( row.RowItem().Host().HostID
                                                                  , result.Value );
                     }
                 }
@@ -327,21 +327,21 @@ namespace TraceWindows
             {
                 var row = this.hostProvider().FirstOrDefault();
 
-                if (row?.RowItem?.Session != null &&
-                    row?.RowItem?.Host != null )
+                if (row?.RowItem()?.Session != null &&
+                    row?.RowItem()?.Host() != null )
                 {
 
-                    var hostId = row.RowItem.Host.HostID;
+                    var hostId = row.RowItem().Host().HostID;
 
                     var result = await PromptDialog.ShowAsync( StringCache.CustomColumnPrefix() + columnName
                         , StringCache.DialogOkText()
                         , StringCache.DialogCancelText()
                         , null
-                        , row.RowItem.Session.GetCustomValue( hostId, columnName ) );
+                        , row.RowItem().Session.GetCustomValue( hostId, columnName ) );
 
                     if ( result.Confirmed )
                     {
-                        await row.RowItem.Session.SetCustomValueAsync( hostId
+                        await row.RowItem().Session.SetCustomValueAsync( hostId
                             , columnName
                             , result.Value );
                     }
@@ -363,14 +363,14 @@ namespace TraceWindows
                 {
                     var finalHopOnly = menuItem.Title.ToLowerInvariant().Contains( StringCache.FinalHopKeyword() );
 
-                    var targets = this.hostProvider().Where( target => target?.RowItem?.Session != null );
+                    var targets = this.hostProvider().Where( target => target?.RowItem()?.Session != null );
 
                     var comment = finalHopOnly ? LocalizationResources.Strings.ManualTraceFinalHopComment : LocalizationResources.Strings.ManualTraceFullRouteComment;
 
                     foreach ( var target in targets )
                     {
-                        await target.RowItem.Session.AdjustRouteAsync( !finalHopOnly
-                                                                     , new RouteComment( DateTime.UtcNow, comment ) );
+                        await target.RowItem().Session.AdjustRouteAsync( !finalHopOnly
+                                                                     , new global::Collector.CommentRecord( DateTime.UtcNow, comment ) );
                     }
                 }
             }

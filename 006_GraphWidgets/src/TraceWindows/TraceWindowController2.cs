@@ -12,10 +12,6 @@ using IxdaRex.Mac;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Tracing;
-using Columns;
-using Networking;
-using Services;
 using Callbacks;
 using HubServer;
 using AppShell;
@@ -75,10 +71,11 @@ namespace TraceWindows
 	    public void AddClosed(Action<TraceWindowController2> t)
 	    {
 		    Action<TraceWindowController2> exchange;
+		    Action<TraceWindowController2> original;
 
 		    do
 		    {
-			    var original = _event;
+			    original = _event;
 			    var comparand = (Action<TraceWindowController2>)Delegate.Combine(original, t);
 
 			    exchange = Interlocked.CompareExchange(ref _event, comparand, original);
@@ -89,10 +86,11 @@ namespace TraceWindows
 	    public void RemoveClosed(Action<TraceWindowController2> t)
 	    {
 		    Action<TraceWindowController2> exchange;
+		    Action<TraceWindowController2> original;
 
 		    do
 		    {
-			    var original = _event;
+			    original = _event;
 			    var comparand = (Action<TraceWindowController2>)Delegate.Remove(original, t);
 
 			    exchange = Interlocked.CompareExchange(ref _event, comparand, original);
@@ -102,19 +100,19 @@ namespace TraceWindows
 
 	    public TraceGridView GetTraceGrid()
 	    {
-		    return Window.ContentViewController.TraceGrid().View;
+		    return Window.ContentViewController.TraceGrid.View;
 	    }
 	    public TraceGridTableView GetTraceTable()
 	    {
-		    return Window.ContentViewController.TraceGrid().View.TableView;
+		    return Window.ContentViewController.TraceGrid.View.TableView;
 	    }
 	    public TimeGraphController2 GetTabController()
 	    {
-		    return Window.ContentViewController.TimeGraph();
+		    return Window.ContentViewController.TimeGraph;
 	    }
 	    public GraphHolderView GetSummaryView()
 	    {
-		    return Window.ContentViewController.TimeGraph().View;
+		    return Window.ContentViewController.TimeGraph.View;
 	    }
 	    
 	    private TraceTitlebarController _toolbarManager;
@@ -492,7 +490,7 @@ namespace TraceWindows
 
 		private int _GetClientCollectedPingCount()
 		{
-			return (int)GetMainWindow().GetTraceViewController().TimeGraph().GetGraph().GetSampleCount();
+			return (int)GetMainWindow().GetTraceViewController().TimeGraph.GetGraph().GetSampleCount();
 		}
 
 		protected async void OnLoadSettings(object sender, EventArgs e)

@@ -22,7 +22,7 @@ namespace AppShell
         {
             GraphExporter exporter = null;
             ColumnSet columns = null;
-            if (windowController is TraceWindowController traceController)
+            if (windowController is GraphWidgets.TraceWindowController traceController)
             {
                 exporter = new GraphExporter(traceController.ViewModel, traceController.ViewModel.GetExportSettings());
                 columns = traceController.ViewModel.GetColumnSet();
@@ -55,7 +55,7 @@ namespace AppShell
             canvas.GetImage().SaveAsPng(output);
         }
 
-        public static async Task SaveWatermarkedImageAsync(TraceWindowController controller)
+        public static async Task SaveWatermarkedImageAsync(GraphWidgets.TraceWindowController controller)
         {
             TraceWindow window = controller.Window;
             CGRect bounds = window.ContentView.Bounds;

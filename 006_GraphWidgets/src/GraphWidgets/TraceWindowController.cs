@@ -10,7 +10,7 @@ using CoreGraphics;
 
 using Foundation;
 using IxdaRex.Mac;
-using IxdaRex.Mac.TraceGridTableView;
+using static IxdaRex.Mac.TraceGridTableView;
 
 using Seldevel.Common;
 using Seldevel.Controller;

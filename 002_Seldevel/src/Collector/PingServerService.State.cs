@@ -68,10 +68,10 @@ namespace Collector
 
         private SessionLock squadLock;
 
-        /// <summary>The session store (005 storage).</summary>
-        private readonly Storage.RecordStore sessionStore;
+        /// <summary>The session store (005 storage, through the session service that opens it).</summary>
+        private readonly Sessions.SessionService sessionStore;
 
-        private Storage.RecordStore database => sessionStore;
+        private Sessions.SessionService database => sessionStore;
 
         private readonly ISessionService sessionService;
 
@@ -106,7 +106,7 @@ namespace Collector
         /// <summary>
         /// Creates the ping server. <paramref name="transport"/> null serves it in process.
         /// </summary>
-        public PingServerService(IServerTransport transport, SettingStorage settings, Storage.RecordStore store,
+        public PingServerService(IServerTransport transport, SettingStorage settings, Sessions.SessionService store,
             ISessionService sessions, SquadStore squads, Func<LicenseStatusMode> licenseStatus,
             PP2ExportInfo exportInfo, Action<Exception> onError, Action shutdownRequested = null,
             Func<long?> legacySessionFileSize = null)

@@ -132,7 +132,8 @@ namespace Caching
     Option4,
     Option5,
     Option6,
-    Option7
+    Option7,
+    Mac = Option4
   }
 
   public delegate void LicenseUpdatedHandler(ILicense newLicense);

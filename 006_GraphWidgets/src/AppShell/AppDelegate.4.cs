@@ -94,11 +94,11 @@ namespace AppShell
 		{
 			var server = new ServerController();
 			await server.StartAsync(null);
-			SetPingServer(server.PingServer());
-			SetAlertSystem(server.Alerts());
-			SetScreenService(server.Screens());
-			SetLicenseService(server.LicenseService());
-			SetSettingStorage(server.Settings());
+			SetPingServer(server.PingServer);
+			SetAlertSystem(server.Alerts);
+			SetScreenService(server.Screens);
+			SetLicenseService(server.LicenseService);
+			SetSettingStorage(server.Settings);
 			OnServicesReady();
 			SetFullyConnected(false);
 			global::a.RuntimeOptions.IsServiceMode = IxdaRex.Mac.CommandLineOptions.Instance.ServiceMode || IxdaRex.Mac.CommandLineOptions.Instance.LocalServiceMode;

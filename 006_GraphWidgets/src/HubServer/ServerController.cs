@@ -42,8 +42,9 @@ namespace HubServer
     using F;
     using Path = System.IO.Path;
     using File = System.IO.File;
+    using AccentStyle = Caching.ChartType;
 
-    public class ServerController
+    public partial class ServerController
 	{
         private const string CoreFoundationPacketGenName = "CoreFoundationPacketGen";
 

@@ -13,7 +13,7 @@ namespace e
     /// </summary>
     public class ApplicationContext : PingServerService
     {
-        public ApplicationContext(IServerTransport transport, SettingStorage settings, Storage.RecordStore store,
+        public ApplicationContext(IServerTransport transport, SettingStorage settings, Sessions.SessionService store,
             App.Networking.ISessionService sessions, SquadStore squads, Func<Seldevel.Licensing.LicenseStatusMode> licenseStatus,
             PP2ExportInfo exportInfo, Action<Exception> onError, Action shutdownRequested = null)
             : base(transport, settings, store, sessions, squads, licenseStatus, exportInfo, onError, shutdownRequested)

@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading.Tasks;
 using App.Networking;
 using Seldevel.Controller;
+using Seldevel.PacketGenerator;
 
 namespace Collector
 {

@@ -14,6 +14,7 @@ namespace HubServer
     using Collector;
     using Remoting;
     using ScreenService;
+    using Events2;
     using Seldevel.Alerts;
     using Seldevel.Alerts.Actions;
     using Seldevel.Alerts.Conditions;

@@ -10,6 +10,7 @@ using Events;
 using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Utils;
+using Sessions;
 
 using Generic = System.Collections.Generic;
 

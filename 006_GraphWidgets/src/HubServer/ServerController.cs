@@ -13,6 +13,7 @@ namespace HubServer
 	using Seldevel.Controller;
     using Seldevel.Licensing;
     using Seldevel.PacketGenerator;
+    using App.Networking;
     using Seldevel.PacketGenerator.Apple;
 	using Foundation;
 	using Seldevel.Settings.Server;

@@ -13,6 +13,7 @@ namespace HubServer
 	using Seldevel.Controller;
     using Seldevel.Licensing;
     using Seldevel.PacketGenerator;
+    using App.Networking;
     using Seldevel.PacketGenerator.Apple;
 	using Foundation;
 	using Seldevel.Settings.Server;
@@ -42,8 +43,9 @@ namespace HubServer
     using F;
     using Path = System.IO.Path;
     using File = System.IO.File;
+    using AccentStyle = Caching.ChartType;
 
-    public class ServerController
+    public partial class ServerController
 	{
         private const string CoreFoundationPacketGenName = "CoreFoundationPacketGen";
 

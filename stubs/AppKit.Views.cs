@@ -877,6 +877,11 @@ namespace AppKit
 
         public CGRect ContentRectFor(CGRect frameRect) => frameRect;
 
+        // A rect in the window's coordinates moved to screen coordinates (by the window's origin).
+        public CGRect ConvertRectToScreen(CGRect aRect) => new CGRect(aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
+
+        public CGRect ConvertRectFromScreen(CGRect aRect) => new CGRect(aRect.X - frame.X, aRect.Y - frame.Y, aRect.Width, aRect.Height);
+
         public void Center()
         {
             var screen = NSScreen.MainScreen.VisibleFrame;

@@ -13,7 +13,7 @@ namespace AppShell
     /// window (the answer comes back as a task). Buttons are added in the order given; the chosen
     /// button's value is the answer, and an alert with no buttons gets the single default one.
     /// </summary>
-    public static class AlertPresenter
+    public static partial class AlertPresenter
     {
         private static NSAlert Create(string title, string message, NSAlertStyle style)
         {

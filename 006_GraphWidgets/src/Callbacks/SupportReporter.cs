@@ -268,7 +268,7 @@ namespace Callbacks
 
             try
             {
-                info.Add(string.Format(StringCache.fs(), DaemonInstaller.IsPlistInstalled(), AppDelegate.J()));
+                info.Add(string.Format(StringCache.fs(), DaemonInstaller.IsPlistInstalled, AppDelegate.J()));
             }
             catch
             {
@@ -323,7 +323,7 @@ namespace Callbacks
             };
 
             var archive = await Task.Run(() =>
-                ExceptionReporter.Instance.Reporter().A(systemFiles.Concat(userFiles)));
+                ExceptionReporter.Instance.Reporter.A(systemFiles.Concat(userFiles)));
 
             if (archive != null)
             {

@@ -9,8 +9,8 @@ namespace GraphWidgets
 {
 	public partial class DebugReportWindow : IxdaRex.Mac.BetterModalController
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.CFP;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController value) => this.CFP = value;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => CFP;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController value) => CFP = value;
 
 		public static DebugReportWindow Open ()
 		{

@@ -5,8 +5,8 @@ namespace GraphWidgets
 {
 	public partial class HelpWindow : IxdaRex.Mac.BetterModalController
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.CFQ;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController value) => this.CFQ = value;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => CFQ;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController value) => CFQ = value;
 
 		public static HelpWindow Open ()
 		{

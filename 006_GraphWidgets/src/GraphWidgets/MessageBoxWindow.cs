@@ -10,8 +10,8 @@ namespace GraphWidgets
 {
 	public partial class MessageBoxWindow : IxdaRex.Mac.BetterModalController
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.CFx;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.CFx = controller;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => CFx;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => CFx = controller;
 
 		public static MessageBoxWindow Show (string title, string message, params string[] buttons)
 		{

@@ -7,8 +7,8 @@ namespace Panels
 {
 	public partial class LicenseActivationWindow : GraphWidgets.Ip
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.Col;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.Col = controller;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => Col;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => Col = controller;
 
 		public LicenseActivationWindow () : base (StringCache.CachedString976 (), true, StringCache.bC ())
 		{

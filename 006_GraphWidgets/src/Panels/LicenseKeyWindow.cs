@@ -13,8 +13,8 @@ namespace Panels
 {
 	public partial class LicenseKeyWindow : GraphWidgets.Ip
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.Com;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.Com = controller;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => Com;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => Com = controller;
 
 		NSTextField UsernameField () => base.B ().LiteHtmlView.ViewElements.First (viewElement => viewElement is LiteHtmlNSInput) as NSTextField;
 

@@ -10,8 +10,8 @@ namespace Panels
 {
 	public partial class LockedCountdownWindow : GraphWidgets.Ip
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.CoK;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.CoK = controller;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => CoK;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => CoK = controller;
 		LiteHtmlNSButton CountdownButton () => base.B ().LiteHtmlView.ViewElements.FirstOrDefault (viewElement => viewElement is LiteHtmlNSButton button && button.ID == StringCache.CachedString1020 ()) as LiteHtmlNSButton;
 		
 		int SecondsRemaining () => (int)Math.Round ((this.DateShown.AddSeconds (10) - DateTime.UtcNow).TotalSeconds);

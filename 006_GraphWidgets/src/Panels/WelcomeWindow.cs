@@ -11,8 +11,8 @@ namespace Panels
 {
 	public partial class WelcomeWindow : GraphWidgets.Ip
 	{
-		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => this.Coi;
-		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => this.Coi = controller;
+		protected override IxdaRex.Mac.BetterModalController GetCurrentModal () => Coi;
+		protected override void SetCurrentModal (IxdaRex.Mac.BetterModalController controller) => Coi = controller;
 		LiteHtmlNSButton CountdownButton () => base.B ().LiteHtmlView.ViewElements.FirstOrDefault (viewElement => viewElement is LiteHtmlNSButton button && button.ID == StringCache.CachedString1020 ()) as LiteHtmlNSButton;
 
 		int WelcomeDelaySeconds ()

@@ -37,5 +37,14 @@ namespace IxdaRex.Mac
 
         /// <summary>The maintenance reminder stays hidden until this time.</summary>
         public DateTime HideMaintReminderTill { get; set; }
+
+        /// <summary>
+        /// Where support tickets and exception reports are sent (an http/https address). Empty: nothing is
+        /// sent, reports are only written to the log.
+        /// </summary>
+        public string SupportReportUrl { get; set; } = string.Empty;
+
+        /// <summary>Where the new-version check asks for the latest version (http/https). Empty: no check.</summary>
+        public string UpdateCheckUrl { get; set; } = string.Empty;
     }
 }

@@ -20,6 +20,7 @@ using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.ViewModel;
+using TraceWindowController = GraphWidgets.TraceWindowController;
 
 namespace AppShell {
 	public partial class AppDelegate : NSApplicationDelegate {
@@ -495,7 +496,7 @@ namespace AppShell {
 
 		#endregion Methods
 
-		class ConnectionContext {
+		public class ConnectionContext {
 			BasicTcpClient connection;
 			Func<Task> reconnect;
 

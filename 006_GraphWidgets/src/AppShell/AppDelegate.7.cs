@@ -15,6 +15,7 @@ using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.ViewModel;
+using TraceWindowController = GraphWidgets.TraceWindowController;
 
 namespace AppShell
 {

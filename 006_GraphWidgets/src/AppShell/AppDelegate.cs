@@ -35,6 +35,7 @@ using Panels;
 using TraceWindows;
 using c;
 using D;
+using TraceWindowController = GraphWidgets.TraceWindowController;
 
 namespace AppShell
 {

@@ -49,6 +49,8 @@ namespace A
             }
         }
 
+        public void Set() { Release(); }
+
         public void A() { Release(); }
         public Task a() { return WaitAsync(); }
         public void B() { Reset(); }

@@ -64,6 +64,14 @@ namespace LocalizationResources
         public static string TimeGraphPacketLossLabel => string.Empty;
         public static string TimeGraphPacketLossLabelShort => string.Empty;
         public static string TraceGraphRoundTrip => string.Empty;
+        public static string SummaryRowMenuFind => string.Empty;
+        public static string SummaryRowMenuOpenTrace => string.Empty;
+        public static string SummaryRowMenuPause => string.Empty;
+        public static string SummaryRowMenuRemove => string.Empty;
+        public static string SummaryRowMenuRestart => string.Empty;
+        public static string SummaryRowMenuResume => string.Empty;
+        public static string SummaryRowMenuShowTimeGraphs => string.Empty;
+        public static string SummaryRowMenuStart => string.Empty;
         public static string TraceGraphRowMenuClipboardCopyIP => string.Empty;
         public static string TraceGraphRowMenuClipboardCopyName => string.Empty;
         public static string TraceGraphRowMenuHideTimeGraph => string.Empty;

@@ -21,8 +21,29 @@ namespace Sessions
             }
         }
 
-        public void AddChange(SummaryChangeType change) => changes.Add(change);
+        private readonly List<SummaryChangeType> changeOrder = new List<SummaryChangeType>();
+
+        public void AddChange(SummaryChangeType change)
+        {
+            if (changes.Add(change))
+            {
+                changeOrder.Add(change);
+            }
+        }
 
         public bool HasChange(SummaryChangeType change) => changes.Contains(change);
+
+        /// <summary>The entry the change concerns (the first, as the view model reports one per update).</summary>
+        public ProxyConnection A() => hosts.Count > 0 ? hosts[0] : null;
+
+        /// <summary>The kind of change (the first one added).</summary>
+        public SummaryChangeType a()
+        {
+            foreach (var change in changeOrder)
+            {
+                return change;
+            }
+            return default(SummaryChangeType);
+        }
     }
 }

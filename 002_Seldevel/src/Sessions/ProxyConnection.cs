@@ -45,6 +45,18 @@ namespace Sessions
 
         public ICollector GetCollector() => collector;
 
+        /// <summary>The entry's collector.</summary>
+        public ICollector A() => collector;
+
+        /// <summary>The key the window's host settings use with the host id: the collector's id.</summary>
+        public string a() => collector.CollectorID;
+
+        /// <summary>The session the entry's collector traces (the trace window to open for it).</summary>
+        public string B() => collector.SessionID;
+
+        /// <summary>The traced host (the discovery window compares its address).</summary>
+        public IHost Target => Host;
+
         public string GetCollectorId() => collector.CollectorID;
 
         public string GetSessionId() => collector.SessionID;

@@ -20,7 +20,7 @@ using Seldevel.Settings;
 
 namespace Sessions
 {
-    public class TraceSession2 : MonitorContext
+    public partial class TraceSession2 : MonitorContext
     {
         public delegate void SummaryChangedHandler(PathTraceUpdate update);
         public delegate void HostChangeHandler(PathTraceUpdate update);
@@ -116,8 +116,8 @@ namespace Sessions
             SetColumnDefs(columns);
             Context = new HostMonitor(pingServer, this, true, LicenseStatus);
             Context.SampleCounter = new HostMonitor.SampleCountProvider(GetSampleCount);
-            Context.ErrorRaised += new ErrorHandler(OnFailed);
-            Context.CollectorChanged += new Action<ConnectionSettings>(OnCollectorChanged);
+            Context.AddErrorRaised(new App.Common.ErrorHandler(OnFailed));
+            Context.AddCollectorChanged(new Action<ConnectionSettings>(OnCollectorChanged));
             m_summary.TraceHopEventAsync += new TraceEventHandler(OnTraceHopAsync);
             m_summary.HostNameResolvedAsync += new HostNameChangedHandler(OnHostNameResolvedAsync);
             m_summary.TargetHostChanged += new TargetHostChangedHandler(OnCollectorTargetHostChanged);

@@ -31,7 +31,11 @@ using App.StringTables;
 using a;
 using c;
 using D;
-using E;
+using HostEntry = Sessions.ProxyConnection;
+using SummaryChangedArgs = Sessions.PathTraceUpdate;
+using SummaryChangedHandler = CacheEntries.HostAddedHandler;
+using CollectorChangedHandler = CacheEntries.CompletionHandler;
+using ViewModelCallback = App.Common.ObjectHandler;
 
 namespace GraphWidgets
 {
@@ -377,7 +381,7 @@ namespace GraphWidgets
                     {
                         // Only rows whose collector status is Active are reopened; the others are
                         // skipped silently.
-                        if (await row.i().GetStatusAsync() != CollectorStatus.Active)
+                        if (await row.i().GetStatusAsync() != CollectorStatus.Running)
                         {
                             continue;
                         }
@@ -656,7 +660,7 @@ namespace GraphWidgets
                 {
                     // Only entries whose collector is not Inactive are saved, each keyed by host
                     // ID and session ID, with its current time-graph flag from host settings.
-                    if (target.A().GetStatus() != CollectorStatus.Inactive)
+                    if (target.A().GetStatus() != CollectorStatus.Closed)
                     {
                         var item = new SummaryHostDetails();
                         item.HostID = target.Da.HostID;

@@ -138,5 +138,11 @@ namespace Seldevel.Model {
     CollectorStarted = 3,
     HostUpdated = 4,
     HostIPChanged = 5,
+    StatusChanged = 6,
+    TimeGraphChanged = 7,
+    Added = HostAdded,
+    Removed = HostRemoved,
+    Updated = HostUpdated,
+    AddressChanged = HostIPChanged,
   }
 }

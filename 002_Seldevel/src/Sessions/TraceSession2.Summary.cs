@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using App.Common;
 using CacheEntries;
 using Events;
+using Seldevel.Controller;
+using Seldevel.Model;
 
 namespace Sessions
 {
@@ -124,7 +126,7 @@ namespace Sessions
                 entry.Context.b(true);
                 var update = new PathTraceUpdate();
                 update.AddHost(entry);
-                update.AddChange(Seldevel.Model.SummaryChangeType.TimeGraphChanged);
+                update.AddChange(SummaryChangeType.TimeGraphChanged);
                 if (m_dispatcher != null && m_onUpdate != null)
                 {
                     m_dispatcher(() => m_onUpdate(update));

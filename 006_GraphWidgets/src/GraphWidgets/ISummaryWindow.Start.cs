@@ -1,6 +1,9 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using Seldevel.Controller;
+using Seldevel.ViewModel;
+using TraceWindows;
 
 namespace GraphWidgets
 {
@@ -17,7 +20,7 @@ namespace GraphWidgets
                 var selectedItems = base.GetTraceTable().GetSelectedRows();
                 await Task.Run(async () =>
                 {
-                    foreach (var row in selectedItems)
+                    foreach (TraceRow row in selectedItems)
                     {
                         var collector = row.i();
                         if (collector == null || await collector.GetStatusAsync() == CollectorStatus.Running)
@@ -37,5 +40,14 @@ namespace GraphWidgets
                 ExceptionReporter.Instance.ShowErrorDialog(ex);
             }
         }
+
+        /// <summary>The layout snapshot the workspace saves (see GetTitlebarAccessory).</summary>
+        public SummaryWindowDetails GetWindowDetails() => this.GetTitlebarAccessory();
+
+        /// <summary>Waits until the table shows a row per entry (see WaitForRowsAsync).</summary>
+        public Task<bool> WaitForReadyAsync(int pollInterval = 10, int timeout = 3000) => this.WaitForRowsAsync(pollInterval, timeout);
+
+        /// <summary>Adds a discovered device's address as a target of the summary.</summary>
+        public Task AddOrRefreshDeviceAndScheduleAsync(IPAddress address) => this.AddAddressTargetAsync(address);
     }
 }

@@ -157,7 +157,7 @@ namespace GraphWidgets
             this.ViewModel = new SummaryViewModel(AppDelegate.PingServer, this.summary, displaySettings, AppDelegate.GetGeneralSettings, AppDelegate.TertiaryHolder2, AppDelegate.CurrentLicense.D());
             this.ViewModel.A(new SummaryViewModel.ViewModelMainThreadHandler(this.BeginInvokeOnMainThread), new SummaryViewModel.ViewModelSettingHandler(this.OnSummaryRowChanged), new Action(this.UpdateMaxLatency));
             this.ViewModel.CP.A(true);
-            this.ViewModel.CP.a(TimeGraphPeriod.A.Max);
+            this.ViewModel.CP.a(GraphTabViewModel.FocusMode.BestForCatchingProblems);
             this.ViewModel.CP.a(displaySettings.FocusPeriod);
             this.ViewModel.CP.A(displaySettings.GraphPeriod);
             this.ViewModel.CP.E(new Action(this.ScheduleRoundTripUpdate));
@@ -643,11 +643,11 @@ namespace GraphWidgets
                 o.TimeGraphViewPeriod = base.GetConfiguration().E();
                 // Focus mode is stored in one number: Max as -1, View as -2, and otherwise the
                 // period in milliseconds. For example, a 10-minute period is saved as 600000.
-                if (base.GetConfiguration().a() == TimeGraphPeriod.A.Max)
+                if (base.GetConfiguration().a() == GraphTabViewModel.FocusMode.BestForCatchingProblems)
                 {
                     o.FocusPeriod = -1.0;
                 }
-                else if (base.GetConfiguration().a() == TimeGraphPeriod.A.View)
+                else if (base.GetConfiguration().a() == GraphTabViewModel.FocusMode.Fit)
                 {
                     o.FocusPeriod = -2.0;
                 }
@@ -702,16 +702,16 @@ namespace GraphWidgets
             if (value.FocusPeriod > 0.0)
             {
                 TimeSpan focusPeriod = TimeSpan.FromMilliseconds(value.FocusPeriod);
-                base.GetConfiguration().a(TimeGraphPeriod.A.Set);
+                base.GetConfiguration().a(GraphTabViewModel.FocusMode.Fixed);
                 base.GetConfiguration().B(focusPeriod);
             }
             else if (value.FocusPeriod == -1.0)
             {
-                base.GetConfiguration().a(TimeGraphPeriod.A.Max);
+                base.GetConfiguration().a(GraphTabViewModel.FocusMode.BestForCatchingProblems);
             }
             else if (value.FocusPeriod == -2.0)
             {
-                base.GetConfiguration().a(TimeGraphPeriod.A.View);
+                base.GetConfiguration().a(GraphTabViewModel.FocusMode.Fit);
             }
             // A zero view period means none was saved, so the current period is kept.
             if (value.TimeGraphViewPeriod != default(TimeSpan))

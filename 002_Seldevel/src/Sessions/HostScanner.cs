@@ -12,9 +12,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Seldevel.Controller;
 using HostInfo = Events.HostInfo;
+using ErrorHandler = App.Common.ErrorHandler;
 namespace Sessions
 {
-	public class HostScanner : IEventHub
+	public partial class HostScanner : IEventHub
 	{
 		public int TargetCount => targets.Count();
 

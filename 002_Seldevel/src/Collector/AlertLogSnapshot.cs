@@ -7,7 +7,7 @@ using Seldevel.Controller;
 namespace Collector
 {
     // Models the logged entries of the Alert system, each correlated with the target name of its collector, for reading in the Web UI
-    public class AlertLogSnapshot : AlertLogModelBase
+    public partial class AlertLogSnapshot : AlertLogModelBase
     {
         private readonly IList<AlertLogEntryModel> entries = new List<AlertLogEntryModel>();
 

@@ -12,6 +12,7 @@ using AppShell;
 using App.StringTables;
 using TraceWindows;
 using Seldevel.Alerts;
+using Collector;
 using e;
 
 namespace HubServer

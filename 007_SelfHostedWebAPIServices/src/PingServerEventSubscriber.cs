@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Identifiers;
+using Targets;
 using Seldevel.Controller;
 using Seldevel.Model;
 

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Targets;
-using Seldevel.App;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Entities;

@@ -9,8 +9,6 @@ using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
-using Seldevel.TraceGraphing;
-using Seldevel.Utility;
 using Seldevel.Common;
 using Targets;
 using Builders;
@@ -22,12 +20,9 @@ using ScreenResources;
 using SelfHostedWebMigrations;
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
-using static Utils.Stubs;
-using Seldevel.Persistence.TempInfo;
 using System.Diagnostics.CodeAnalysis;
 using SharedWebAPI.Security;
 using ReferencedWebMigrations.Models;
-using MagHubShared.ViewModels;
 using MagHubShared;
 
 namespace SelfHostedWebAPI.Services

@@ -123,6 +123,7 @@ namespace SelfHostedWebAPI.Services
         #endregion  Host/observer methods
 
 
+#if REPEATED_MEMBER // GetCollector, ForceReconnect: built from SelfHostedDataService.cs (GetCollector there checks the user's permission)
         public async Task<ICollector> GetCollector(string sessionID)
         {
             ICollector? collector = await _selfHostedPingServerService.GetCollectorBySessionID(sessionID);
@@ -140,6 +141,7 @@ namespace SelfHostedWebAPI.Services
         {
             await _selfHostedPingServerService.ForceReconnect(sentinelId);
         }
+#endif
 
         public async Task<string> GetSentinelConfigLinkID(string agentId)
         {

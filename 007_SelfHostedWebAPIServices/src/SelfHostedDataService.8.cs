@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
-using Seldevel.Services;
 using SharedWebAPI.Services;
 using SharedWebAPI;
 using SharedWebAPI.WebModels;
@@ -22,7 +21,6 @@ using Text;
 using SharedWebAPI.Controllers;
 using MagHubShared;
 using SharedWebAPI.Models;
-using static Seldevel.Services.PingServerModelExtensions;
 
 namespace SelfHostedWebAPI.Services
 {

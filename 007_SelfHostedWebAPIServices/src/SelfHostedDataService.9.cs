@@ -80,6 +80,7 @@ namespace SelfHostedWebAPI.Services
             return newComment1;
         }
 
+#if REPEATED_MEMBER // UpdateComment, DeleteComment: built from SelfHostedDataService.2.cs (with CreateComment and GetCommentsForSession there, one comment DTO shape)
         public async Task UpdateComment(
             CommentDTO updatedComment)
         {
@@ -103,6 +104,7 @@ namespace SelfHostedWebAPI.Services
             comment.A(commentId);
             await collector.UpdateCommentAsync(comment, CommentAction.Delete);
         }
+#endif
 
         // Load the uploaded PP2, optionally attaching it to an existing summary
         public async Task<String> UploadPP2(

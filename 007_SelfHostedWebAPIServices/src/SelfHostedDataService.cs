@@ -252,6 +252,7 @@ namespace SelfHostedWebAPI.Services
             UpdatePropertyValueFromStringValue(host.SharedHost, key, value);
         }
 
+#if REPEATED_MEMBER // CreateCollector, CreateCollectorAsync: built from SelfHostedDataService.4.cs (the fuller: resolves the name, sets persistence)
         private async Task<ICollector> CreateCollector(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode = null)
         {
             System.Net.IPAddress ipAddr;
@@ -270,6 +271,7 @@ namespace SelfHostedWebAPI.Services
         {
             return await _selfHostedPingServerService.FindOrCreateCollectorByTargetInfo(targetName ?? targetIP.ToString(), targetInfo, configId, traceIntervalTimeSpan, agentId);
         }
+#endif
 
         public async Task<string> CreateNewTrace(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode = null)
         {
@@ -300,6 +302,7 @@ namespace SelfHostedWebAPI.Services
             return await _context.GetUserPermissionLevel(email, collector.ID);
         }
 
+#if REPEATED_MEMBER // ResetAndRestart(string[]): built from SelfHostedDataService.5.cs (the fuller: closes and recreates with the same settings)
         private async Task<ICollector> ResetAndRestart(string[] idParts)
         {
             var collector = await GetCollector(idParts[0]);
@@ -314,6 +317,7 @@ namespace SelfHostedWebAPI.Services
 
             return collector;
         }
+#endif
 
         public async Task ResetAndRestartForSummary(string[] sessionIds, string summaryId)
         {
@@ -368,11 +372,13 @@ namespace SelfHostedWebAPI.Services
             return WebConstants.SUMMARY_ID_PREFIX + summary.ID;
         }
 
+#if REPEATED_MEMBER // BuildSummaryAsync: built from SelfHostedDataService.5.cs (creates the summary in the ping server)
         private async Task<ISummary> BuildSummaryAsync(string description)
         {
             var email = await _currentUserService.GetCurrentUserEmailAsync();
             return new RuntimeSummary(description, DateTime.UtcNow, RuntimeSharedSummary.CreateEncodedUri(email));
         }
+#endif
 
         private ISummary GetPingServerSummary(string webSummaryId)
         {
@@ -517,11 +523,13 @@ namespace SelfHostedWebAPI.Services
             return Task.FromResult(retList);
         }
 
+#if REPEATED_MEMBER // GetPage: built from SelfHostedDataService.7.cs (the fuller: builds the screen request and adds collector metrics)
         /// <returns>An IScreenResponse</returns>
         public async Task<ScreenService.IScreenResponse> GetPage(string screenName, string requestParams, string workingState, string editableSettings)
         {
             return await _selfHostedPingServerService.GetPage(screenName, requestParams, workingState, editableSettings);
         }
+#endif
 
         public async Task<SummaryDTO> NewSummary(string name)
         {

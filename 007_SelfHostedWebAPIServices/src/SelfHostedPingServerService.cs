@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Identifiers;
 using ScreenService;
+using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Entities;
 using Seldevel.Licensing;

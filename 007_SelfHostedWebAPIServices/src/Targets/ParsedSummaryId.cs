@@ -1,7 +1,8 @@
 using System;
+using Identifiers;
 using SharedWebAPI.Models;
 
-namespace Identifiers
+namespace Targets
 {
     /// <summary>
     /// A web summary ID taken apart: a summary's is SUMMARY_ID_PREFIX + its encoded unique ID,

@@ -1,6 +1,6 @@
 using System;
 
-namespace Identifiers
+namespace Targets
 {
     /// <summary>
     /// A web ID of a session, or of one host (hop) in a session: "session" or "session:host".

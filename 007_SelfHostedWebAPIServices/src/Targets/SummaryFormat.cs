@@ -1,4 +1,4 @@
-namespace Identifiers
+namespace Targets
 {
     /// <summary>Whether a web summary ID names a summary or an agent (all of an agent's sessions).</summary>
     [System.Reflection.Obfuscation(ApplyToMembers = true)]

@@ -137,15 +137,48 @@ namespace SelfHostedWebAPI.Services
             return await Ping.GetCollectorByIDAsync(id);
         }
 
-        /// <summary>Closes the collector of this session and gives it back; null when there is none.</summary>
-        public async Task<ICollector> RemoveCollector(string sessionID, long[] excludeRemovalFromSummaryIds)
+        /// <summary>
+        /// Closes the collector of this session and gives it back with the summaries it was taken
+        /// out of (all that had its hosts, less those excluded by number); null when there is none.
+        /// </summary>
+        public async Task<RuntimeCollector> RemoveCollector(string sessionID, long[] excludeRemovalFromSummaryIds)
         {
             ICollector collector = await GetCollectorBySessionID(sessionID);
             if (collector == null)
                 return null;
+            var leftSummaries = new List<string>();
+            foreach (ISummaryDetails details in GetAllSummaryDetails())
+            {
+                if (details.IsAllTargets || !(details.Hosts ?? new List<ISummaryItem>()).Any(h => h.CollectorID == collector.CollectorID))
+                    continue;
+                if (excludeRemovalFromSummaryIds != null && excludeRemovalFromSummaryIds.Contains(SummaryNumbers.NumberOf(details.UniqueID)))
+                    continue;
+                ISummary summary = Ping.FindSummaryByUniqueID(details.UniqueID);
+                if (summary != null)
+                    await summary.RemoveAllHostsFromSessionAsync(collector.SessionID);
+                leftSummaries.Add(IdCodec.Encode(details.UniqueID));
+            }
             await Ping.CloseCollectorAsync(collector.CollectorID);
-            return collector;
+            return new RuntimeCollector(collector, leftSummaries);
         }
+
+        /// <summary>The open collector that traces this host (the same host object); null when none.</summary>
+        public async Task<ICollector> FindCollectorOfHostAsync(IHost host)
+        {
+            if (host == null)
+                return null;
+            if (host is RuntimeHost runtimeHost)
+                return runtimeHost.Collector;
+            foreach (ICollector open in await GetOpenCollectorsAsync())
+            {
+                if (ReferenceEquals(open.GetHost(host.HostID), host))
+                    return open;
+            }
+            return null;
+        }
+
+        /// <summary>The open collector that traces this host; null when none.</summary>
+        public ICollector FindCollectorOfHost(IHost host) => FindCollectorOfHostAsync(host).GetAwaiter().GetResult();
 
         public async Task PauseItem(string webId)
         {
@@ -183,7 +216,8 @@ namespace SelfHostedWebAPI.Services
             ICollector collector = await GetCollectorBySessionID(id.A());
             if (collector == null)
                 return null;
-            return id.a().HasValue ? collector.GetHost(id.a().Value) : collector.GetTargetHost();
+            IHost host = id.a().HasValue ? collector.GetHost(id.a().Value) : collector.GetTargetHost();
+            return host == null ? null : new RuntimeHost(collector, host);
         }
 
         public Task<IHost> FindHostByQuery(string hostQuery) => FindHostByID(hostQuery);
@@ -421,6 +455,21 @@ namespace SelfHostedWebAPI.Services
             return all.ToArray();
         }
 
+        /// <summary>The statistics the engine computes for a host, in column order.</summary>
+        public Builders.ColumnOrdering GetStatDefs() => new Builders.ColumnOrdering(Ping.GetAllHostStatDefs());
+
+        /// <summary>The recent state of a session's trace (its target over the last minutes), for a node of a visual page.</summary>
+        public async Task<CollectorMetrics> GetVMforCollector(string sessionID)
+        {
+            ICollector collector = await GetCollectorBySessionID(EntityId.A(sessionID).A())
+                ?? throw new SharedWebAPI.MainStructures.NotFoundException("No session " + sessionID);
+            IHost target = collector.GetTargetHost();
+            DateTime end = DateTime.UtcNow;
+            DateTime start = end - CollectorMetrics.Window;
+            IDataPointBucket totals = target == null ? null : await GetTotalsAsync(collector, target.HostID, start, end, CancellationToken.None);
+            return new CollectorMetrics(collector.SessionID, collector.GetOriginalTargetWithAlias(), await collector.GetStatusAsync(), totals);
+        }
+
         public IEnumerable<ColumnDef> GetTargetColDefs(string uniqueID) => ((IEnumerable)_connection.TargetColumnDefs)?.OfType<ColumnDef>() ?? Enumerable.Empty<ColumnDef>();
 
         public IEnumerable<ColumnDef> GetSummaryColDefs(string uniqueID) => ((IEnumerable)_connection.SummaryColumnDefs)?.OfType<ColumnDef>() ?? Enumerable.Empty<ColumnDef>();
@@ -484,7 +533,20 @@ namespace SelfHostedWebAPI.Services
 
         #region Summaries
 
-        public ISummary FindSummaryByUniqueID(string uniqueID) => Ping.FindSummaryByUniqueID(uniqueID);
+        /// <summary>
+        /// The summary with this unique ID, or with this number (ISummary.ID), as the web services
+        /// work on it (a RuntimeSummary); null when none.
+        /// </summary>
+        public ISummary FindSummaryByUniqueID(string uniqueID)
+        {
+            ISummary summary = Ping.FindSummaryByUniqueID(uniqueID);
+            if (summary == null && long.TryParse(uniqueID, out long number))
+            {
+                string found = SummaryNumbers.Find(number, GetAllSummaryDetails().Select(s => s.UniqueID));
+                summary = found == null ? null : Ping.FindSummaryByUniqueID(found);
+            }
+            return summary == null ? null : new RuntimeSummary(summary, this);
+        }
 
         /// <summary>The summary a web summary ID (prefix and encoded unique ID) or a plain unique ID names.</summary>
         public Task<ISummary> GetSummary(string webOrLocalID)
@@ -528,6 +590,13 @@ namespace SelfHostedWebAPI.Services
         }
 
         public Task RemoveSummary(string uniqueID) => Ping.DeleteSummaryAsync(uniqueID);
+
+        /// <summary>Deletes the summary with this number (ISummary.ID).</summary>
+        public Task RemoveSummary(long number)
+        {
+            string uniqueID = SummaryNumbers.Find(number, GetAllSummaryDetails().Select(s => s.UniqueID));
+            return uniqueID == null ? Task.CompletedTask : Ping.DeleteSummaryAsync(uniqueID);
+        }
 
         public Task RenameSummaryAsync(string summaryUniqueID, string newName) => Ping.RenameSummaryAsync(newName, summaryUniqueID);
 

@@ -30,7 +30,10 @@ namespace Identifiers
             }
             try
             {
-                return Encoding.UTF8.GetString(Convert.FromBase64String(s));
+                // Only a true encoding decodes: text that does not encode back to the same web form
+                // (a plain ID, a summary number) is given back as it is.
+                string local = Encoding.UTF8.GetString(Convert.FromBase64String(s));
+                return Encode(local) == remoteId ? local : remoteId;
             }
             catch (FormatException)
             {

@@ -170,7 +170,7 @@ namespace Seldevel.Alerts
         /// <summary>Writes a line about an action of this alert to the alert log, in the current condition state.</summary>
         public Task WriteToAlertEventLogAsync(AlertAction action, string description)
         {
-            return WriteToAlertEventLogAsync(action, description, failing, false, Utils.Clock.UtcNow);
+            return WriteToAlertEventLogAsync(action, description, failing, false, global::Utils.Clock.UtcNow);
         }
 
         private async Task WriteToAlertEventLogAsync(AlertAction action, string description, bool nowFailing, bool changed, DateTime timestamp)

@@ -175,7 +175,7 @@ namespace Seldevel.Alerts
                 Collector = Collector,
                 Host = Host ?? Collector?.TargetHost,
                 AlertName = Alert?.Name ?? Name,
-                Now = Utils.Clock.Now,
+                Now = global::Utils.Clock.Now,
             };
         }
 

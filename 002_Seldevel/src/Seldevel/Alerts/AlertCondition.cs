@@ -8,7 +8,7 @@ using Seldevel.Settings;
 namespace Seldevel.Alerts
 {
     [Obfuscation(ApplyToMembers = true)]
-    public abstract class AlertCondition : SettingsBase
+    public abstract partial class AlertCondition : SettingsBase
     {
         public abstract string TypeID { get; }
         public abstract string TypeName { get; }

@@ -322,6 +322,8 @@ namespace Seldevel.Alerts
 
             var alert = new Alert(this, config, collector, host);
             var condition = conditionType.Constructor();
+            if (conditionConfig.ConfigData != null)
+                condition.PopulateFromJObject(conditionConfig.ConfigData);
             condition.Init(alert, conditionConfig, collector, host, PingServer);
             alert.SetCondition(condition);
 
@@ -379,6 +381,13 @@ namespace Seldevel.Alerts
                 AgentName = alert.Collector?.HubSentinelID > 0 ? alert.Collector.GetSentinelName() : string.Empty,
                 ConditionConfig = alert.Condition?.GetConfig()?.ConfigData?.ToString(Formatting.None),
             };
+            if (alert.Condition is Conditions.QualityThresholdCondition quality && quality.QualityDefPS != null)
+            {
+                args.LatestQuality = quality.scoreCalculator.GetCurrentQuality().ToString();
+                args.QualityScore = quality.scoreCalculator.CurrentScore;
+                args.QualityDefinitionId = quality.QualityDefId;
+                args.QualityDefinition = JsonConvert.SerializeObject(quality.QualityDefPS);
+            }
             foreach (AlertActionFiredHandler one in handler.GetInvocationList())
                 await one(args);
         }

@@ -30,7 +30,7 @@ namespace Seldevel.Alerts
 
         public int ConditionFailedCount { get; set; }
 
-        public DateTime Now { get; set; } = Utils.Clock.Now;
+        public DateTime Now { get; set; } = global::Utils.Clock.Now;
 
         public virtual string HistoryData => string.Empty;
 

@@ -20,7 +20,7 @@ namespace Seldevel.ExceptionManagement
         {
             _exception = ex;
             Id = Guid.NewGuid().ToString();
-            DateTimeOccured = Utils.Clock.UtcNow;
+            DateTimeOccured = global::Utils.Clock.UtcNow;
             FullVersion = AppVersion.GetCurrent().ToFullVersionString();
         }
 

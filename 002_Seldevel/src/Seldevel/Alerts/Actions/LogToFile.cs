@@ -45,13 +45,13 @@ namespace Seldevel.Alerts.Actions
 
         protected override Task PerformStartAsync()
         {
-            (Collector as CollectorService).AddConfigurationChanged(new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync));
+            (Collector as CollectorService).TraceCompleteEventAsync += new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync);
             return Task.CompletedTask;
         }
 
         protected override Task PerformStopAsync()
         {
-            (Collector as CollectorService).RemoveConfigurationChanged(new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync));
+            (Collector as CollectorService).TraceCompleteEventAsync -= new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync);
             return Task.CompletedTask;
         }
 
@@ -95,7 +95,7 @@ namespace Seldevel.Alerts.Actions
         {
             dataSource.TraceStarted = sampleSet.Time();
 
-            foreach (KeyValuePair<ushort, HostEntry> endpoint in sampleSet.Reference().GetRouteHosts())
+            foreach (KeyValuePair<ushort, global::Collector.HostEntry> endpoint in sampleSet.Reference().GetRouteHosts())
             {
                 dataSource.Route.Add(new RouteHost
                 {
@@ -198,7 +198,7 @@ namespace Seldevel.Alerts.Actions
         {
             lock (_triggeredSampleSets)
             {
-                _triggeredSampleSets.Remove(traceEventArgs.TraceDate);
+                if (!_triggeredSampleSets.Remove(traceEventArgs.TraceDate)) return;
             }
             await WriteLogEntryAsync(traceEventArgs);
         }

@@ -55,7 +55,7 @@ namespace Seldevel.Alerts.Actions
 		{
 			if (Collector is CollectorService hardwareCollector)
 			{
-				hardwareCollector.AddConfigurationChanged(new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync));
+				hardwareCollector.TraceCompleteEventAsync += new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync);
 			}
 			
 			return Task.CompletedTask;
@@ -65,7 +65,7 @@ namespace Seldevel.Alerts.Actions
 		{
 			if (Collector is CollectorService hardwareCollector)
 			{
-				hardwareCollector.RemoveConfigurationChanged(new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync));
+				hardwareCollector.TraceCompleteEventAsync -= new TraceCompleteHandler(HardCollector_TraceCompleteEventAsync);
 			}
 			
 			return Task.CompletedTask;

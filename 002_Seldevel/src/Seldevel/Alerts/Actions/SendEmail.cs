@@ -72,7 +72,7 @@ namespace Seldevel.Alerts.Actions
         {
             MailMessage message = await BuildMessageAsync();
             _outbox.Enqueue(message);
-            _nextRetry = Utils.Clock.Now;
+            _nextRetry = global::Utils.Clock.Now;
             retryQueue.Value.AddEmail(this);
             LastPerformResultDescription = "Email queued to " + To;
         }

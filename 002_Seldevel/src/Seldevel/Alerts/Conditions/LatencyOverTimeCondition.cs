@@ -35,25 +35,25 @@ namespace Seldevel.Alerts.Conditions
 
 			// Calculate a temporal range to load (which will include some slack room just in case events have long pings which eat into the actual time measured)
 			var tempSlack = TimeSpan.FromSeconds(30);
-			var reqTimeOutBuffer = Collector.Settings.Timeout; // this is how much data might be consumed to fire one stat event
+			var reqTimeOutBuffer = Collector.Configuration().Timeout; // this is how much data might be consumed to fire one stat event
 			var tempSlackLength = TimeSpan.FromSeconds(Math.Max(tempSlack.TotalSeconds, reqTimeOutBuffer.TotalSeconds + 3f)); // and then add a small amount of extra space
 			var loadRangeStart = (startTimestamp - tempSlackLength);
 
-			await Collector.EnsureSampleRangeLoadedAsync(loadRangeStart, lastTimestamp, 2);
+			await Collector.EnsureSampleRangeLoadedAsync(loadRangeStart, lastTimestamp, 2, -1);
 
 			// Acquire an exclusive lock on the session data until we are done computing this stat, once we have
 			// to wait @SecondsToExamine to collect the data, process it, then fire the alert; we must exclusively
 			// lock the session data
-			using (await Collector.Session.LockAsync(TimeoutExecuteText, timeStamp)) {
+			using (await Collector.Profile().LockAsync(TimeoutExecuteText, timeStamp)) {
 				TimeSpan overMSSample = TimeSpan.Zero;
 
 				// We compute the total time over 'OverMS' length by summing the latency intervals between samples
 				// each of which can take several seconds to drop a fraction of a millisecond. As we sum the
 				// total time each sample takes we do not want to over-count the actual largest latency interval
 				// that crosses the specified time so we 'snip' it to match the specified span
-				for (int i = Collector.Session.Storage.Count - 1; i >= 0; i--)
+				for (int i = Collector.Profile().Store().Count - 1; i >= 0; i--)
 				{
-					var cur = Collector.Session.Storage.Samples[i];
+					var cur = Collector.Profile().Store().Samples()[i];
 
 					// Once we are past the specified time, quit looking
 					if (cur.Time < startTimestamp)
@@ -62,7 +62,7 @@ namespace Seldevel.Alerts.Conditions
 					var span = TimeSpan.Zero;
 					// To find the next latency interval we compute the next span from current -> previous
 					if (!cur.IsFlagged && i > 0)
-						span = cur.Time - Collector.Session.Storage.Samples[i-1].Time;
+						span = cur.Time - Collector.Profile().Store().Samples()[i-1].Time;
 					else
 						span = cur.Duration;  // might not be the actual gap between packets
 

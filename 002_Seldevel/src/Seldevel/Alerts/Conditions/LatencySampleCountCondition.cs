@@ -33,7 +33,7 @@ namespace Seldevel.Alerts.Conditions
             // We've collected 'SamplesToExamine' of latency data which we must load/cache
             // but these will have gaps so we must estimate the timestamp we must go back to accurately
             // by finding 'edges' of the data of distances greater than the ping time between samples
-			DateTime firstTimestamp = lastTimestamp - TimeSpan.FromSeconds((SamplesToExamine+1) * Collector.PingTimeout.TotalSeconds);
+			DateTime firstTimestamp = lastTimestamp - TimeSpan.FromSeconds((SamplesToExamine+1) * Collector.Configuration().Timeout.TotalSeconds);
 
 			// Calculate starting estimated timestamp to load
 			var startTimestamp = firstTimestamp;
@@ -43,11 +43,11 @@ namespace Seldevel.Alerts.Conditions
 			}
 
             // Aquire data from that estimated temporal
-			await Collector.EnsureSampleRangeLoadedAsync(firstTimestamp, lastTimestamp, SamplesToExamine);
+			await Collector.EnsureSampleRangeLoadedAsync(firstTimestamp, lastTimestamp, SamplesToExamine, -1);
 
 			// We exclusive lock the current data to prevent us from beginning a longer
             // process of collecting more samples only to have a previous conditional check complete
-			using (await Collector.Session.LockAsync(TimeoutExecuteText, timeStamp)) {
+			using (await Collector.Profile().LockAsync(TimeoutExecuteText, timeStamp)) {
 				// Collect (and maintain) our latency sample total.
                 // A state of error or timeout also qualify as 'over' Ms latency
 				var sumI = 0;
@@ -55,9 +55,9 @@ namespace Seldevel.Alerts.Conditions
 
                 Sample lastStat = null;
                 // Runthrough the requested number of latency samples
-				for (int i = Collector.Session.Storage.Count - 1; i >= 0; i--)
+				for (int i = Collector.Profile().Store().Count - 1; i >= 0; i--)
 				{
-					lastStat = Collector.Session.Storage.Samples[i];
+					lastStat = Collector.Profile().Store().Samples()[i];
 					var stat = lastStat.GetValue(Host);
 					if (stat > -1 || FloatComparer.IsOver(stat))
 						sumI += 1;

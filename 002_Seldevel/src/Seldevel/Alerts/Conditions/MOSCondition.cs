@@ -110,7 +110,7 @@ namespace Seldevel.Alerts.Conditions {
             this.Stats = arr.FirstOrDefault((Seldevel.Model.IRouteHostStat s) => s.HostID == this.Host.HostID);
             if (this.Stats == null)
                 return;
-            using (await this.Collector.SQL().BeginTransactionAsync((object)timeStamp)) {
+            using (await this.Collector.Profile().BeginTransactionAsync((object)timeStamp)) {
                 var value = CalculateValue(this.Stats);
                 this.CurrentConditionState = value < this.MOS && this.TotalPacketCount >= this.SamplesNeededToAlert
                     ? Events2.AlertState.Alert

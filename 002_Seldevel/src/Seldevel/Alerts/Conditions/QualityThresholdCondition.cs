@@ -11,7 +11,7 @@ using Seldevel.Settings;
 namespace Seldevel.Alerts.Conditions
 {
 	[Obfuscation( ApplyToMembers = true )]
-	public class QualityThresholdCondition : AlertCondition
+	public partial class QualityThresholdCondition : AlertCondition
 	{
 		public override string TypeID { get { return "QualityThresholdCondition"; } }
 		public override string TypeName { get { return Language.StringTable.QualityCondition; } }
@@ -59,15 +59,15 @@ namespace Seldevel.Alerts.Conditions
 					? newUntil - TimeSpan.FromMilliseconds( QualityDefPS.SampleSizeMsec + QualityDefPS.DropoutSizeMsec + QualityDefPS.IgnoreTimeAfterNoDataMsec )
 					: scoreCalculator.CurrentWindowStart;
 
-				await Collector.EnsureSampleRangeLoadedAsync( newFrom, newUntil, 2 );
+				await Collector.EnsureSampleRangeLoadedAsync( newFrom, newUntil, 2, -1 );
 
-				using var sql = await Collector.SQL().BeginTransactionAsync( timeStamp );
+				using var sql = await Collector.Profile().BeginTransactionAsync( timeStamp );
 
-				scoreCalculator.Add( timeStamp, Collector.SQL().GetRouteCreationMap(), Host );
+				scoreCalculator.Add( timeStamp, Collector.Profile().GetRouteCreationMap(), Host );
 				switch( scoreCalculator.GetCurrentQuality() )
 				{
 					case QualityCategoryPS.Fair:
-						if( String.Equals( ThresholdType, "POOR", StringComparison.OrdinalIgnoreCase ) )
+						if( String.Equals( ThresholdType, "FAIR", StringComparison.OrdinalIgnoreCase ) )
 							CurrentConditionState = AlertState.Alert;
 						else
 							CurrentConditionState = AlertState.Clear;

@@ -30,14 +30,14 @@ namespace Seldevel.Alerts.Conditions
 			if( !String.IsNullOrEmpty( RouteMask ) )
 				matchRule = IpMaskRule.Create( RouteMask );
 
-			using var sql = await Collector.SQL().BeginTransactionAsync( timeStamp );
+			using var sql = await Collector.Profile().BeginTransactionAsync( timeStamp );
 
-			var map = Collector.SQL().GetRouteCreationMap();
+			var map = Collector.Profile().GetRouteCreationMap();
 			Sample entry;
 			if( map.TryGetValue( timeStamp, out entry ) )
 			{
 				var route = entry.Reference();
-				bool okForMatch = Collector.SQL().GetRouteStorage().TryGetDevice( route.GetID() ) != null;
+				bool okForMatch = Collector.Profile().GetRouteStorage().TryGetDevice( route.GetID() ) != null;
 				if( okForMatch )
 				{
 					if( PreviousRoute != null && PreviousRoute != route )

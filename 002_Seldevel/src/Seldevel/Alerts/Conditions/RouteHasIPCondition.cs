@@ -32,12 +32,12 @@ namespace Seldevel.Alerts.Conditions
 			if( !String.IsNullOrEmpty( AlertIPMask ) )
 				mask = IpMaskRule.Create( AlertIPMask );
 
-			using var sql = await Collector.SQL().BeginTransactionAsync( timeStamp );
+			using var sql = await Collector.Profile().BeginTransactionAsync( timeStamp );
 
-			if( Collector.SQL().GetRouteCreationMap().TryGetValue( timeStamp, out var entry ) )
+			if( Collector.Profile().GetRouteCreationMap().TryGetValue( timeStamp, out var entry ) )
 			{
 				var route = entry.Reference();
-				bool okForMatch = Collector.SQL().GetRouteStorage().TryGetDevice( route.GetID() ) != null;
+				bool okForMatch = Collector.Profile().GetRouteStorage().TryGetDevice( route.GetID() ) != null;
 
 				if( okForMatch )
 				{
@@ -49,7 +49,7 @@ namespace Seldevel.Alerts.Conditions
 					}
 					else
 					{
-						CurrentConditionState = route.GetIpByTTLList().Any( s => AddressClassifier.AreEqual( s.Value.IPAddress, IPForAlert ) ) ?
+						CurrentConditionState = route.GetIpByTTLList().Any( s => global::A.AddressClassifier.AreEqual( s.Value.IPAddress, IPForAlert ) ) ?
 												AlertState.Alert : AlertState.Clear;
 					}
 				}

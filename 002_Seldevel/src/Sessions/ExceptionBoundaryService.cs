@@ -18,7 +18,7 @@ namespace Sessions
         {
             info.WasServiceBoundaryException = true;
 
-            this.OnUnHandledException(info);
+            this.OnUnHandledException?.Invoke(info);
         }
     }
 

@@ -16,6 +16,7 @@ using Seldevel.Model;
 using Seldevel.PacketGenerator;
 using Seldevel.Persistence;
 using Seldevel.Settings;
+using MagHubShared.SessionSyncState;
 using HostEntry = Collector.HostEntry;
 
 namespace App.Networking {

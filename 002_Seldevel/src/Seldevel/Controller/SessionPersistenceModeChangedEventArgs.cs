@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Seldevel.Persistence;
 
 namespace Seldevel.Controller
 {

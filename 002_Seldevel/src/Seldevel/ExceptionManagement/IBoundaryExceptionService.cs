@@ -6,6 +6,6 @@ namespace Seldevel.ExceptionManagement
     [Obfuscation(ApplyToMembers = true)]
     public interface IBoundaryExceptionService
     {
-        public event ExceptionReportHandler StrandedServerException;
+        public event ExceptionReportHandler OnUnHandledException;
     }
 }

@@ -164,7 +164,7 @@ namespace Seldevel.Alerts.Actions
                 // Create TracegraphGraph
                 if (includeTracegraph)
                 {
-                    tracegraph = graph.TraceStore;
+                    tracegraph = graph.TraceStore();
                     await tracegraph.ResetSamplesAsync(dateRange.End);
                 }
 

@@ -11,7 +11,7 @@ namespace ScreenService
     /// packages' manifests and scripts (read by the server controller), and the HTML pages of the
     /// settings screens with the request's editable settings and working state passed back.
     /// </summary>
-    public class ScreenServer : Remoting.RemotableService, IScreenService
+    public partial class ScreenServer : Remoting.RemotableService, IScreenService
     {
         private readonly string resourceRoot;
 
@@ -38,12 +38,18 @@ namespace ScreenService
 
         public byte[] GetBinaryResource(string resourceName)
         {
+            var supplied = ResourceLoader.Supply(resourceName);
+            if (supplied != null)
+                return supplied;
             var path = ResolvePath(resourceName);
             return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
 
         public string GetStringResource(string resourceName)
         {
+            var supplied = ResourceLoader.Supply(resourceName);
+            if (supplied != null)
+                return Encoding.UTF8.GetString(supplied);
             var path = ResolvePath(resourceName);
             return File.Exists(path) ? File.ReadAllText(path, Encoding.UTF8) : null;
         }

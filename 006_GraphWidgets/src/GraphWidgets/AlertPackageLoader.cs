@@ -50,7 +50,7 @@ namespace GraphWidgets {
                     return generatorSettings;
                 };
 
-                global::b.bL metaFactory = (info, settings) => {
+                App.Networking.MetaStuffFactory metaFactory = (info, settings) => {
                     var traitsPath = Path.Combine(package.packageName, info.OtherParameters.Value<string>(StringCache.CachedString947()));
                     var templatePath = Path.Combine(package.packageName, info.OtherParameters.Value<string>(StringCache.EA()));
 
@@ -90,20 +90,20 @@ namespace GraphWidgets {
                 var fileName = Path.Combine(packageName ?? StringCache.q(), item.Value<string>(StringCache.eY()) + StringCache.ey());
                 var fileContents = File.ReadAllText(fileName);
                 FileContents[StringCache.eZ()] = fileContents;
-                var col = new global::e.eb(FileContents);
-                global::c.cD.A(col);
+                var col = new Seldevel.ColumnDefJs(FileContents);
+                Seldevel.Common.UserDataManager.AddColumn(col);
             }
         }
 
         public static void RegisterCustomColumns(SettingStorage storage) {
             var names = storage.GetCustomColumnNames();
-            var columns = names.Where(x => x.Length > 0).Select(x => new global::e.er(x));
+            var columns = names.Where(x => x.Length > 0).Select(x => new Seldevel.CustomValueColumnDef(x));
             foreach (var col in columns) {
-                global::c.cD.A(col);
+                Seldevel.Common.UserDataManager.AddColumn(col);
             }
         }
 
-        public static void RegisterAlertActions(ScreenService.ScreenServer screenServer, global::e.ApplicationContext context, Seldevel.Alerts.AlertSystem alertSystem, global::E.EX licenseService) {
+        public static void RegisterAlertActions(ScreenService.ScreenServer screenServer, global::e.ApplicationContext context, Seldevel.Alerts.AlertSystem alertSystem, Seldevel.Licensing.ILicenseService licenseService) {
             LicenseStatusMode mode = licenseService.GetCurrent().D();
 
             var packages = Packages.Value.Where(x => x.packagePath == StringCache.CachedString950());
@@ -131,7 +131,7 @@ namespace GraphWidgets {
                 {
                     if (mode == LicenseStatusMode.Restricted)
                     {
-                        screenServer.ResourceLoader.A(new EventHandler<global::B.Bf>((sender, e) => {
+                        screenServer.ResourceLoader.A(new EventHandler<ScreenService.ResourceRequestEventArgs>((sender, e) => {
                             if (e.el) {
                                 return;
                             }
@@ -150,7 +150,7 @@ namespace GraphWidgets {
                         }));
                     }
                 } else {
-                    screenServer.ResourceLoader.A(new EventHandler<global::B.Bf>((sender, e) => {
+                    screenServer.ResourceLoader.A(new EventHandler<ScreenService.ResourceRequestEventArgs>((sender, e) => {
                         if (e.el) {
                             return;
                         }
@@ -165,7 +165,7 @@ namespace GraphWidgets {
                         if (null == package.archive) {
                             return;
                         }
-                        e.eL = global::D.Dm.A(package.archive, innerPath);
+                        e.eL = ReadEntry(package.archive, innerPath);
                         e.el = true;
                     }));
                 }

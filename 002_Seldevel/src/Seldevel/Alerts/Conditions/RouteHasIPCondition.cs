@@ -4,6 +4,7 @@ using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 
+using CacheEntries;
 using Events2;
 using Seldevel.Common;
 using Seldevel.Language;

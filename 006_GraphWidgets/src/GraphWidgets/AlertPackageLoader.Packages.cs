@@ -38,7 +38,7 @@ namespace GraphWidgets {
                     var manifest = ReadManifest(archive.Entries
                         .Where(e => !e.FullName.Contains('/') && e.Name.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
                         .OrderBy(e => e.Name, StringComparer.Ordinal)
-                        .Select(e => Encoding(ReadEntry(archive, e.FullName))));
+                        .Select(e => Utf8Text(ReadEntry(archive, e.FullName))));
                     if (manifest == null) {
                         archive.Dispose();
                         continue;
@@ -65,7 +65,7 @@ namespace GraphWidgets {
             return null;
         }
 
-        private static string Encoding(byte[] bytes) => bytes == null ? string.Empty : System.Text.Encoding.UTF8.GetString(bytes);
+        private static string Utf8Text(byte[] bytes) => bytes == null ? string.Empty : System.Text.Encoding.UTF8.GetString(bytes);
 
         /// <summary>The bytes of a file in a package archive; null when the archive has no such file.</summary>
         public static byte[] ReadEntry(ZipArchive archive, string innerPath) {

@@ -168,7 +168,7 @@ namespace AppShell {
 			}
 
 			CloseAllWindows ();
-			LetsMove.Relaunch (DaemonInstaller.AppNameProvider ().Invoke ());
+			LetsMove.Relaunch (DaemonInstaller.AppNameProvider.Invoke ());
 			QuitApplication ();
 		}
 

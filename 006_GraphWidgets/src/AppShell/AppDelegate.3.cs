@@ -77,7 +77,7 @@ namespace AppShell
                 {
                     // The service is reinstalled only when its plist already exists, and only
                     // after the update step has run.
-                    if (DaemonInstaller.IsPlistInstalled())
+                    if (DaemonInstaller.IsPlistInstalled)
                     {
                         await RunAutoUpdateAsync();
 
@@ -162,7 +162,7 @@ namespace AppShell
                 // most commands exist.
                 if (UrlEventHandler.GetCurrentRequest() != null && Instance != null)
                 {
-                    await Instance.HandleUrlRequestAsync(UrlEventHandler.GetCurrentRequest());
+                    await Instance.HandleUrlRequest(UrlEventHandler.GetCurrentRequest());
                 }
 
                 // Registered only after any pending URL request has been handled, unlike the other
@@ -301,7 +301,7 @@ namespace AppShell
                             owner.OpenUrl();
                             break;
                         case 1:
-                            await owner.CreateDefaultSummaryWindowAsync();
+                            await CreateDefaultSummaryWindowAsync();
                             break;
                     }
 

@@ -75,7 +75,7 @@ namespace AppShell
 							await GetController().ClearCloudConnectConfigAsync();
 						}
 						currentAgentConfiguration.AgentName = StringCache.DefaultText();
-						if (DaemonInstaller.IsPlistInstalled() || IxdaRex.Mac.CommandLineOptions.Instance.LocalServiceMode)
+						if (DaemonInstaller.IsPlistInstalled || IxdaRex.Mac.CommandLineOptions.Instance.LocalServiceMode)
 						{
 							await GetController().UpdateAgentFromConfig(currentAgentConfiguration);
 						}
@@ -119,12 +119,12 @@ namespace AppShell
 				{
 					if (await DaemonInstaller.RunInstallAsync(false, true))
 					{
-						if (DaemonInstaller.IsRunningFromInstallLocation())
+						if (DaemonInstaller.IsRunningFromInstallLocation)
 							RelaunchApplication();
 						else
 						{
 							LetsMove.DeleteOrTrash(NSBundle.MainBundle.BundlePath);
-							LetsMove.Relaunch(DaemonInstaller.AppNameProvider().Invoke());
+							LetsMove.Relaunch(DaemonInstaller.AppNameProvider.Invoke());
 							QuitApplication();
 						}
 					}

@@ -69,6 +69,7 @@ namespace HubServer
             {
                 RegisterAlerts(mode);
                 RegisterClientAlerts(mode);
+                AlertPackageLoader.RegisterAlertActions(Screens, PingServer, Alerts, LicenseService);
             }
             catch (Exception ex)
             {

@@ -202,7 +202,7 @@ namespace AppShell
 
 				SetAlertSystem(new RemoteAlertSystem(Client.GetSingletonServiceIDByName(StringCache.CachedString955()), Client));
 				SetScreenService(new RemoteScreenService(Client.GetSingletonServiceIDByName(StringCache.CachedString956()), Client));
-				SetSettingStorage(new SettingStorage(ApplicationVersion.Current().Persistence(), new ReadResourceFileDelegate(ResourceLoader.Instance.OpenStream)));
+				SetSettingStorage(new SettingStorage(ApplicationVersion.Current().Persistence(), new ReadResourceFileDelegate(ResourceLoader.Instance.GetStringOrDefault)));
 				Owner.OnServicesReady();
 
 				var hostStatDefs = GetController().GetAllHostStatDefs();

@@ -162,7 +162,7 @@ namespace AppShell
 
         #region Windows
 
-        private static async System.Threading.Tasks.Task RunAsync(bool requireCollectorId)
+        internal static async System.Threading.Tasks.Task RunAsync(bool requireCollectorId)
         {
             try
             {

@@ -130,7 +130,7 @@ namespace AppShell
       }
     }
 
-    private static async Task<TraceWindowController> OpenTraceWindowAsync(string sessionId, TraceWindowDetails traceWindow, bool createIfMissing)
+    internal static async Task<TraceWindowController> OpenTraceWindowAsync(string sessionId, TraceWindowDetails traceWindow, bool createIfMissing)
     {
       TraceWindowController window = GetTraceWindows().FirstOrDefault(w => w.ViewModel.GetSessionId() == sessionId);
       if (window != null)
@@ -171,7 +171,7 @@ namespace AppShell
       return window;
     }
 
-    private static async Task<ISummaryWindow> OpenSummaryWindowAsync(string summaryId, SummaryWindowDetails summaryWindow)
+    internal static async Task<ISummaryWindow> OpenSummaryWindowAsync(string summaryId, SummaryWindowDetails summaryWindow)
     {
       ISummaryWindow window = GetSummaryWindows().FirstOrDefault(w => w.ViewModel.GetSummaryId() == summaryId);
       if (window != null)

@@ -44,7 +44,7 @@ namespace HubServer
         /// </summary>
         public async Task StartAsync(IServerTransport transport)
         {
-            Settings = new SettingStorage(ApplicationVersion.Current().Persistence(), new ReadResourceFileDelegate(ResourceLoader.Instance.OpenStream));
+            Settings = new SettingStorage(ApplicationVersion.Current().Persistence(), new ReadResourceFileDelegate(ResourceLoader.Instance.GetStringOrDefault));
 
             LicenseService = new LicenseManager(Settings.Folder);
             LicenseService.LicenseApplied += OnLicenseChanged;

@@ -75,12 +75,12 @@ namespace TraceWindows
                             {
                                 if (ConfirmModeSwitch(resp.GetMode()))
                                 {
-                                    await AppDelegate.ActivateLicenseAsync(resp);
+                                    await AppDelegate.ApplyLicenseAsync(resp);
                                 }
                             }
                             else
                             {
-                                await AppDelegate.ActivateLicenseAsync(resp);
+                                await AppDelegate.ApplyLicenseAsync(resp);
                             }
                         }
                         catch (OperationCanceledException)

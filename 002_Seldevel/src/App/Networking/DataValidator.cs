@@ -11,7 +11,7 @@ using HostEntry = Collector.HostEntry;
 
 namespace App.Networking
 {
-    public interface DataValidator
+    public partial interface DataValidator
     {
         Task<IHistoryReader> GetScanResult(long id);
 

@@ -133,7 +133,7 @@ namespace App.Networking {
 
   public delegate void ActionHandler();
 
-  public interface ICollectorOptions {
+  public partial interface ICollectorOptions {
     event BatchFailureHandler Progressed;
     ItemsProvider Owner { get; set; }
     long Index { get; }

@@ -12,18 +12,18 @@ namespace MagHubShared.Serialization
     {
         public static readonly MessagePackMessageSerializer Instance = new MessagePackMessageSerializer();
 
-        static readonly MessagePackSerializerOptions options = MessagePackSerializerOptions.Standard.WithResolver(ContractlessStandardResolver.Instance);
+        static readonly IFormatterResolver resolver = ContractlessStandardResolver.Instance;
 
         public byte[] Pack(object message)
         {
             if (message == null)
                 throw new ArgumentNullException(nameof(message));
-            return MessagePackSerializer.Serialize(message.GetType(), message, options);
+            return MessagePackSerializer.NonGeneric.Serialize(message.GetType(), message, resolver);
         }
 
         public object Unpack(Type type, byte[] data)
         {
-            return MessagePackSerializer.Deserialize(type, data, options);
+            return MessagePackSerializer.NonGeneric.Deserialize(type, data, resolver);
         }
     }
 }

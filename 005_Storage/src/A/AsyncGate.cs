@@ -93,10 +93,17 @@ namespace A
                 semaphore.Release();
         }
 
+        /// <summary>
+        /// Checks the gate is usable, and gives the caller's flow its token: the wrappers that take a
+        /// lease in an async method of their own (ScopedHandle, HostCollection) call this first, so the
+        /// lease belongs to the caller's flow and the caller can enter the gate again while holding it.
+        /// </summary>
         public void EnsureNotDisposed()
         {
             if (disposed)
                 throw new ObjectDisposedException(Name ?? nameof(AsyncGate));
+            if (flowToken.Value == null)
+                flowToken.Value = new object();
         }
 
         public void A()

@@ -246,7 +246,7 @@ namespace Storage
             using (var transaction = connection.BeginTransaction())
             using (var cmd = connection.CreateCommand())
             {
-                cmd.CommandText = StringTable.GetText308() + GetLocation() + StringTable.GetText83();
+                cmd.CommandText = StringTable.GetText308() + StringTable.GetText83();
                 cmd.Parameters.AddWithValue(StringTable.GetText309(), GetLocation());
                 cmd.ExecuteNonQuery();
 

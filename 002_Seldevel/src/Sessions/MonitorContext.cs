@@ -15,9 +15,9 @@ namespace Sessions
     /// subclasses name the same members differently (the obfuscated and the readable names); each
     /// pair below is one member, and a subclass overrides one name of a pair.
     /// </summary>
-    public abstract class MonitorContext : IDisposable
+    public abstract partial class MonitorContext : IDisposable
     {
-        private readonly StateCodes timeline = new StateCodes();
+        private readonly Seldevel.ViewModel.GraphTabViewModel timeline = new Seldevel.ViewModel.GraphTabViewModel();
         private HostMonitor hostMonitor;
         private ColumnDefCollection columns;
         private ColumnDef defaultColumn;

@@ -16,7 +16,7 @@ using Seldevel.Persistence;
 using Seldevel.Settings;
 namespace Sessions
 {
-    public class TraceSession : MonitorContext
+    public partial class TraceSession : MonitorContext
     {
         public Seldevel.Licensing.ILicenseService LicenseService;
         private event ActiveChangedHandler activeChanged;
@@ -601,7 +601,7 @@ namespace Sessions
         {
             return this.Host() != null && this.Host().HostID == host.HostID;
         }
-        private IHost GetTargetHost()
+        public IHost GetTargetHost()
         {
             return this.collector.TargetHost;
         }

@@ -41,8 +41,8 @@ namespace GraphWidgets {
 			}
 			
 			if (gridType == GridType.Status) {
-				if (stoppedState != (row?.c () == CollectorStatus.Stopped)) {
-					stoppedState = row?.c () == CollectorStatus.Stopped;
+				if (stoppedState != (row?.c () == CollectorStatus.Paused)) {
+					stoppedState = row?.c () == CollectorStatus.Paused;
 					AppShell.ButtonStyler.A (this);
 				}
 			}
@@ -130,7 +130,7 @@ namespace GraphWidgets {
 			}
 			
 			var sleep = owner.RowItem ()?.M ()??false;
-			var receive = gridType == GridType.Status && owner.RowItem ()?.c () == CollectorStatus.Stopped;
+			var receive = gridType == GridType.Status && owner.RowItem ()?.c () == CollectorStatus.Paused;
 			var send = owner.RowItem ()?.D () ?? false;
 			
 			if (sleep && receive) {

@@ -97,18 +97,18 @@ namespace GraphWidgets
 			ViewModel.ConfigurationLoaded(new Action<string>(TraceWindowLoadedHandler));
 			ViewModel.StatusChanged(new CollectorStatusChangedHandler(OnCollectorStatusChanged));
 			base.GetHostSettings().SetHostValidator(new HostValidator(this.EnsureHostAllowed));
-			base.GetTabController().AddProgressHandler(new ProgressHandler(this.OnRowsUpdated));
+			ViewModel.GetGridData().AddSamplesUpdated(new BatchCompletedHandler(this.OnRowsUpdated));
 			AppDelegate.GetPingServer().AddSentinelStatusHandler(new SentinelOnlineStatusChangedHandler(SentinelOnlineStatusChanged));
 		}
 
 		private void SaveSessionMenuItemActivated(object sender, EventArgs e)
 		{
-			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Saved), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
+			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
 		}
 
 		private void DontSaveSessionMenuItemActivated(object sender, EventArgs e)
 		{
-			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Temporary), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
+			TaskObserver.Observe(ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.AdHoc), new Action<Exception>(ExceptionReporter.Instance.ShowErrorDialog));
 		}
 
 		[Foundation.Action("valueChanged:")]
@@ -134,7 +134,7 @@ namespace GraphWidgets
 
 		private void SentinelOnlineStatusChanged(IMagnetoSentinelOnlineStatusChangedArgs args)
 		{
-			if (args.SentinelUniqueID != ViewModel?.GetCollector()?.GetSentinelId()) {
+			if (args.SentinelUniqueID != ViewModel?.GetCollector()?.SentinelID) {
 				return;
 			}
 			BeginInvokeOnMainThread(delegate {
@@ -243,11 +243,11 @@ namespace GraphWidgets
 		{
 			try {
 				SessionPersistenceMode? persistenceMode = await ViewModel.GetPersistenceModeAsync();
-				if (persistenceMode == SessionPersistenceMode.Saved) {
-					await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Temporary);
+				if (persistenceMode == SessionPersistenceMode.PersistLocally) {
+					await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.AdHoc);
 				}
 				else {
-					await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.Saved);
+					await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally);
 				}
 			}
 			catch (Exception exception) {
@@ -379,7 +379,7 @@ namespace GraphWidgets
 						AppDelegate.ClampRectToMinimumSize(traceWindowDetail.WindowPosition);
 						traceWindowDetail.SessionID = ViewModel.GetSessionId();
 						traceWindowDetail.ColumnDisplayStates = base.GetTraceTable().GetColumnDisplayStates();
-						traceWindowDetail.TimeGraphHostIDs = base.GetHostSettings().GetHosts().Select(x => x.GetHost().HostID).ToList();
+						traceWindowDetail.TimeGraphHostIDs = base.GetHostSettings().GetHosts().Select(x => x.HostID).ToList();
 						traceWindowDetail.TimeGraphViewPeriod = base.GetConfiguration().GetGraphedPeriod();
 						if (base.GetConfiguration().GetFocusMode() == GraphTabViewModel.FocusMode.BestForCatchingProblems) {
 							traceWindowDetail.FocusPeriod = -1d;
@@ -414,7 +414,7 @@ namespace GraphWidgets
 			base.GetControlPanel().GetSessionButton().View.RemoveClickHandler(new Action(this.TogglePersistenceMode));
 			ViewModel.RemoveConfigurationLoadedHandler(new Action<string>(TraceWindowLoadedHandler));
 			ViewModel.RemoveStatusChangedHandler(new CollectorStatusChangedHandler(OnCollectorStatusChanged));
-			base.GetTabController().RemoveProgressHandler(new ProgressHandler(this.OnRowsUpdated));
+			ViewModel.GetGridData().RemoveSamplesUpdated(new BatchCompletedHandler(this.OnRowsUpdated));
 			AppDelegate.GetPingServer().RemoveSentinelStatusHandler(new SentinelOnlineStatusChangedHandler(SentinelOnlineStatusChanged));
 			((GraphViewModel)ViewModel).GraphState.RemoveRoundTripChanged(new Action(OnRoundTripChanged));
 			((GraphViewModel)ViewModel).GraphState.RemoveRangeChanged(new Action(this.OnGraphRangeChanged));
@@ -429,7 +429,7 @@ namespace GraphWidgets
 				CollectorStatus status = ViewModel.GetStatus();
 				if (status == CollectorStatus.Paused || status == CollectorStatus.Running) {
 					SessionPersistenceMode? persistenceMode = ViewModel.GetPersistenceMode();
-					if (persistenceMode == SessionPersistenceMode.Saved) {
+					if (persistenceMode == SessionPersistenceMode.PersistLocally) {
 						if (!AppDelegate.IsAppStoreBuild() || !AppDelegate.GetLicense().IsFreeMode()) {
 							this.GetTitlebarAccessory();
 						}
@@ -560,7 +560,7 @@ namespace GraphWidgets
 			await OnCollectorStatusChanged(new CollectorStatusEventArgs
 			{
 				NewStatus = newStatus,
-				CollectorID = ViewModel.GetCollector().GetCollectorId()
+				CollectorID = ViewModel.GetCollector().CollectorID
 			});
 		}
 
@@ -733,7 +733,7 @@ namespace GraphWidgets
 
 		public override void RefreshContent()
 		{
-			string text = ViewModel.GetGridData().ToText(null);
+			string text = ViewModel.GetGridData().BuildReport(null);
 			PasteboardHelper.SetPasteboardString(NSPasteboard.GeneralPasteboard, text);
 		}
 

@@ -1,0 +1,14 @@
+// The trace window's names for handler types the engine defines under other names.
+global using CollectorStatusChangedHandler = Events2.StatusChangedHandler;
+global using TraceIntervalChangedEventHandler = Events2.TraceIntervalChangedHandler;
+global using SentinelOnlineStatusChangedHandler = Events2.MagnetoSentinelOnlineStatusChangedHandler;
+global using TraceConfiguration = Seldevel.ViewModel.GraphTabViewModel;
+
+namespace TraceWindows
+{
+    /// <summary>An error of a window's session, handed to the window (it shows it).</summary>
+    public delegate void ExceptionHandler(System.Exception exception);
+
+    /// <summary>The session asks its window to select the grid row of host <paramref name="hostId"/> of <paramref name="target"/>.</summary>
+    public delegate void HostSelectedHandler(string target, int hostId);
+}

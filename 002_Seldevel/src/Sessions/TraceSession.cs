@@ -52,10 +52,10 @@ namespace Sessions
             base.a(columns);
             this.SetTraceStore(new RouteMonitor(this, columns, null, 1f));
             this.TraceStore().SetCurrentHostSelector(new Func<IHost>(this.GetTargetHost));
-            this.TraceStore().SetCurrentHostSelector(new Func<IHost, bool>(this.ContainsHost));
+            this.TraceStore().SetHostPredicate(new Func<IHost, bool>(this.ContainsHost));
             this.TraceStore().AddErrorRaised(new Action<Exception>(this.A));
             this.SetHosts(new HostMonitor(this.CT, this, false, this.LicenseService.GetCurrent().EffectiveMode));
-            this.Hosts().AddErrorRaised(new ErrorHandler(this.A));
+            this.Hosts().AddErrorRaised(new Events.ErrorHandler(this.A));
             this.Hosts().AddCollectorChanged(new Action<ConnectionSettings>(this.OnCollectorChanged));
             this.Hosts().SampleCounter = new HostMonitor.SampleCountProvider(this.GetSampleCount);
             this.CP.E(new Action(this.OnRangeChanged));
@@ -440,7 +440,7 @@ namespace Sessions
         public override void Dispose()
         {
             this.CP.e(new Action(this.OnRangeChanged));
-            this.Hosts().RemoveErrorRaised(new ErrorHandler(this.A));
+            this.Hosts().RemoveErrorRaised(new Events.ErrorHandler(this.A));
             this.Hosts().RemoveCollectorChanged(new Action<ConnectionSettings>(this.OnCollectorChanged));
             this.TraceStore().RemoveErrorRaised(new Action<Exception>(this.A));
             if (this.HasCollector())

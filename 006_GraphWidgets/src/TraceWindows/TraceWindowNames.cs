@@ -3,6 +3,11 @@ global using CollectorStatusChangedHandler = Events2.StatusChangedHandler;
 global using TraceIntervalChangedEventHandler = Events2.TraceIntervalChangedHandler;
 global using SentinelOnlineStatusChangedHandler = Events2.MagnetoSentinelOnlineStatusChangedHandler;
 global using TraceConfiguration = Seldevel.ViewModel.GraphTabViewModel;
+global using BatchCompletedHandler = App.Common.BatchCompletedHandler;
+global using TargetHostChangedHandler = Events2.TargetHostChangedHandler;
+global using TargetSpec = Events.HostInfo;
+global using HostTarget = Events.HostInfo;
+global using DiscoveryServices = Apple.Interop.AsyncDnsResolver;
 
 namespace TraceWindows
 {

@@ -92,6 +92,9 @@ namespace Sessions
 
         public void RemoveErrorHandler(ExceptionHandler handler) => errorHandlers -= handler;
 
+        /// <summary>An error reported by the host graphs (with their message); it goes to the error handlers.</summary>
+        public void A(string message, Exception exception) => OnFailed(exception);
+
         public void AddHostSelectedHandler(HostSelectedHandler handler) => hostSelected += handler;
 
         public void RemoveHostSelectedHandler(HostSelectedHandler handler) => hostSelected -= handler;

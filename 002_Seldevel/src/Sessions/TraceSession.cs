@@ -55,7 +55,7 @@ namespace Sessions
             this.TraceStore().SetHostPredicate(new Func<IHost, bool>(this.ContainsHost));
             this.TraceStore().AddErrorRaised(new Action<Exception>(this.A));
             this.SetHosts(new HostMonitor(this.CT, this, false, this.LicenseService.GetCurrent().EffectiveMode));
-            this.Hosts().AddErrorRaised(new Events.ErrorHandler(this.A));
+            this.Hosts().AddErrorRaised(new App.Common.ErrorHandler(this.A));
             this.Hosts().AddCollectorChanged(new Action<ConnectionSettings>(this.OnCollectorChanged));
             this.Hosts().SampleCounter = new HostMonitor.SampleCountProvider(this.GetSampleCount);
             this.CP.E(new Action(this.OnRangeChanged));
@@ -440,7 +440,7 @@ namespace Sessions
         public override void Dispose()
         {
             this.CP.e(new Action(this.OnRangeChanged));
-            this.Hosts().RemoveErrorRaised(new Events.ErrorHandler(this.A));
+            this.Hosts().RemoveErrorRaised(new App.Common.ErrorHandler(this.A));
             this.Hosts().RemoveCollectorChanged(new Action<ConnectionSettings>(this.OnCollectorChanged));
             this.TraceStore().RemoveErrorRaised(new Action<Exception>(this.A));
             if (this.HasCollector())
@@ -739,7 +739,7 @@ namespace Sessions
         }
         public async Task CreateTraceAsync(string traceName, IPAddress hostAddress, string location, string alias, TimeSpan interval, bool enabled)
         {
-            string newHixVersion = await this.CT.CreateNewTraceAsync(traceName, hostAddress, location, alias, interval, default(bool?), enabled);
+            string newHixVersion = await this.CT.CreateNewTraceAsync(traceName, hostAddress, location, alias, interval, default(string), enabled);
             var newCollector = await this.CT.GetCollectorByIDAsync(newHixVersion);
             if (newCollector != null)
             {

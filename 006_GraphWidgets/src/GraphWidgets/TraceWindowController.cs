@@ -517,7 +517,7 @@ namespace GraphWidgets
 			TargetSpec targetSpec;
 			try {
 				targetSpec = TargetSpec.Parse(target, false);
-				if (selectIfExisting && ViewModel.HasCollector() && ViewModel.GetTargetName() == targetSpec.GetTarget() && !ViewModel.GetCollector().IsNew()) {
+				if (selectIfExisting && ViewModel.HasCollector() && ViewModel.GetTargetName() == targetSpec.GetKey() && !ViewModel.GetCollector().IsNew()) {
 					await Task.Run(() => SelectEquivalentTraceTarget(target));
 					return;
 				}
@@ -530,7 +530,7 @@ namespace GraphWidgets
 			try {
 				ping = await ResolveAddressAsync(targetSpec);
 				await GetTitlebarAccessory();
-				string text = await AppDelegate.GetPingServer().CreateNewTraceAsync(target, ping, targetSpec.GetPort(), ((GraphViewModel)ViewModel).GetConfigurationId(), ((GraphViewModel)ViewModel).GetTraceInterval(), null, true);
+				string text = await AppDelegate.GetPingServer().CreateNewTraceAsync(target, ping, targetSpec.b(), ((GraphViewModel)ViewModel).GetConfigurationId(), ((GraphViewModel)ViewModel).GetTraceInterval(), null, true);
 				ICollector collector = await AppDelegate.GetPingServer().GetCollectorByIDAsync(text);
 				if (ViewModel.HasCollector()) {
 					await ViewModel.CloseCollectorAsync(true);

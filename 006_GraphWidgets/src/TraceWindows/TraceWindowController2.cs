@@ -396,7 +396,7 @@ namespace TraceWindows
 
 		protected void AddTargetHistory(HostTarget t)
 		{
-			bool Predicate(string s) => s.Equals(t.GetTarget(), StringComparison.InvariantCultureIgnoreCase);
+			bool Predicate(string s) => s.Equals(t.GetKey(), StringComparison.InvariantCultureIgnoreCase);
 
 			var list = AppDelegate.UserSettings().TargetHistoryList;
 			
@@ -407,7 +407,7 @@ namespace TraceWindows
 				list.RemoveAt(i);
 			}
 			
-			list.Insert(0, t.GetTarget());
+			list.Insert(0, t.GetKey());
 
 			AppDelegate.UserSettings().TargetHistoryList = list;
 			AppDelegate.SaveSettings();
@@ -446,7 +446,7 @@ namespace TraceWindows
 			{
 				if (t.GetHost().HostID != 0)
 				{
-					await ConnectHostAsync(t.GetHost(), t.Collector().TargetName());
+					await ConnectHostAsync(t.GetHost(), t.Collector().OriginalTarget);
 				}
 			}
 			catch (Exception e)
@@ -690,7 +690,7 @@ namespace TraceWindows
 		    CancellationTokenSource source = new CancellationTokenSource();
 
 		    var task1 = HostResolver.ResolveAddressAsync(DiscoveryServices.GetDefault(), t);
-		    var task2 = ShowDnsLookupAlert(source, t.GetTarget());
+		    var task2 = ShowDnsLookupAlert(source, t.GetKey());
 
 		    IPAddress result = null;
 		    Task task = await Task.WhenAny(task1, task2);
@@ -727,7 +727,7 @@ namespace TraceWindows
 						var grid = this.GetTraceTable();
 
 						var row = grid.Rows.FirstOrDefault(r =>
-							r.RowItem().Collector().TargetName() == controller.TargetName());
+							r.RowItem().Collector().OriginalTarget == controller.OriginalTarget);
 						
 						var index = grid.Rows.IndexOf(row);
 						
@@ -752,7 +752,7 @@ namespace TraceWindows
 							var grid = window.GetTraceTable();
 
 							var row = grid.Rows.FirstOrDefault(r =>
-								r.RowItem().Collector().TargetName() == preserve.TargetName());
+								r.RowItem().Collector().OriginalTarget == preserve.OriginalTarget);
 							
 							var index = grid.Rows.IndexOf(row);
 							

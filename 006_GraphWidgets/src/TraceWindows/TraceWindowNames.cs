@@ -8,6 +8,8 @@ global using TargetHostChangedHandler = Events2.TargetHostChangedHandler;
 global using TargetSpec = Events.HostInfo;
 global using HostTarget = Events.HostInfo;
 global using DiscoveryServices = Apple.Interop.AsyncDnsResolver;
+global using HostMenuItem = TraceWindows.HostSelection;
+global using ConfigurationSelection = TraceWindows.HostSelection;
 
 namespace TraceWindows
 {

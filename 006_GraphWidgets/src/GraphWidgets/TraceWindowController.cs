@@ -799,7 +799,7 @@ namespace GraphWidgets
 					if (row.Value.GetHost().HostID == ViewModel.GetTargetHost().HostID && Window.Title != ViewModel.GetTargetHost().PreferredName) {
 						Window.Title = ViewModel.GetTargetHost().PreferredName;
 					}
-					AxisTickCalculator timelineHost = ((GraphViewModel)ViewModel).GetTimeline().FindHost(row.Value.GetHost());
+					AxisTickCalculator timelineHost = ((GraphViewModel)ViewModel).GetTimeline().GetTrace(row.Value.GetHost());
 					if (timelineHost != null && timelineHost.GetLabel() != row.Value.GetLabel()) {
 						timelineHost.SetLabel(row.Value.GetLabel());
 					}
@@ -847,7 +847,7 @@ namespace GraphWidgets
 
 		private void UpdateTimeSliderVisibility()
 		{
-			if (((GraphViewModel)ViewModel).GetTimeline().HasData()) {
+			if (((GraphViewModel)ViewModel).GetTimeline().HasHosts()) {
 				bool isHidden = Window.ContentView.TimeSliderView.Hidden;
 				bool hasNoRange = base.GetConfiguration().GetViewTime() == DateTime.MinValue || base.GetConfiguration().GetDataStart() == DateTime.MinValue;
 				if (hasNoRange & isHidden) {

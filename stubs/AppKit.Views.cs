@@ -144,6 +144,7 @@ namespace AppKit
         public bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
 
         public bool WantsLayer { get; set; }
+        public bool CanDrawConcurrently { get; set; }
 
         public CALayer Layer { get; set; }
 

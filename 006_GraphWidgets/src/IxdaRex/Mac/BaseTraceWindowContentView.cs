@@ -1,6 +1,6 @@
 #region Using Directives
 
-using PacketGenerator;
+using Seldevel.PacketGenerator;
 
 using System;
 using System.Collections.Generic;

@@ -51,6 +51,8 @@ namespace Sessions
         /// <summary>The target as the user typed it.</summary>
         public string GetTargetName() => OriginalTarget();
 
+        public string GetTarget() => GetTargetName();
+
         public IPAddress GetTargetAddress() => HostAddress();
 
         public string GetSettingsName() => ConfigurationName();

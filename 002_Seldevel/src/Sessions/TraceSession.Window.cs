@@ -51,7 +51,8 @@ namespace Sessions
         /// <summary>The target as the user typed it.</summary>
         public string GetTargetName() => OriginalTarget();
 
-        public string GetTarget() => GetTargetName();
+        /// <summary>The target host (its name names exported files).</summary>
+        public IHost GetTarget() => GetTargetHost();
 
         public IPAddress GetTargetAddress() => HostAddress();
 

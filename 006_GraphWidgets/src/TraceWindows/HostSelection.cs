@@ -3,29 +3,37 @@ using Seldevel.Model;
 namespace TraceWindows
 {
     /// <summary>
-    /// A choice made in a window's control panel menu (a configuration, or a host): the id of the
-    /// configuration chosen and the host it applies to, if any. The trace window calls it
-    /// <c>HostMenuItem</c>, the summary window <c>ConfigurationSelection</c>.
+    /// A choice of a window's configuration menu: the id and name of the configuration chosen, and
+    /// the host it applies to, if any. The trace window calls it <c>HostMenuItem</c>, the summary
+    /// window and the application <c>ConfigurationSelection</c>.
     /// </summary>
     public class HostSelection
     {
-        private readonly string id;
-        private readonly IHost host;
+        public HostSelection()
+        {
+        }
 
         public HostSelection(string id, IHost host = null)
         {
-            this.id = id;
-            this.host = host;
+            Id = id;
+            Host = host;
         }
 
         /// <summary>The id of the configuration chosen.</summary>
-        public string GetId() => id;
+        public string Id { get; set; }
+
+        /// <summary>The configuration's name as the menu shows it.</summary>
+        public string Name { get; set; } = string.Empty;
+
+        /// <summary>The host the choice applies to (null for a configuration of the whole window).</summary>
+        public IHost Host { get; set; }
+
+        public string GetId() => Id;
 
         public string a() => GetId();
 
-        /// <summary>The host the choice applies to (null for a configuration of the whole window).</summary>
-        public IHost GetHost() => host;
+        public IHost GetHost() => Host;
 
-        public override string ToString() => id ?? string.Empty;
+        public override string ToString() => Name ?? Id ?? string.Empty;
     }
 }

@@ -17,7 +17,7 @@ namespace Sessions
     /// </summary>
     public abstract partial class MonitorContext : IDisposable
     {
-        private readonly StateCodes timeline = new StateCodes();
+        private readonly Seldevel.ViewModel.GraphTabViewModel timeline = new Seldevel.ViewModel.GraphTabViewModel();
         private HostMonitor hostMonitor;
         private ColumnDefCollection columns;
         private ColumnDef defaultColumn;

@@ -16,7 +16,7 @@ using Seldevel.Persistence;
 using Seldevel.Settings;
 namespace Sessions
 {
-    public class TraceSession : MonitorContext
+    public partial class TraceSession : MonitorContext
     {
         public Seldevel.Licensing.ILicenseService LicenseService;
         private event ActiveChangedHandler activeChanged;
@@ -52,10 +52,10 @@ namespace Sessions
             base.a(columns);
             this.SetTraceStore(new RouteMonitor(this, columns, null, 1f));
             this.TraceStore().SetCurrentHostSelector(new Func<IHost>(this.GetTargetHost));
-            this.TraceStore().SetCurrentHostSelector(new Func<IHost, bool>(this.ContainsHost));
+            this.TraceStore().SetHostPredicate(new Func<IHost, bool>(this.ContainsHost));
             this.TraceStore().AddErrorRaised(new Action<Exception>(this.A));
             this.SetHosts(new HostMonitor(this.CT, this, false, this.LicenseService.GetCurrent().EffectiveMode));
-            this.Hosts().AddErrorRaised(new ErrorHandler(this.A));
+            this.Hosts().AddErrorRaised(new App.Common.ErrorHandler(this.A));
             this.Hosts().AddCollectorChanged(new Action<ConnectionSettings>(this.OnCollectorChanged));
             this.Hosts().SampleCounter = new HostMonitor.SampleCountProvider(this.GetSampleCount);
             this.CP.E(new Action(this.OnRangeChanged));
@@ -440,7 +440,7 @@ namespace Sessions
         public override void Dispose()
         {
             this.CP.e(new Action(this.OnRangeChanged));
-            this.Hosts().RemoveErrorRaised(new ErrorHandler(this.A));
+            this.Hosts().RemoveErrorRaised(new App.Common.ErrorHandler(this.A));
             this.Hosts().RemoveCollectorChanged(new Action<ConnectionSettings>(this.OnCollectorChanged));
             this.TraceStore().RemoveErrorRaised(new Action<Exception>(this.A));
             if (this.HasCollector())
@@ -601,7 +601,7 @@ namespace Sessions
         {
             return this.Host() != null && this.Host().HostID == host.HostID;
         }
-        private IHost GetTargetHost()
+        public IHost GetTargetHost()
         {
             return this.collector.TargetHost;
         }
@@ -739,7 +739,7 @@ namespace Sessions
         }
         public async Task CreateTraceAsync(string traceName, IPAddress hostAddress, string location, string alias, TimeSpan interval, bool enabled)
         {
-            string newHixVersion = await this.CT.CreateNewTraceAsync(traceName, hostAddress, location, alias, interval, default(bool?), enabled);
+            string newHixVersion = await this.CT.CreateNewTraceAsync(traceName, hostAddress, location, alias, interval, default(string), enabled);
             var newCollector = await this.CT.GetCollectorByIDAsync(newHixVersion);
             if (newCollector != null)
             {

@@ -69,7 +69,7 @@ namespace Sessions
 
         public Task StartScan() => this.RunScanAsync(targets);
 
-        private class ScanException : Exception
+        private class ScanException : IxdaRex.Mac.ScanException
         {
             public ScanException(string message, Exception ex) : base(message, ex)
             { }

@@ -11,19 +11,14 @@ using System.Net;
 using System.Threading.Tasks;
 using Foundation;
 using System.IO;
-using IxdaRex.Core;
 using System.Text;
-using IxdaRex.Mac.Preferences;
 using System.Reflection;
-using IxdaRex.Core.Utility;
 using AppShell;
 using TraceWindows;
 using GraphWidgets;
 using HubServer;
 using App.StringTables;
-using b;
 using D;
-using F;
 
 namespace IxdaRex.Mac
 {
@@ -102,11 +97,11 @@ namespace IxdaRex.Mac
                 _tableView.AddColumn(col);
             }
 
-            _enumColEDict[DeviceInfoColumnType.Name].Width = 115;
-            _enumColEDict[DeviceInfoColumnType.IPAddress].Width = 135;
-            _enumColEDict[DeviceInfoColumnType.MACAddress].Width = 135;
-            _enumColEDict[DeviceInfoColumnType.Vendor].Width = 135;
-            _enumColEDict[DeviceInfoColumnType.LatencyMs].Width = 50;
+            _enumColEDict[DeviceInfoColumnType.Hostname].Width = 115;
+            _enumColEDict[DeviceInfoColumnType.IP].Width = 135;
+            _enumColEDict[DeviceInfoColumnType.MacAddr].Width = 135;
+            _enumColEDict[DeviceInfoColumnType.MacVender].Width = 135;
+            _enumColEDict[DeviceInfoColumnType.PingLatency].Width = 50;
 
             _tableView.Source = _deviceTableSource = new DeviceTableSource(GetRowView, GetRowCount);
             _deviceTableSource.SortDescriptorsChangedEvent += DeviceTableSource_SortDescriptorsChangedEvent;
@@ -302,12 +297,12 @@ namespace IxdaRex.Mac
 
         private void UpdateColumnDisplays()
         {
-            _enumColEDict[DeviceInfoColumnType.LatencyMs].Hidden = !_viewModel.SubnetPingMethod.Enabled;
+            _enumColEDict[DeviceInfoColumnType.PingLatency].Hidden = !_viewModel.SubnetPingMethod.Enabled;
 
-            _enumColEDict[DeviceInfoColumnType.MACAddress].Hidden = !_viewModel.ArpMethod.Enabled;
-            _enumColEDict[DeviceInfoColumnType.Vendor].Hidden = !_viewModel.ArpMethod.Enabled;
+            _enumColEDict[DeviceInfoColumnType.MacAddr].Hidden = !_viewModel.ArpMethod.Enabled;
+            _enumColEDict[DeviceInfoColumnType.MacVender].Hidden = !_viewModel.ArpMethod.Enabled;
 
-            _enumColEDict[DeviceInfoColumnType.Model].Hidden = !_viewModel.SsdpMethod.Enabled && !_viewModel.ZeroconfMethod.Enabled;
+            _enumColEDict[DeviceInfoColumnType.Descriptions].Hidden = !_viewModel.SsdpMethod.Enabled && !_viewModel.ZeroconfMethod.Enabled;
         }
 
         private async void TableView_DoubleClickAsyncVoid(object sender, EventArgs e)

@@ -6,14 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Seldevel;
 using Seldevel.Controller;
-using Seldevel.Model.Enumeration;
 using Seldevel.Persistence;
 using AppKit;
 using Foundation;
-using IxdaRex.Mac.Dialog;
-using IxdaRex.Mac.WindowController;
-using Seldevel.App.Collector.GUI.Cocoa;
-using Seldevel.Utility;
 using App.StringTables;
 using AppShell;
 using Callbacks;
@@ -24,7 +19,7 @@ namespace TraceWindows
     /// <summary>
     /// Session manager view controller.
     /// </summary>
-    public class SessionManagerController : NSViewController
+    public partial class SessionManagerController : NSViewController
     {
         /// <summary>
         /// A menu object when user right clicks on the table.
@@ -191,7 +186,7 @@ namespace TraceWindows
                 {
                     NSButton button = new NSButton();
                     button.SetButtonType(NSButtonType.Switch);
-                    button.State = Snapshot().c() == DynamicDnsMode.Client ? NSCellStateValue.On : NSCellStateValue.Off;
+                    button.State = Snapshot().c() == DynamicDnsMode.Auto ? NSCellStateValue.On : NSCellStateValue.Off;
                     button.Title = StringCache.CachedString780();
                     clientView = button;
                 }
@@ -669,7 +664,7 @@ namespace TraceWindows
                 string collectorId = await AppDelegate.B().GetCollectorIDBySessionIDAsync(k.Snapshot().A());
                 ICollector collector = await AppDelegate.B().GetCollectorByIDAsync(collectorId);
                 if (collector != null)
-                    await collector.SetDynamicDnsModeAsync(button.State == NSCellStateValue.On ? DynamicDnsMode.Client : DynamicDnsMode.Unknown);
+                    await collector.SetDynamicDnsModeAsync(button.State == NSCellStateValue.On ? DynamicDnsMode.Auto : DynamicDnsMode.Off);
             }
             catch (Exception exc) { ExceptionReporter.Instance.ShowErrorDialog(exc); }
         }

@@ -472,7 +472,7 @@ namespace IxdaRex.Mac
                 var rows = GetSelectedRows();
                 if (!rows.Any())
                 {
-                    AlertPresenter.Show(StringConstants.ALERT_SELECT_ITEM_TO_TRACE);
+                    AlertPresenter.A(StringConstants.ALERT_SELECT_ITEM_TO_TRACE);
                     return;
                 }
 
@@ -589,7 +589,7 @@ namespace IxdaRex.Mac
                 }
                 else
                 {
-                    AlertPresenter.Show(StringConstants.ALERT_ENABLE_METHOD_TO_START);
+                    AlertPresenter.A(StringConstants.ALERT_ENABLE_METHOD_TO_START);
                 }
             }
         }

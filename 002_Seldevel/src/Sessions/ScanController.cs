@@ -4,10 +4,10 @@ using Caching;
 
 namespace Sessions
 {
-    public class ScanController : DataValidator
+    public partial class ScanController : DataValidator
     {
-        private PageCache _repository;
-        private event EventHandler<ScanUpdateArgs> Updated;
+        private PageCache _repository = new PageCache();
+        public event EventHandler<ScanUpdateArgs> Updated;
 
         public PageCache GetRepository()
         {

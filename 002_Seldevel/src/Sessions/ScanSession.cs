@@ -14,15 +14,15 @@ using HostEntry = Collector.HostEntry;
 
 namespace Sessions
 {
-    public class ScanSession : ICollectorOptions
+    public partial class ScanSession : ICollectorOptions
     {
         private ItemsProvider _owner;
         private long _id;
         private CollectorMode _mode;
         private event Func<Task> RunningChanged;
-        private event BatchFailureHandler Progressed;
+        public event BatchFailureHandler Progressed;
         private event ActionHandler Completed;
-        private event Func<Sample, Task> ItemFound;
+        public event Func<Sample, Task> ItemFound;
         private string _name;
         private string _title;
         private long _size;

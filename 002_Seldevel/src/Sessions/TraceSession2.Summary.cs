@@ -23,6 +23,9 @@ namespace Sessions
         public delegate void ViewModelSettingHandler(PathTraceUpdate update);
         public delegate void ViewModelRowHandler(PathTraceUpdate update);
 
+        /// <summary>The summary window's time window with its focus members (the base's CP is the same object).</summary>
+        public new Seldevel.ViewModel.GraphTabViewModel CP => GraphState;
+
         private readonly object m_rowsChangedGate = new object();
         private ViewModelRowHandler m_rowsChanged;
         private bool m_rowsRelayAttached;

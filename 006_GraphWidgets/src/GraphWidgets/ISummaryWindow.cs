@@ -36,6 +36,9 @@ using SummaryChangedArgs = Sessions.PathTraceUpdate;
 using SummaryChangedHandler = CacheEntries.HostAddedHandler;
 using CollectorChangedHandler = CacheEntries.CompletionHandler;
 using ViewModelCallback = App.Common.ObjectHandler;
+using TraceTarget = Events.HostInfo;
+using ScanException = TraceWindows.ScanException;
+using InvalidTargetException = TraceWindows.TraceTargetException;
 
 namespace GraphWidgets
 {

@@ -26,6 +26,9 @@ namespace Sessions
         /// <summary>The summary window's time window with its focus members (the base's CP is the same object).</summary>
         public new Seldevel.ViewModel.GraphTabViewModel CP => GraphState;
 
+        /// <summary>The collectors of the summary's rows.</summary>
+        protected override IEnumerable<ICollector> GetShownCollectors() => GetCollectors();
+
         private readonly object m_rowsChangedGate = new object();
         private ViewModelRowHandler m_rowsChanged;
         private bool m_rowsRelayAttached;

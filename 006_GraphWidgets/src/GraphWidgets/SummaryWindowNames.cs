@@ -1,4 +1,6 @@
+using App.Common;
 using CacheEntries;
+using Callbacks;
 using Seldevel.Controller;
 using Seldevel.Model;
 
@@ -31,5 +33,11 @@ namespace GraphWidgets
             string name = host?.PreferredName;
             return string.IsNullOrEmpty(name) ? collector.GetOriginalTargetWithAlias() : name;
         }
+
+        /// <summary>The host whose graph the host settings keep (compared with a row's host).</summary>
+        public static IHost C(this HostLatencyTracker graph) => graph.Host;
+
+        /// <summary>Shows the row item in the button cell again (after the entry's address changed).</summary>
+        public static void A(this ButtonCell cell, TraceRow row) => cell.ShowRow(row);
     }
 }

@@ -57,10 +57,27 @@ namespace Callbacks
                 view.SetViewport(owner.ContentView?.Bounds ?? view.Bounds);
         }
 
+        private Action<string> commandClick;
+
+        /// <summary>
+        /// Sets the handler of the page's command links: a clicked link that is no web or mail address is
+        /// handed to it as a command instead of being opened in the browser.
+        /// </summary>
+        public void A(Action<string> handler) => commandClick = handler;
+
         private void OnAnchorClicked(string url)
         {
+            if (commandClick != null && !IsWebAddress(url))
+            {
+                commandClick(url);
+                return;
+            }
             if (Uri.TryCreate(url, UriKind.Absolute, out var uri))
                 NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(uri.AbsoluteUri));
         }
+
+        private static bool IsWebAddress(string url) =>
+            Uri.TryCreate(url, UriKind.Absolute, out var uri) &&
+            (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeMailto);
     }
 }

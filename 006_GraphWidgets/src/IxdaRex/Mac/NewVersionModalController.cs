@@ -225,7 +225,7 @@ namespace IxdaRex.Mac
                 await DownloadUpdate ();
             }
             catch (OperationCanceledException) {
-                if (HubServer.hY.a ()) {
+                if (_betaExpired) {
                     AppShell.AppDelegate.PrepareForExit ();
                 }
             }

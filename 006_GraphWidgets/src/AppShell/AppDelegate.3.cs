@@ -29,7 +29,6 @@ using HubServer;
 using GraphWidgets;
 using c;
 using Callbacks;
-using d;
 using NLog;
 
 namespace AppShell

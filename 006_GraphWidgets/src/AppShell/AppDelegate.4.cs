@@ -10,7 +10,6 @@ using Seldevel.Model;
 using Seldevel.Settings;
 using App.StringTables;
 using c;
-using d;
 using e;
 using E;
 using D;

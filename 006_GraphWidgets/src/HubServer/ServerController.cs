@@ -33,7 +33,6 @@ namespace HubServer
     using GraphWidgets;
     using TraceWindows;
     using A;
-    using b;
     using c;
     using C;
     using D;

@@ -190,10 +190,10 @@ namespace AppShell
 				Client.ConnectionChangedEvent += OnConnectionChanged;
 				SetPingServer(new RemotePingServer(Client.GetSingletonServiceIDByName(StringCache.CachedString953()), Client));
 				GetController().RegisterHandler(new SettingsChangedHandler(Owner.OnSettingsChangedAsync));
-				GetController().RegisterHandler(new ShowSummaryHandler(Owner.ShowSummaryAsync));
-				GetController().RegisterHandler(new CreateCollectorHandler(Owner.CreateCollectorAsync));
-				GetController().RegisterHandler(new OpenSummaryWindowHandler(Owner.OpenSummaryWindowAsync));
-				GetController().RegisterHandler(new ErrorReportHandler(Owner.ReportError));
+				GetController().RegisterHandler(new ShowSummaryHandler(ShowSummaryAsync));
+				GetController().RegisterHandler(new CreateCollectorHandler(CreateCollectorAsync));
+				GetController().RegisterHandler(new OpenSummaryWindowHandler(OpenSummaryWindowAsync));
+				GetController().RegisterHandler(new ErrorReportHandler(ReportError));
 
 				var licenseService = new RemoteLicenseService(Client.GetSingletonServiceIDByName(StringCache.CachedString954()), Client);
 				SetLicenseService(licenseService);

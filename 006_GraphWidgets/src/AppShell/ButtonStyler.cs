@@ -21,5 +21,23 @@ namespace AppShell
         public static void A(NSTableView table) => table?.DeselectAll(null);
 
         public static void Apply(NSTableView table) => A(table);
+
+        /// <summary>
+        /// True if <paramref name="editor"/> is the field editor of <paramref name="control"/> and its selection
+        /// is no longer than <paramref name="maxSelection"/> characters: a single click placed the caret (a
+        /// double click or a drag selects more).
+        /// </summary>
+        public static bool A(NSTextView editor, NSTextField control, int maxSelection)
+        {
+            if (editor == null || control == null)
+            {
+                return false;
+            }
+            if (control.CurrentEditor != null && !ReferenceEquals(control.CurrentEditor, editor))
+            {
+                return false;
+            }
+            return editor.SelectedRange.Length <= maxSelection;
+        }
     }
 }

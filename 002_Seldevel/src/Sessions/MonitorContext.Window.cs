@@ -27,6 +27,9 @@ namespace Sessions
         /// <summary>The window's name for <see cref="GraphState"/>.</summary>
         public GraphTabViewModel Configuration => GraphState;
 
+        /// <summary>The settings the target's description follows (whether it names the configuration).</summary>
+        public Seldevel.Settings.GeneralSettings GetTargetSettings() => GeneralSettings;
+
         /// <summary>The host graphs, which the windows call their host service.</summary>
         public HostMonitor GetHostService() => Context;
 

@@ -74,6 +74,21 @@ namespace Sessions
 
         public Seldevel.Common.IDateTimeRange GetDataRange() => GetDataTemporals();
 
+        /// <summary>The number of trace runs the grid has processed: the most samples of any of its rows (every run reaches the first hop).</summary>
+        public int GetProcessedRunCount()
+        {
+            var rows = GetGridData()?.GetItems();
+            if (rows == null || rows.Count == 0)
+                return 0;
+            int count = 0;
+            foreach (var row in rows)
+            {
+                if (row != null && row.GetSampleCount() > count)
+                    count = row.GetSampleCount();
+            }
+            return count;
+        }
+
         /// <summary>True if the session holds samples to show or save.</summary>
         public bool HasTraceData()
         {

@@ -24,6 +24,13 @@ namespace Callbacks
 
         public void RemoveOnClicked(Action<GridRow> handler) => clicked -= handler;
 
+        /// <summary>Shows the row's new state (its target address changed) and redraws.</summary>
+        public void Refresh(TraceRow row)
+        {
+            ShowRow(row);
+            NeedsDisplay = true;
+        }
+
         public override void MouseDown(NSEvent theEvent)
         {
             TraceRow row = owner?.RowItem();

@@ -30,7 +30,6 @@ using A;
 using a;
 using C;
 using c;
-using d;
 using D;
 using E;
 

@@ -26,7 +26,7 @@ namespace TraceWindows
 	/// Hosts the trace grid and the time graph of a trace window, together with the user alert panel
 	/// and the maintenance and cloud connect status bars.
 	/// </summary>
-	public class TraceWindowController : NSViewController
+	public partial class TraceWindowController : NSViewController
 	{
 		public enum BannerState : int
 		{
@@ -246,6 +246,7 @@ namespace TraceWindows
 						}
 					});
                 }
+				catch (Exception e) { ExceptionReporter.Instance.ShowErrorDialog(e); }
 			});
 		}
 

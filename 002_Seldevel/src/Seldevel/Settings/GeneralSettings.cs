@@ -11,5 +11,8 @@ namespace Seldevel.Settings
     {
         /// <summary>Names of the user's custom grid columns.</summary>
         public List<string> CustomColumnNames { get; set; } = new List<string>();
+
+        /// <summary>Whether a trace window's title names the packet configuration after the target (Pro).</summary>
+        public bool IncludeSettingsNameInTargetDesc { get; set; }
     }
 }

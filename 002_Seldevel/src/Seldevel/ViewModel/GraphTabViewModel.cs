@@ -44,6 +44,10 @@ namespace Seldevel.ViewModel
         /// <summary>The round-trip row's figures changed (new samples or a new focus).</summary>
         public void OnRoundTripChanged() => roundTripChanged?.Invoke();
 
+        /// <summary>The round-trip row's value: the number of trace runs the graphs cover, in the user's number format.</summary>
+        public string GetLatencyText(int processedRunCount) =>
+            Math.Max(0, processedRunCount).ToString("N0", System.Globalization.CultureInfo.CurrentCulture);
+
         #endregion
 
         #region focus

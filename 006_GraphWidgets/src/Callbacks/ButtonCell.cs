@@ -31,6 +31,8 @@ namespace Callbacks
             NeedsDisplay = true;
         }
 
+        public void A(TraceRow row) => Refresh(row);
+
         public override void MouseDown(NSEvent theEvent)
         {
             TraceRow row = owner?.RowItem();

@@ -4,6 +4,7 @@ using System.Linq;
 using AppKit;
 using CoreGraphics;
 using Seldevel.Model;
+using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.ViewModel;
 using TraceWindows;
@@ -124,8 +125,11 @@ namespace IxdaRex.Mac
         /// <summary>The target field (summary window name).</summary>
         public TargetBox b() => targetBox;
 
-        /// <summary>The name field of a new summary window (the target field).</summary>
-        public TargetBox E() => targetBox;
+        /// <summary>The configuration menu (its selected index and titles).</summary>
+        public ConfigurationMenu E() => configurationMenu;
+
+        /// <summary>The panel's view (laid out again after the server list changed).</summary>
+        public NSView A() => View;
 
         /// <summary>Puts a target in the target field.</summary>
         public void A(string target) => targetBox.SetTarget(target);
@@ -447,6 +451,31 @@ namespace IxdaRex.Mac
                 int index = id == null ? -1 : ids.IndexOf(id);
                 if (index >= 0)
                     View.SelectItem(index);
+            }
+
+            /// <summary>The index of the configuration shown (-1: none).</summary>
+            public nint SelectedIndex => SelectedId == null ? -1 : ids.IndexOf(SelectedId);
+
+            /// <summary>The title of the configuration at <paramref name="index"/> (null when there is none).</summary>
+            public string A(int index)
+            {
+                if (index < 0 || index >= ids.Count)
+                    return null;
+                return View.Items().Select(item => item.Title).ToArray().ElementAtOrDefault(index) ?? ids[index];
+            }
+
+            /// <summary>Chooses the configuration titled <paramref name="title"/> (or with that id), if there is one.</summary>
+            public void A(string title)
+            {
+                if (string.IsNullOrEmpty(title))
+                    return;
+                Reload();
+                var titles = View.Items().Select(item => item.Title).ToArray();
+                int index = Array.IndexOf(titles, title);
+                if (index < 0)
+                    index = ids.IndexOf(title);
+                if (index >= 0 && index < ids.Count)
+                    Choose(ids[index]);
             }
 
             /// <summary>The user chooses a configuration.</summary>

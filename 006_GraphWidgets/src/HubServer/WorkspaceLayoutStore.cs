@@ -103,10 +103,10 @@ namespace HubServer
 			LoadingSheet loadingWindow = null;
 			try
 			{
-				var squad = await AppDelegate.Squad.GetRunningSquadAsync();
+				var squad = await AppDelegate.GetPingServer().GetRunningSquadAsync();
 				if (squad is null)
 				{
-					AlertPresenter.ShowAlert(StringCache.CachedString902());
+					AlertPresenter.ShowAlert(null, StringCache.CachedString902(), LocalizationResources.Strings.DialogOkayButton, NSAlertStyle.Informational);
 					return;
 				}
 
@@ -130,7 +130,7 @@ namespace HubServer
 					result = result.TrimEnd('.') + StringCache.CachedString905();
 				var savedLayout = ToJObject(AppDelegate.BuildWindowStatesLayout());
 				loadingWindow = LoadingSheet.Show(true, StringCache.CachedString907() + result);
-				await LocalSquad.SaveAsNewAsync(AppDelegate.Squad, squad, savedLayout, result, AppDelegate.Environment, loadingWindow.CancelToken.Token);
+				await LocalSquad.SaveAsNewAsync(AppDelegate.GetPingServer(), squad, savedLayout, result, AppDelegate.LicenseStatus(), loadingWindow.CancelToken.Token);
 			}
 			catch (OperationCanceledException)
 			{
@@ -180,7 +180,7 @@ namespace HubServer
 				loadingWindow = LoadingSheet.Show(false, StringCache.CachedString913() + filePath);
 				try
 				{
-					openedSquad = await SquadFileReader.OpenAsync(AppDelegate.Squad, filePath, options.Value, e => ExceptionReporter.Instance.ShowErrorDialog(e));
+					openedSquad = await SquadFileReader.OpenAsync(AppDelegate.GetPingServer(), filePath, options.Value, e => ExceptionReporter.Instance.ShowErrorDialog(e));
 				}
 				catch (SquadFileNotSupportedException)
 				{
@@ -218,7 +218,7 @@ namespace HubServer
 					foreach (var host in trace.Hosts)
 						await window.ViewModel.AddHostAsync(host);
 				}
-				if (!AppDelegate.Environment.IsProMode())
+				if (!AppDelegate.LicenseStatus().IsProMode())
 					return;
 				foreach (var summary in loaded.Layout.SummaryWindows)
 				{

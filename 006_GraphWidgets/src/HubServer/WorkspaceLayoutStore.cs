@@ -212,21 +212,21 @@ namespace HubServer
 
 				foreach (var trace in loaded.Layout.TraceWindows)
 				{
-					if (!trace.Details.IsVisible) { continue; }
-					var window = await AppDelegate.OpenTraceWindowAsync(trace.Collector.Target, null, true);
+					if (!trace.IsVisible) { continue; }
+					var window = await AppDelegate.OpenTraceWindowAsync(trace.SessionID, null, true);
 					if (window is null) { continue; }
-					foreach (var host in trace.Hosts)
-						await window.ViewModel.AddHostAsync(host);
+					foreach (var host in trace.TimeGraphHostIDs)
+						await window.AddTimeGraphHostAsync(host);
 				}
 				if (!AppDelegate.LicenseStatus().IsProMode())
 					return;
 				foreach (var summary in loaded.Layout.SummaryWindows)
 				{
-					if (!summary.Details.IsVisible) { continue; }
-					var window = await AppDelegate.OpenSummaryWindowAsync(summary.Collector.Target, null);
+					if (!summary.IsVisible) { continue; }
+					var window = await AppDelegate.OpenSummaryWindowAsync(summary.SummaryUniqueID, null);
 					if (window is null) { continue; }
-					foreach (var host in summary.Collectors)
-						await window.ViewModel.AddHostAsync(host.Item1, host.Item2);
+					foreach (var host in summary.Items)
+						await window.ViewModel.AddHostAsync(host.SessionID, host.HostID);
 				}
 			}
 			catch (OperationCanceledException)

@@ -97,7 +97,7 @@ namespace AppShell
 
             try
             {
-                var dialog = new SaveFileDialog(LocalizationResources.Strings.ImageExportDialogTitle, controller.ViewModel.GetTarget().PreferredName,
+                var dialog = new AlertRequest(LocalizationResources.Strings.ImageExportDialogTitle, controller.ViewModel.GetTarget().PreferredName,
                     new string[] { StringCache.PngFileExtension() });
                 string path = await dialog.ShowAsync();
                 imageData.Save(path, true);

@@ -359,26 +359,26 @@ namespace CacheEntries
             releaser = new ScopeReleaser(this);
             System.Threading.Monitor.Enter(releaser);
             System.Threading.Monitor.Enter(this);
-            Timestamps().AddCollectionChanged(OnTimestampsChanged);
+            Timestamps.AddCollectionChanged(OnTimestampsChanged);
         }
 
         private void OnTimestampsChanged(object f, NotifyCollectionChangedAction g)
         {
-            if (Timestamps().Count == 0)
+            if (Timestamps.Count == 0)
             {
                 startTime = DateTime.MaxValue;
                 endTime = DateTime.MinValue;
             }
             else
             {
-                startTime = Timestamps().Keys().FirstOrDefault();
-                endTime = Timestamps().Keys().LastOrDefault();
+                startTime = Timestamps.Keys().FirstOrDefault();
+                endTime = Timestamps.Keys().LastOrDefault();
             }
         }
         public void Reset()
         {
-            Timestamps().Clear();
-            Options().Clear();
+            Timestamps.Clear();
+            Options.Clear();
         }
         public void Close()
         {

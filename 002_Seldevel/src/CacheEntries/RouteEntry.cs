@@ -20,9 +20,9 @@ namespace CacheEntries
             hosts = new RouteHosts();
         }
 
-        public RouteEntry(HostEntry[] hosts)
+        public RouteEntry(Collector.HostEntry[] hosts)
         {
-            this.hosts = new RouteHosts(hosts ?? new HostEntry[0]);
+            this.hosts = new RouteHosts(hosts ?? new Collector.HostEntry[0]);
         }
 
         public long Id
@@ -76,7 +76,7 @@ namespace CacheEntries
         /// <summary>The hop at which the host with this id sits.</summary>
         public bool TryGetIndex(int hostID, out ushort hop)
         {
-            foreach (KeyValuePair<ushort, HostEntry> entry in hosts)
+            foreach (KeyValuePair<ushort, Collector.HostEntry> entry in hosts)
             {
                 if (entry.Value != null && entry.Value.HostID == hostID)
                 {
@@ -126,6 +126,18 @@ namespace CacheEntries
         }
 
         public RouteHosts C()
+        {
+            return hosts;
+        }
+
+        /// <summary>The route's hosts by hop (the name the collector's reports use).</summary>
+        public RouteHosts HostSet()
+        {
+            return hosts;
+        }
+
+        /// <summary>The route's hops, as (hop, host) pairs.</summary>
+        public RouteHosts GetHosts()
         {
             return hosts;
         }

@@ -9,7 +9,7 @@ namespace CacheEntries
     /// The hosts of one route by hop number (TTL), starting at 1. Hops without an answer hold
     /// the empty host.
     /// </summary>
-    public class RouteHosts : SortedList<ushort, HostEntry>
+    public class RouteHosts : SortedList<ushort, Collector.HostEntry>
     {
         /// <summary>Tells whether the route is known to reach its target (set by TraceSession for candidates).</summary>
         public Func<bool> IsRouteComplete { get; set; }
@@ -19,13 +19,19 @@ namespace CacheEntries
             IsRouteComplete = () => true;
         }
 
-        public RouteHosts(IEnumerable<HostEntry> hosts) : this()
+        public RouteHosts(IEnumerable<Collector.HostEntry> hosts) : this()
         {
             ushort hop = 1;
-            foreach (HostEntry host in hosts)
+            foreach (Collector.HostEntry host in hosts)
             {
                 Add(hop++, host);
             }
+        }
+
+        /// <summary>The hosts in hop order.</summary>
+        public IEnumerable<Collector.HostEntry> GetHosts()
+        {
+            return Values;
         }
 
         public ushort LastHopNumber
@@ -33,7 +39,7 @@ namespace CacheEntries
             get { return Count == 0 ? (ushort)0 : Keys[Count - 1]; }
         }
 
-        public HostEntry LastHost
+        public Collector.HostEntry LastHost
         {
             get { return Count == 0 ? null : Values[Count - 1]; }
         }
@@ -49,13 +55,13 @@ namespace CacheEntries
             return ContainsKey(hop);
         }
 
-        public bool TryGetHost(ushort hop, out HostEntry host)
+        public bool TryGetHost(ushort hop, out Collector.HostEntry host)
         {
             return TryGetValue(hop, out host);
         }
 
         /// <summary>Puts a host at a hop; with replace false an existing host is kept.</summary>
-        public void Set(ushort hop, HostEntry host, bool replace)
+        public void Set(ushort hop, Collector.HostEntry host, bool replace)
         {
             if (replace || !ContainsKey(hop))
             {
@@ -64,7 +70,7 @@ namespace CacheEntries
         }
 
         /// <summary>A host is at one hop only: other hops holding it get the empty host.</summary>
-        public void ReplaceHostsNotAtHopWithEmpty(HostEntry host, ushort hop, HostEntry emptyHost)
+        public void ReplaceHostsNotAtHopWithEmpty(Collector.HostEntry host, ushort hop, Collector.HostEntry emptyHost)
         {
             foreach (ushort other in Keys.ToList())
             {
@@ -87,10 +93,10 @@ namespace CacheEntries
         /// <summary>Moves an answering host seen at more than one hop to its first hop.</summary>
         public void FixDuplicateOrdering()
         {
-            var seen = new HashSet<HostEntry>();
+            var seen = new HashSet<Collector.HostEntry>();
             foreach (ushort hop in Keys.ToList())
             {
-                HostEntry host = this[hop];
+                Collector.HostEntry host = this[hop];
                 if (host == null || host.IsEmpty())
                 {
                     continue;
@@ -105,7 +111,7 @@ namespace CacheEntries
         public RouteHosts Copy()
         {
             var copy = new RouteHosts();
-            foreach (KeyValuePair<ushort, HostEntry> hop in this)
+            foreach (KeyValuePair<ushort, Collector.HostEntry> hop in this)
             {
                 copy.Add(hop.Key, hop.Value);
             }
@@ -163,13 +169,13 @@ namespace CacheEntries
             {
                 return false;
             }
-            foreach (KeyValuePair<ushort, HostEntry> hop in other)
+            foreach (KeyValuePair<ushort, Collector.HostEntry> hop in other)
             {
                 if (hop.Value == null || hop.Value.IsEmpty())
                 {
                     continue;
                 }
-                if (!TryGetValue(hop.Key, out HostEntry mine))
+                if (!TryGetValue(hop.Key, out Collector.HostEntry mine))
                 {
                     if (hop.Key > LastHopNumber)
                     {
@@ -204,7 +210,7 @@ namespace CacheEntries
             {
                 return false;
             }
-            HostEntry target = LastHost;
+            Collector.HostEntry target = LastHost;
             if (target == null)
             {
                 return other.LastHost != null;
@@ -217,7 +223,7 @@ namespace CacheEntries
         public int[] GetHostIDs()
         {
             var ids = new int[LastHopNumber];
-            foreach (KeyValuePair<ushort, HostEntry> hop in this)
+            foreach (KeyValuePair<ushort, Collector.HostEntry> hop in this)
             {
                 if (hop.Key > 0)
                 {

@@ -93,7 +93,7 @@ namespace CacheEntries
             set { values = value; }
         }
 
-        public bool TryGetValue2(HostEntry host, out float value)
+        public bool TryGetValue2(Collector.HostEntry host, out float value)
         {
             if (Reference.TryGetIndex(host.HostID, out var index))
             {
@@ -127,7 +127,7 @@ namespace CacheEntries
             return false;
         }
 
-        public float GetValue(HostEntry host)
+        public float GetValue(Collector.HostEntry host)
         {
             if (TryGetValue2(host, out var value))
             {

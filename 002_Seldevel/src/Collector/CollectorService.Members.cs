@@ -72,7 +72,8 @@ namespace Collector
             this.fullRoute = !session.Pinned;
         }
 
-        private Task<ICollectorOptions> LoadSessionAsync() => Task.FromResult(this.Session());
+        /// <summary>The reader of the session's aggregated records (its store's scan result).</summary>
+        private Task<IHistoryReader> LoadSessionAsync() => this.StatusSource().GetScanResult(this.Session().Id);
 
         /// <summary>Re-resolves the target name now (the dynamic-DNS check's short name).</summary>
         private Task W() => this.WaitForPingAsync(true);

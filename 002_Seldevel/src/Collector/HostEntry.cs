@@ -92,6 +92,30 @@ namespace Collector
             return address != null && IPAddress != null && IPAddress.Equals(address);
         }
 
+        /// <summary>The host's id (the key its records are filed under).</summary>
+        public long a()
+        {
+            return HostID;
+        }
+
+        /// <summary>The same host: the same id, or (for hosts not yet numbered) the same address.</summary>
+        public bool IsSameHost(IHost other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+            if (ReferenceEquals(this, other))
+            {
+                return true;
+            }
+            if (HostID != 0 && other.HostID != 0)
+            {
+                return HostID == other.HostID;
+            }
+            return other is HostEntry entry && A(entry.IPAddress);
+        }
+
         public override string ToString()
         {
             return FullDisplayName;

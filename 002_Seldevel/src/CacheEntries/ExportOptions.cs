@@ -24,6 +24,8 @@ namespace CacheEntries
             get { return startTicks == 0 && endTicks == 0; }
         }
 
+        public long A() { return startTicks; }
+        public long a() { return endTicks; }
         public void SetStartTicks(long ticks) { startTicks = ticks; }
         public void SetEndTicks(long ticks) { endTicks = ticks; }
         public void SetStart(long ticks) { startTicks = ticks; }

@@ -7,6 +7,7 @@ using CacheEntries;
 using Caching;
 using Seldevel.Controller;
 using Seldevel.Model;
+using Seldevel.Persistence;
 using HostEntry = Collector.HostEntry;
 
 namespace Collector
@@ -42,6 +43,9 @@ namespace Collector
         /// <summary>Stores a host's change (ApplyStatus).</summary>
         public static Task A(this ICollectorOptions s, HostEntry host) => s.ApplyStatus(host);
 
+        /// <summary>Stores a comment's change (Configure).</summary>
+        public static Task A(this ICollectorOptions s, CommentRecord comment) => s.Configure(comment);
+
         /// <summary>Stores a sample set (RecordItem).</summary>
         public static Task A(this ICollectorOptions s, Sample sample, Profiler profiler, Hosts hosts) => s.RecordItem(sample, profiler, hosts);
 
@@ -70,6 +74,13 @@ namespace Collector
 
         /// <summary>The one Task&lt;long&gt; member of the session (CountItems).</summary>
         public static Task<long> k(this ICollectorOptions s) => s.CountItems();
+    }
+
+    /// <summary>The short name of <see cref="IHistoryReader.ReadRangeAsync"/>.</summary>
+    public static class HistoryReaderNames
+    {
+        public static Task<List<RecordBase>> A(this IHistoryReader r, long hostId, DateTime start, DateTime end, CancellationToken token)
+            => r.ReadRangeAsync(hostId, start, end, token);
     }
 
     /// <summary>The other names the collector uses for its aggregation store (<see cref="DataValidator"/>).</summary>

@@ -10,6 +10,7 @@ using CacheEntries;
 using Events;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using Utils;
+using StorageException = App.Core.StorageException;
 using Seldevel.Controller;
 using System.Threading;
 using System.Threading.Tasks;

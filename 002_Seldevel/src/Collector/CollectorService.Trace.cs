@@ -213,6 +213,9 @@ namespace Collector
         {
             public static readonly DelegateCache Instance = new DelegateCache();
 
+            /// <summary>The end of an aggregated entry (its start plus its bucket).</summary>
+            internal DateTime? ComputeEndTime(Caching.CacheEntry entry) => entry?.GetEndTime();
+
             internal bool HasPositiveTotal(RouteEntry route) => route != null && route.a() > 0;
 
             internal RouteEntry CloneSampleGroup(RouteEntry route) => RouteEntry.A(route);

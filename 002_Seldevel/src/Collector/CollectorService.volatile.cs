@@ -15,6 +15,7 @@ using Utils;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;
+using DataPoint = Collector.CommentRecord;
 
 namespace Collector
 {

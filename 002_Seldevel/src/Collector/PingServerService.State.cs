@@ -132,6 +132,8 @@ namespace Collector
                 SetTraceInterval(configuration.Engine.TraceInterval);
             }
 
+            RegisterHostStatDefs(Seldevel.Model.HostStatDef.CreateDefaults());
+
             _ = Task.Run(ProcessAggregationQueueAsync);
             dataCollector = new DataCollection.DataCollector(shutdown, ForwardError, GetLicenseStatus, GetAllCollectors);
         }

@@ -64,8 +64,6 @@ namespace Collector
         public DateTime B() { return dateTime; }
         public long C() { return objectId; }
         public void A(DateTime value) { dateTime = value; }
-        /// <summary>Sets the id the comment has at its origin (a hub or another instance).</summary>
-        public void a(long value) { objectId = value; }
         public void a(long value) { objectId = value; }
     }
 }

@@ -12,6 +12,7 @@ using Events;
 using Remoting;
 using Seldevel.Controller;
 using Seldevel.Licensing;
+using HostInfo = Events.HostInfo;
 using StorageException = App.Core.StorageException;
 
 namespace Collector

@@ -53,6 +53,15 @@ namespace Events
         /// <summary>The target's address when it is given as one, else null.</summary>
         public IPAddress E() => address;
 
+        /// <summary>
+        /// The target of a session key as a host name: its DNS name (or its address when it is one),
+        /// without the root's trailing dot. With <paramref name="strict"/> an empty key is refused.
+        /// </summary>
+        public static string GetDnsSafeProjectName(string sessionKey, bool strict)
+        {
+            return Parse(sessionKey, strict).GetName().TrimEnd('.');
+        }
+
         public override string ToString() => key;
     }
 }

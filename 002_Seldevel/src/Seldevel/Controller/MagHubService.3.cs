@@ -13,6 +13,8 @@ using Caching;
 using CacheEntries;
 using Collector;
 using Events;
+using HostEntry = Collector.HostEntry;
+using HostInfo = Events.HostInfo;
 
 namespace Seldevel.Controller
 {

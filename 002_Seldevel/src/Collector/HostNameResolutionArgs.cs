@@ -4,19 +4,19 @@ using Remoting;
 namespace Collector
 {
     [ConstructClass(ConstructType.Event)]
-    public class HostNameResolutionArgs : IHostNameResolutionArgs
+    public partial class HostNameResolutionArgs : IHostNameResolutionArgs
     {
-        private string hostId;
+        private int hostId;
         private int hostKey;
         private string aliasName;
         private string hostName;
-        string IHost.HostID => hostId;
-        string IHost.AliasName => aliasName;
-        string IHost.HostName => hostName;
+        int IHost.HostID { get => hostId; set => hostId = value; }
+        string IHost.AliasName { get => aliasName; set => aliasName = value; }
+        string IHost.HostName { get => hostName; set => hostName = value; }
         int IHostNameResolutionArgs.HostCount => hostKey;
         string IHostNameResolutionArgs.OutName => hostName;
-        public string HostId() => hostId;
-        public void HostId(string f) => hostId = f;
+        public int HostId() => hostId;
+        public void HostId(int f) => hostId = f;
         public int HostKey() => hostKey;
         public void HostKey(int f) => hostKey = f;
         public string AliasName() => aliasName;
@@ -28,6 +28,7 @@ namespace Collector
             HostId(f.HostID);
             AliasName(f.AliasName);
             HostName(f.HostName);
+            Assign(f);
         }
         public HostNameResolutionArgs()
         {

@@ -40,7 +40,7 @@ namespace Collector
 
             var started = false;
             lock (progressTracker)
-                if (!progressTracker.HasTotal())
+                if (!progressTracker.HasTotal)
                 {
                     started = true;
                     if (CreateProgressInfo() is ProgressInfo total)

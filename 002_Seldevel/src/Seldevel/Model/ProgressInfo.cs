@@ -5,7 +5,7 @@ using Events2;
 namespace Seldevel.Model
 {
     /// <summary>The progress of a long job (an import, a load) and the means to cancel it.</summary>
-    public class ProgressInfo : IProgressInfo
+    public partial class ProgressInfo : IProgressInfo, IDisposable
     {
         private class ProgressChangedEventArgs : IProgressChangedEventArgs
         {
@@ -44,7 +44,10 @@ namespace Seldevel.Model
 
         public void Cancel()
         {
-            CancelTokenSource.Cancel();
+            if (!disposed)
+            {
+                CancelTokenSource.Cancel();
+            }
         }
     }
 }

@@ -28,6 +28,6 @@ namespace Seldevel.Model
         IRouteHostStat[] Stats { get; }
 
         /// <summary>The host ids of the route in the range, hop by hop (null when the stats are not of a route).</summary>
-        int[] RouteHosts { get; }
+        int[] RouteHosts { get; set; }
     }
 }

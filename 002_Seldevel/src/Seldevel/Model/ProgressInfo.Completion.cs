@@ -9,6 +9,12 @@ namespace Seldevel.Model
         private int completed;
         private volatile bool disposed;
 
+        /// <summary>The units of work of the job (a job reporting percentages has 100).</summary>
+        public float TotalOperations { get; set; } = 100f;
+
+        /// <summary>The units done (a job reporting percentages: its percentage).</summary>
+        public float CompletedOperations { get; set; }
+
         /// <summary>Raised once, when the job is done.</summary>
         public event Action CurrentOperationsCompleted;
 

@@ -35,6 +35,7 @@ namespace Seldevel.Model
         public void UpdateProgress(float percent, string status)
         {
             ProgressPercent = Math.Max(0f, Math.Min(100f, percent));
+            CompletedOperations = TotalOperations * ProgressPercent / 100f;
             if (status != null)
             {
                 StatusMessage = status;

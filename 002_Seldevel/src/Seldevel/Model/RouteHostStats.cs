@@ -131,7 +131,7 @@ namespace Seldevel.Model
 
         public IRouteHostStat[] Stats { get; }
 
-        public int[] RouteHosts { get; }
+        public int[] RouteHosts { get; set; }
 
         public void SetStatDefs(HostInfo statDefs)
         {

@@ -5,7 +5,7 @@ using Events2;
 namespace Seldevel.Model
 {
     /// <summary>The progress of a long job (an import, a load) and the means to cancel it.</summary>
-    public class ProgressInfo : IProgressInfo
+    public partial class ProgressInfo : IProgressInfo, IDisposable
     {
         private class ProgressChangedEventArgs : IProgressChangedEventArgs
         {
@@ -35,6 +35,7 @@ namespace Seldevel.Model
         public void UpdateProgress(float percent, string status)
         {
             ProgressPercent = Math.Max(0f, Math.Min(100f, percent));
+            CompletedOperations = TotalOperations * ProgressPercent / 100f;
             if (status != null)
             {
                 StatusMessage = status;
@@ -44,7 +45,10 @@ namespace Seldevel.Model
 
         public void Cancel()
         {
-            CancelTokenSource.Cancel();
+            if (!disposed)
+            {
+                CancelTokenSource.Cancel();
+            }
         }
     }
 }

@@ -260,7 +260,7 @@ namespace App.Common
                 _tracer.Initialize(collector, host, clockSkew, context.CP, GetLicenseStatus());
                 _tracer.SubscribeHostEvents();
                 int dNSLookupErrors = SampleCounter?.Invoke(host, categoryID) ?? 0;
-                _tracer.A(new ErrorHandler(OnError));
+                _tracer.A(new Events.ErrorHandler(OnError));
                 _tracer.A(dNSLookupErrors);
                 _tracer.A(new HostLatencyTracker.RangeChangedHandler(OnRangeChanged));
                 _tracer.A(new HostLatencyTracker.NowChangedHandler(OnNowChanged));
@@ -278,7 +278,7 @@ namespace App.Common
                         }
                         catch (Exception ex)
                         {
-                            errorRaised?.Invoke(ex);
+                            errorRaised?.Invoke(ex.Message, ex);
                         }
                     }
                 }
@@ -358,7 +358,7 @@ namespace App.Common
 
         private void OnError(Exception exception)
         {
-            errorRaised?.Invoke(exception);
+            errorRaised?.Invoke(exception.Message, exception);
         }
 
         private void OnNowChanged(System.DateTime end)

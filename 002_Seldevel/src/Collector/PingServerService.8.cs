@@ -6,7 +6,6 @@ using Remoting;
 using MagHubShared.Consts;
 using MagHubShared.SessionSyncState;
 using MagHubShared.Messaging.Messages.HubMessages;
-using Utils.Extensions;
 using Seldevel.Settings;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -14,15 +13,9 @@ using Utils;
 using System;
 using MagHubClient;
 using System.Linq;
-using Seldevel.Cloud.Sentinel;
-using Utils.Extensions.Communication;
 using MagHubShared.Messaging.Messages.HubMessages.SessionData;
 using Newtonsoft.Json;
-using Utils.Data;
 using MagHubShared.Messaging.Messages.HubMessages.SessionData.FromServer;
-using Utils.PacketTransporting;
-using Packets.TableData.Transport;
-using Seldevel.Controller.Packets;
 
 namespace Collector
 {
@@ -37,7 +30,7 @@ namespace Collector
             }
             if (concurrentDictionary.Any())
             {
-                CollectorService collector = concurrentDictionary.Values.FirstOrDefault((CollectorService candidate) => (long?)candidate?.GetSessionBytes() == deletedMessage.SessionID);
+                CollectorService collector = concurrentDictionary.Values.FirstOrDefault((CollectorService candidate) => candidate?.SessionDbId() == deletedMessage.SessionID);
                 if (collector != null)
                 {
                     await collector.CloseAsync(false);
@@ -106,7 +99,7 @@ namespace Collector
             foreach (CollectorService collector in this.legacySessions.Values)
             {
                 CollectorService session = collector;
-                SentinelSessionSyncState sentinelSessionSyncState = ((IEnumerable<SentinelSessionSyncState>)sessionSyncStates).FirstOrDefault((SentinelSessionSyncState syncState) => syncState.SessionID == session.GetSessionBytes());
+                SentinelSessionSyncState sentinelSessionSyncState = ((IEnumerable<SentinelSessionSyncState>)sessionSyncStates).FirstOrDefault((SentinelSessionSyncState syncState) => syncState.SessionID == session.SessionDbId());
                 if (sentinelSessionSyncState != null)
                 {
                     if (sentinelSessionSyncState.TraceInterval != 0L)
@@ -115,7 +108,7 @@ namespace Collector
                     }
                     if (!string.IsNullOrEmpty(sentinelSessionSyncState.ConfigurationID) && session.ConfigurationId() != sentinelSessionSyncState.ConfigurationID)
                     {
-                        this.GetConfigurationStore().UpdateSentinelConfiguration(sentinelSessionSyncState.ConfigurationID, sentinelSessionSyncState.ConfigurationJSON, sentinelSessionSyncState.GenericPacketType);
+                        GetConfigurationStore().UpdateSentinelConfiguration(sentinelSessionSyncState.ConfigurationID, sentinelSessionSyncState.ConfigurationJSON, sentinelSessionSyncState.GenericPacketType);
                         await session.SetConfigurationAsync(sentinelSessionSyncState.ConfigurationID);
                     }
                     if (sentinelSessionSyncState.TraceStatus == TraceStatusEnum.Active && session.Status() == CollectorStatus.Paused)
@@ -143,7 +136,7 @@ namespace Collector
             }
             ISessionSnapshot[] array = await this.GetAllStoredSessionsAsync();
             List<ISessionSnapshot> list = (from snapshot in array
-                                           where snapshot.HubSentinelID == hubSentinelId
+                                           where snapshot.HubSentinelID == hubSentinelId.ToString()
                                            select snapshot).ToList();
             foreach (ISessionSnapshot snapshot in list)
             {
@@ -166,7 +159,7 @@ namespace Collector
             }
             ISessionSnapshot[] array = await this.GetAllStoredSessionsAsync();
             List<ISessionSnapshot> list = (from snapshot in array
-                                           where snapshot.HubSentinelID == sentinelUniqueId.Value()
+                                           where snapshot.HubSentinelID == sentinelUniqueId
                                            select snapshot).ToList();
             foreach (ISessionSnapshot snapshot in list)
             {

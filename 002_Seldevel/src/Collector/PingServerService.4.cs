@@ -67,7 +67,7 @@ namespace Collector
                         }
                     }
 
-                    collector = await CreateCollectorAsync(options.GetMode(), options.GetName(), options.GetId(), options.GetKey(), options.GetTitle(), options.GetSize(), async created => { created.itemCollection = options; created.Pk = 76; });
+                    collector = await CreateCollectorAsync(options.GetMode(), options.GetName(), options.GetId(), options.GetKey(), options.GetTitle(), options.GetSize(), async created => { await created.AttachSessionAsync(options); });
 
                     collector.ReplaceStatusSource(options.GetController());
 
@@ -78,7 +78,7 @@ namespace Collector
 
                     List<CacheEntry> samples = options.GetController() == null
                         ? null
-                        : await options.GetController().LoadSamplesAsync(collector.Session().GetId(), collector.Configuration().AggregationBucketSize);
+                        : await options.GetController().LoadSamplesAsync(collector.Session().GetId(), TimeSpan.FromSeconds(collector.Configuration().AggregationBucketSize));
                     if (samples != null)
                     {
                         collector.AddSamples(samples);
@@ -118,12 +118,12 @@ namespace Collector
                 if (IPAddress.TryParse(address, out var ipAddress))
                 {
                     // Some collector has ip address instead of domain name.
-                    traceId = await CreateNewTraceAsync(host.GetName(), ipAddress, host.GetPort(), string.Empty, TimeSpan.FromMilliseconds(2500), collectorId, false);
+                    traceId = await CreateNewTraceAsync(host.GetName(), ipAddress, host.b(), string.Empty, TimeSpan.FromMilliseconds(2500), collectorId, false);
                 }
                 else
                 {
                     // It's domain name.
-                    traceId = await CreateNewTraceAsync(host.GetName(), IPAddress.Parse(StringTable.QB()), host.GetPort(), string.Empty, TimeSpan.FromMilliseconds(2500), collectorId, false);
+                    traceId = await CreateNewTraceAsync(host.GetName(), IPAddress.Parse(StringTable.QB()), host.b(), string.Empty, TimeSpan.FromMilliseconds(2500), collectorId, false);
                 }
 
                 if (String.IsNullOrEmpty(traceId))

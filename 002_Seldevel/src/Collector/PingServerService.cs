@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using App.Networking;
+using Seldevel.Settings;
 using App.Strings;
 using CacheEntries;
 using MagHubShared.Messaging.Messages.MagnetoMessages;

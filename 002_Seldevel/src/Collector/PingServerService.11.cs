@@ -26,8 +26,8 @@ namespace Collector
         {
             // The IP strings of this first result are passed to IsEligibleDevice for each device
             // in the second result, which decides which devices become candidates.
-            System.Collections.Generic.IEnumerable<Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO> knownDevices = await (akx().A(StringTable.GetString233()));
-            System.Collections.Generic.IEnumerable<Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO> foundDevices = await (akx().A(StringTable.gz()));
+            System.Collections.Generic.IEnumerable<Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO> knownDevices = await (deviceFinderFactory().FindAsync(StringTable.GetString233()));
+            System.Collections.Generic.IEnumerable<Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO> foundDevices = await (deviceFinderFactory().FindAsync(StringTable.gz()));
             Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO[] candidates = foundDevices.Where((Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO device) => IsEligibleDevice(device, knownDevices.Select((Seldevel.NetworkDiscovery.DiscoveredDeviceInfoDTO known) => known.IPString))).ToArray();
             // With no candidates the method returns null rather than an empty array, and the
             // lookup caller falls back to an empty array.
@@ -104,7 +104,7 @@ namespace Collector
             }
             else
             {
-                devices = (await (akx().A(request.SpecialName))).ToArray();
+                devices = (await (deviceFinderFactory().FindAsync(request.SpecialName))).ToArray();
             }
             return new SidekickTargetLookupResultMessage
             {

@@ -58,7 +58,7 @@ namespace Collector
 					SessionPersistenceMode persistenceMode;
 					if (!GetSettingsProvider().GetServerSettings().AdHocSettings.StartNewSessionsAdHocMode)
 					{
-						persistenceMode = SessionPersistenceMode.Dynamic;
+						persistenceMode = SessionPersistenceMode.PersistLocally;
 					}
 					else
 					{

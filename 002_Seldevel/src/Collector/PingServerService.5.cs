@@ -77,7 +77,7 @@ namespace Collector
 				throw new Exception(StringTable.PersistenceNotReady());
 			}
 			ISessionSnapshot[] val0 = (await this.sessionStore.GetSnapshotsAsync());
-			ISessionSnapshot[] B = val0.Where((ISessionSnapshot A) => A.State == SessionState.Unknown && (A.PersistenceMode == SessionPersistenceMode.AdHoc || A.PersistenceMode == SessionPersistenceMode.Persist)).ToArray<ISessionSnapshot>();
+			ISessionSnapshot[] B = val0.Where((ISessionSnapshot A) => A.State == SessionState.Unknown && (A.PersistenceMode == SessionPersistenceMode.AdHoc || A.PersistenceMode == SessionPersistenceMode.PersistLocally)).ToArray<ISessionSnapshot>();
 			foreach (ISessionSnapshot C in B)
 			{
 				SessionState state = SessionState.Unknown;
@@ -94,7 +94,7 @@ namespace Collector
 				}
 				if (state == SessionState.Unknown)
 				{
-					state = ((C.PersistenceMode == SessionPersistenceMode.AdHoc) ? SessionState.Complete : SessionState.Stopped);
+					state = ((C.PersistenceMode == SessionPersistenceMode.AdHoc) ? SessionState.WillDelete : SessionState.Archived);
 				}
 				C.State = state;
 			}

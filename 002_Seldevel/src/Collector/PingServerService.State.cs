@@ -335,14 +335,14 @@ namespace Collector
         {
             public long Id;
 
-            internal bool Matches(KeyValuePair<string, CollectorService> entry) => entry.Value.GetSessionBytes() == Id;
+            internal bool Matches(KeyValuePair<string, CollectorService> entry) => entry.Value.HubSentinelID == Id;
         }
 
         private sealed class AckMatchContext
         {
             public global::MagHubShared.Messaging.Messages.HubMessages.SentinelSessionDataAck ack;
 
-            internal bool IsAckSession(CollectorService collector) => collector.GetSessionBytes() == ack.SessionID;
+            internal bool IsAckSession(CollectorService collector) => collector.HubSentinelID == ack.SessionID;
 
             internal bool IsAckSessionAlt(CollectorService collector) => collector.HostName() == ack.SessionUniqueID;
         }

@@ -70,7 +70,7 @@ namespace Collector
 				await session.ApplyDynamicDns(dnsMode);
 				collector.ReplaceStatusSource(session.GetController());
 				await collector.AttachSessionAsync(session);
-				await collector.RegisterHostAsync(addressText, address, targetAddress);
+				await collector.RegisterTargetHostAsync(addressText, address, targetAddress);
 				if (mode != CollectorMode.Magneto && string.IsNullOrEmpty(targetAddress))
 				{
 					collector.HostSet().BeginResolveDnsName(GetDnsResolver(), collector.PrimaryHost());

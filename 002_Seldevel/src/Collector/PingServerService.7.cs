@@ -12,7 +12,6 @@ using System.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using App.Strings;
-using Freezer.Setting;
 using MagHubClient;
 using MagHubShared;
 using Newtonsoft.Json;
@@ -20,7 +19,6 @@ using Remoting;
 using Utils;
 using Seldevel.Controller;
 using Seldevel.PacketGenerator;
-using Seldevel.PacketGenerator.Packets;
 using SentinelInfo = MagHubShared.Data_Transfer_Objects.SentinelInfo;
 
 namespace Collector {

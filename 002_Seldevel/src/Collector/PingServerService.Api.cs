@@ -222,7 +222,7 @@ namespace Collector
                 return;
             foreach (var snapshot in await GetAllStoredSessionsAsync())
             {
-                if (snapshot.HubSentinelID != 0 && FindCollectorBySession(snapshot.SessionID) == null)
+                if (!string.IsNullOrEmpty(snapshot.HubSentinelID) && FindCollectorBySession(snapshot.SessionID) == null)
                     await FindCollectorAsync(snapshot.SessionID, true, StringTable.GetString10());
             }
         }

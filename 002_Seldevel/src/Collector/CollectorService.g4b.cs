@@ -34,7 +34,7 @@ namespace Collector
                 LastSampleSetCollectedDateTime = this.LastSeenTime(),
                 SessionUniqueID = this.HostName(),
                 HubSessionID = this.HubSentinelID,
-                LastSampleSetDbId = sampleSets.Any() ? sampleSets.Max(kvp => kvp.Value.Id()) : 0L,
+                LastSampleSetDbId = sampleSets.Any() ? sampleSets.Max(kvp => kvp.Value.Id) : 0L,
                 Status = this.Mode,
             };
             return Task.FromResult(info);

@@ -7,7 +7,7 @@ namespace CacheEntries
     /// <summary>
     /// One route: its hosts by hop (TTL), its id in the ItemRegistry, and how many samples refer to it.
     /// </summary>
-    public class RouteEntry
+    public partial class RouteEntry
     {
         private long id;
         private long hostId;

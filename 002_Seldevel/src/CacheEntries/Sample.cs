@@ -3,7 +3,7 @@ using Collector;
 
 namespace CacheEntries
 {
-    public class Sample
+    public partial class Sample
     {
         private long id;
         private long key;

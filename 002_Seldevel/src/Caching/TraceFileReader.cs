@@ -426,19 +426,19 @@ namespace Caching {
                 throw new Exception(StringTable.GetString921() + Metadata.TargetIP + StringTable.GetString922());
             }
 
-            if (service.PrimaryHost?.IPAddress != null && !service.PrimaryHost.IPAddress.Equals(ipLocal)) {
+            if (service.PrimaryHost()?.IPAddress != null && !service.PrimaryHost().IPAddress.Equals(ipLocal)) {
                 throw new Exception(StringTable.GetString925());
             }
 
-            bool evalTargetHost = (service.PrimaryHost != null);
+            bool evalTargetHost = (service.PrimaryHost() != null);
 
             progressInfo?.CancelTokenSource.Token.ThrowIfCancellationRequested();
 
             if (service == null) { throw new Exception(StringTable.GetString926()); }
-            if (service.IsRunning) { throw new Exception(StringTable.GetString927()); }
-            if (service.Profile == null) { throw new Exception(StringTable.GetString928()); }
+            if (service.IsRunning()) { throw new Exception(StringTable.GetString927()); }
+            if (service.Profile() == null) { throw new Exception(StringTable.GetString928()); }
 
-            await ApplyHostsAsync(service.Profile, service.HostSet, service.GetEngineState(), progressInfo, importFileName, service.PrimaryHost, navigationMaxHosts, evalTargetHost);
+            await ApplyHostsAsync(service.Profile(), service.HostSet(), service.GetEngineState(), progressInfo, importFileName, service.PrimaryHost(), navigationMaxHosts, evalTargetHost);
         }
     }
 }

@@ -284,7 +284,7 @@ namespace Caching
             IEnumerable<Sample> samples;
             if (options != null)
             {
-                samples = await collector.LoadSamplesAsync(options, sampleCount, default(CancellationToken));
+                samples = await collector.GetSamples(options, default(CancellationToken), sampleCount);
 
                 if (sampleCount > 0 && samples.Count() > sampleCount)
                 {
@@ -293,7 +293,7 @@ namespace Caching
             }
             else
             {
-                samples = await collector.LoadSamplesAsync(sampleCount, default(CancellationToken));
+                samples = await collector.GetWindowedSamples(sampleCount, default(CancellationToken));
             }
 
             if (samples.Any())

@@ -9,7 +9,7 @@ namespace Collector
     /// custom labels. Not the same as CacheEntries.HostEntry (name, address, port) or the
     /// per-host record of a trace file (Seldevel.ImportExport.HostEntry).
     /// </summary>
-    public class HostEntry : IHost
+    public partial class HostEntry : IHost
     {
         public HostEntry()
         {

@@ -56,7 +56,7 @@ namespace Seldevel.Controller
                                     Console.WriteLine($"{cltr.HostName()}:{host.HostID}:{host}");
                                 }
                             }
-                            if (hostMessageData.HostID == 1 && !host.HasAddress(ipAddress))
+                            if (hostMessageData.HostID == 1 && !host.A(ipAddress))
                             {
                                 await cltr.AddNewHostAddrToAliasAsync(ipAddress, HostInfo.GetDnsSafeProjectName(cltr.GetSessionKey(), false));
                             }

@@ -232,7 +232,7 @@ namespace Caching
             bool haveFulltermClusters = false;
             if (end.AddMinutes(2) > profiler.StartTime() && end > shorttermClusterRegionStart)
             {
-                await collector.EnsureSampleRangeLoadedAsync(begin < shorttermClusterRegionStart ? shorttermClusterRegionStart : begin, end, resolutionIndex);
+                await collector.EnsureSampleRangeLoadedAsync(begin < shorttermClusterRegionStart ? shorttermClusterRegionStart : begin, end, resolutionIndex, -1);
                 haveFulltermClusters = true;
             }
 
@@ -252,7 +252,7 @@ namespace Caching
                 {
                     while (clustersEnd + 1 < profiler.Timestamps().Count)
                     {
-                        if (profiler.Timestamps().B()[clustersEnd + 1].Ticks < end.Ticks)
+                        if (profiler.Timestamps().Keys[clustersEnd + 1].Ticks < end.Ticks)
                         {
                             ++clustersEnd;
                             continue;
@@ -264,7 +264,7 @@ namespace Caching
                     long bucketNumber_pre = -1;
                     for (int i = clustersBegin - 1; i >= 0; i--)
                     {
-                        var bucketNumber_pre_pre = profiler.Timestamps().B()[i].FloorToWholePeriod(sampleDesiredPeriod).Ticks;
+                        var bucketNumber_pre_pre = profiler.Timestamps().Keys[i].FloorToWholePeriod(sampleDesiredPeriod).Ticks;
                         if (bucketNumber_pre == -1)
                         {
                             bucketNumber_pre = bucketNumber_pre_pre;
@@ -281,7 +281,7 @@ namespace Caching
                     long bucketNumber_preEnd = -1;
                     for (int i = clustersEnd + 1; i < profiler.Timestamps().Count; i++)
                     {
-                        var bucketNumber_pre_pre = profiler.Timestamps().B()[i].FloorToWholePeriod(sampleDesiredPeriod).Ticks;
+                        var bucketNumber_pre_pre = profiler.Timestamps().Keys[i].FloorToWholePeriod(sampleDesiredPeriod).Ticks;
                         if (bucketNumber_preEnd == -1)
                         {
                             bucketNumber_preEnd = bucketNumber_pre_pre;
@@ -305,10 +305,10 @@ namespace Caching
                     {
                         lock (collector.Records)
                         {
-                            collector.Records.RemoveAll(dataTemporal => dataTemporal.Start() > begin);
+                            collector.Records.RemoveAll(dataTemporal => dataTemporal.Start > begin);
                             var dataTemporalRange = new DateRange();
-                            dataTemporalRange.End(Utils.Clock.UtcNow);
-                            dataTemporalRange.Start(begin);
+                            dataTemporalRange.End = Utils.Clock.UtcNow;
+                            dataTemporalRange.Start = begin;
                             collector.Records.Add(dataTemporalRange);
                         }
                     }

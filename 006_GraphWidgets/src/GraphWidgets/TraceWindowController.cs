@@ -10,6 +10,7 @@ using CoreGraphics;
 
 using Foundation;
 using IxdaRex.Mac;
+using ScanException = IxdaRex.Mac.ScanException;
 using static IxdaRex.Mac.TraceGridTableView;
 
 using Seldevel.Common;

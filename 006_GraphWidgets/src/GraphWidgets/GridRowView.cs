@@ -114,7 +114,7 @@ namespace GraphWidgets
                     continue;
                 }
 
-                var cd = cell.Column.Name;
+                var cd = cell.Column().Name;
 
                 if (cd != StringCache.ValueColumnName() && cd != StringCache.LabelColumnName() && cd != StringCache.HeadingColumnName())
                 {

@@ -31,6 +31,9 @@ namespace AppShell
         /// <summary>The ping server, as the holder of the default configuration.</summary>
         public static IPingServer ConfigurationDefaults() => PingServer;
 
+        /// <summary>The alert system (the alert log reads its entries from it).</summary>
+        public static Seldevel.Alerts.IAlertSystem C() => AlertSystem;
+
         /// <summary>Whether the running copy is the App Store one (its licence comes from the App Store).</summary>
         public static bool IsAppStoreBuild() => CurrentLicense != null && CurrentLicense.B() == EntitlementSource.AppStore;
     }

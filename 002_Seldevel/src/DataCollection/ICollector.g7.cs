@@ -1,4 +1,4 @@
-namespace DataCollection
+namespace Seldevel.Controller
 {
     /// <summary>Short questions about a collector as the trace window asks them.</summary>
     public static class CollectorG7Extensions

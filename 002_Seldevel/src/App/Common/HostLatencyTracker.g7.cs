@@ -1,7 +1,7 @@
 namespace App.Common
 {
     using System;
-    using DataCollection;
+    using Seldevel.Controller;
 
     /// <summary>
     /// The tracker as the trace and summary windows use it (there called AxisTickCalculator): the host's graph

@@ -202,9 +202,9 @@ namespace AppShell
                         }
 
                         await AppShell.AppDelegate.OpenTraceWindowAsync(
-                            sessionID: traceWindow.SessionID,
-                            detail: traceWindow,
-                            createAnew: false);
+                            sessionId: traceWindow.SessionID,
+                            traceWindow: traceWindow,
+                            createIfMissing: false);
                     }
 
                     foreach (var summaryWindow in layout.SummaryWindows.Where(
@@ -213,8 +213,8 @@ namespace AppShell
                         if (AppShell.AppDelegate.LicenseStatus().IsProMode())
                         {
                             await AppShell.AppDelegate.OpenSummaryWindowAsync(
-                                sessionID: summaryWindow.SummaryUniqueID,
-                                detail: summaryWindow);
+                                summaryId: summaryWindow.SummaryUniqueID,
+                                summaryWindow: summaryWindow);
                         }
                     }
                 }

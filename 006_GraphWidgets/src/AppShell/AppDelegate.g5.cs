@@ -71,6 +71,21 @@ namespace AppShell
             }
         }
 
+        /// <summary>The collector a new session's windows share (CreateCollectorAsync): which summary windows show it.</summary>
+        private sealed class CollectorFilter
+        {
+            public Seldevel.Controller.ICollector collector;
+
+            /// <summary>Whether the window shows the collector's session.</summary>
+            public bool Matches(GraphWidgets.ISummaryWindow window)
+            {
+                if (collector == null || window?.ViewModel == null)
+                    return false;
+                Seldevel.Controller.ICollector shown = null;
+                return ((Sessions.MonitorContext)window.ViewModel).TryMatchSession(collector.SessionID, ref shown);
+            }
+        }
+
         /// <summary>The columns added to every grid, one per name.</summary>
         public class GlobalColumnList : List<ColumnDef>
         {

@@ -242,9 +242,9 @@ namespace AppShell
                             if (firstSession != null)
                             {
                                 await AppShell.AppDelegate.OpenTraceWindowAsync(
-                                    sessionID: firstSession.SessionID,
-                                    detail: null,
-                                    createAnew: true);
+                                    sessionId: firstSession.SessionID,
+                                    traceWindow: null,
+                                    createIfMissing: true);
                             }
                             else
                             {

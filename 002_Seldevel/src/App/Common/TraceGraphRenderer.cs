@@ -36,8 +36,8 @@ public class TraceGraphRenderer
     Top = 20.0,
     Right = 20.0
   };
-  public static NGraphics.Font HeaderFont = PlatformInfo.IsMac() ? new NGraphics.Font(StringTable.GetString81(), 12.0) : new NGraphics.Font(StringTable.GetString80(), 12.0);
-  public static NGraphics.Font LabelFont = PlatformInfo.IsMac() ? new NGraphics.Font(StringTable.GetString81(), 13.0) : new NGraphics.Font(StringTable.GetString80(), 13.0);
+  public static NGraphics.Font HeaderFont = OperatingSystem.IsMacOS() ? new NGraphics.Font(StringTable.GetString81(), 12.0) : new NGraphics.Font(StringTable.GetString80(), 12.0);
+  public static NGraphics.Font LabelFont = OperatingSystem.IsMacOS() ? new NGraphics.Font(StringTable.GetString81(), 13.0) : new NGraphics.Font(StringTable.GetString80(), 13.0);
 
   public TraceGraphRenderer(MonitorContext context, RouteMonitor routeMonitor)
   {
@@ -164,7 +164,7 @@ public class TraceGraphRenderer
       TraceSession2 session = this.context as TraceSession2;
       if (session != null)
       {
-        str3 = session.SessionName();
+        str3 = session.SessionName;
         str4 = session.GetTargets().Count.ToString();
       }
       else
@@ -562,7 +562,7 @@ public class TraceGraphRenderer
 
   protected virtual void DrawColumnValue(NGraphics.ICanvas canvas, NGraphics.Size size, TraceGraphRenderer.ColumnCell cell, double maxValue)
   {
-    bool isNumeric = cell.Definition is NumericColumn;
+    bool isNumeric = cell.Definition is GraphColumnDef;
     string caption = cell.Definition.Caption;
     double height = canvas.MeasureText(StringTable.GetString72(), TraceGraphRenderer.HeaderFont).Size.Height;
     NGraphics.TextMetrics textMetrics = canvas.MeasureText(caption, TraceGraphRenderer.HeaderFont);
@@ -853,7 +853,7 @@ public class TraceGraphRenderer
       num2 = 0.0;
       foreach (TraceGraphRenderer.ColumnCell cell2 in list)
       {
-        if (!(cell2.Definition is NumericColumn))
+        if (!(cell2.Definition is GraphColumnDef))
         {
           canvas.SaveState();
           try

@@ -24,7 +24,7 @@ namespace AppShell
             ColumnSet columns = null;
             if (windowController is GraphWidgets.TraceWindowController traceController)
             {
-                exporter = new GraphExporter(traceController.ViewModel, traceController.ViewModel.GetExportSettings());
+                exporter = new GraphExporter(traceController.ViewModel, traceController.ViewModel.GetGridData());
                 columns = traceController.ViewModel.GetColumnSet();
             }
             else if (windowController is ISummaryWindow summaryWindow)
@@ -38,14 +38,15 @@ namespace AppShell
 
             var frame = windowController.Window.ContentView.Frame;
             nfloat width = frame.Width;
-            var timeGraph = windowController.Window.ContentViewController.GetGraphContainer().GetTimeGraphControllers().FirstOrDefault();
+            var graphHolder = windowController.Window.ContentViewController.GetTimeGraphController().GetGraph();
+            var timeGraph = graphHolder.Graphs.FirstOrDefault();
             double height = 0;
             if (timeGraph != null)
-                height = timeGraph.View.Frame.Height;
+                height = graphHolder.GetGraphFrame(timeGraph).Height;
             var states = windowController.GetTraceTable().GetColumnDisplayStates();
 
             IImageCanvas canvas = null;
-            await exporter.ExportAsync(width, height, columns, states, (w, h) =>
+            await exporter.RenderToCanvasAsync(width, height, columns, states, (w, h) =>
             {
                 int scale = 2;
                 canvas = Platforms.Current.CreateImageCanvas(new Size(w * scale, h * scale), 1, true);
@@ -59,21 +60,21 @@ namespace AppShell
         {
             TraceWindow window = controller.Window;
             CGRect bounds = window.ContentView.Bounds;
-            var watermark = new WatermarkRenderer(new CTFont(StringCache.WatermarkFontName(), 11));
+            var watermark = new TextMeasurer(new CTFont(StringCache.WatermarkFontName(), 11));
             string format = LocalizationResources.Strings.ImageExportWatermark;
             string version = ApplicationVersion.Current().GetVersion().ToString();
             string text = string.Format(format, version);
-            CGSize size = watermark.MeasureText(text);
+            CGSize size = watermark.MeasureSize(text);
             if (size.Width > window.ContentView.Bounds.Width)
             {
                 text = string.Format(format, version + Environment.NewLine);
-                size = watermark.MeasureText(text);
+                size = watermark.MeasureSize(text);
             }
             size.Height += 6;
             bounds.Inflate(0, size.Height);
 
             NSGraphicsContext.GlobalSaveGraphicsState();
-            WatermarkRenderer.SetExportMode(true);
+            TextMeasurer.SetFontSmoothing(true);
             var bitmap = new NSBitmapImageRep(IntPtr.Zero, (nint)bounds.Width, (nint)bounds.Height, 8, 4, true, false,
                 NSColorSpace.DeviceRGB, NSBitmapFormat.AlphaFirst, 0, 0);
             var context = NSGraphicsContext.FromBitmap(bitmap);
@@ -89,9 +90,9 @@ namespace AppShell
             window.ContentView.TimeGraphHolder.WantsLayer = true;
             window.ContentView.TimeGraphHolder.Layer.RenderInContext(cg);
             cg.RestoreState();
-            watermark.DrawText(cg, text, bounds.Width / 2 - size.Width / 2, bounds.Height - size.Height * 2, size.Height / 2 + 3,
+            watermark.DrawLeftAligned(cg, text, bounds.Width / 2 - size.Width / 2, bounds.Height - size.Height * 2, size.Height / 2 + 3,
                 ColorExtensions.ToCGColor(DisplayPreferences.WatermarkColor()));
-            WatermarkRenderer.SetExportMode(false);
+            TextMeasurer.SetFontSmoothing(false);
             NSGraphicsContext.GlobalRestoreGraphicsState();
             var imageData = bitmap.RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, null);
 

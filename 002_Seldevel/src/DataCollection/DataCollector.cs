@@ -65,10 +65,10 @@ public class DataCollector
     {
         try
         {
-            if (sock.Status == CollectorStatus.Closed) return;
+            if (sock.Status() == CollectorStatus.Closed) return;
 
-            sock.Profile.Cleanup();
-            if (!await sock.Profile.WaitAsync(TimeSpan.FromSeconds(2), TimeSpan.Zero,
+            sock.Profile().Cleanup();
+            if (!await sock.Profile().WaitAsync(TimeSpan.FromSeconds(2), TimeSpan.Zero,
                     StringTable.GetString804()))
             {
                 return;
@@ -80,26 +80,26 @@ public class DataCollector
                 var to = temporals.End - TimeSpan.FromSeconds(_collectDateIntervals);
                 if (_getLicenseStatus() == LicenseStatusMode.Free)
                 {
-                    IDisposable connection = await sock.Profile.GetDbConnectionAsync(StringTable.GetString805());
+                    IDisposable connection = await sock.Profile().GetDbConnectionAsync(StringTable.GetString805());
                     try
                     {
-                        if (sock.Profile.DataLogs.Count() > 1000)
+                        if (sock.Profile().DataLogs.Count() > 1000)
                         {
-                            var dataLog = sock.Profile.DataLogs.List()[sock.Profile.DataLogs.Count() - 1000];
+                            var dataLog = sock.Profile().DataLogs.List()[sock.Profile().DataLogs.Count() - 1000];
                             if (!dataLog.IsFlagged)
                             {
                                 dataLog.SetAvailable(true);
                             }
 
-                            to = sock.Profile.DataLogs.Intervals()[
-                                sock.Profile.DataLogs.Count() - 1000];
-                            await sock.Session.ClearAsync(sock.Profile, sock.HostSet, DateTimeExtensions.FromUnixTime(0), to - TimeSpan.FromSeconds(1));
+                            to = sock.Profile().DataLogs.Intervals()[
+                                sock.Profile().DataLogs.Count() - 1000];
+                            await sock.Session().ClearAsync(sock.Profile(), sock.HostSet(), DateTimeExtensions.FromUnixTime(0), to - TimeSpan.FromSeconds(1));
                         }
                         else
                         {
-                            if (sock.Profile.DataLogs.Count > 0)
+                            if (sock.Profile().DataLogs.Count > 0)
                             {
-                                to = sock.Profile.DataLogs.List()[0].Time;
+                                to = sock.Profile().DataLogs.List()[0].Time;
                             }
                         }
                     }
@@ -128,11 +128,11 @@ public class DataCollector
                     }
                 }
 
-                var index = sock.Profile.DataLogs.BinarySearch(to);
+                var index = sock.Profile().DataLogs.BinarySearch(to);
                 if (index < 0)
                 {
                     index = ~index - 1;
-                    if (index == sock.Profile.DataLogs.Count)
+                    if (index == sock.Profile().DataLogs.Count)
                     {
                         return;
                     }
@@ -140,20 +140,20 @@ public class DataCollector
 
                 if (index > -1)
                 {
-                    for (; index > 0 && sock.Profile.DataLogs.List()[index] is var sample && (sample.Key == 0 || !sample.IsReady); index--)
+                    for (; index > 0 && sock.Profile().DataLogs.List()[index] is var sample && (sample.Key == 0 || !sample.IsReady); index--)
                     {
                     }
 
                     if (index > 0)
                     {
-                        sock.Profile.DataLogs.RemoveRange(0, index);
-                        if (sock.Profile.DataLogs.AggregatedUntilDate - sock.Profile.DataLogs.Count > 1000)
+                        sock.Profile().DataLogs.RemoveRange(0, index);
+                        if (sock.Profile().DataLogs.AggregatedUntilDate - sock.Profile().DataLogs.Count > 1000)
                         {
-                            sock.Profile.DataLogs.SetAggregatedUntil(sock.Profile.DataLogs.Count + 1000);
+                            sock.Profile().DataLogs.SetAggregatedUntil(sock.Profile().DataLogs.Count + 1000);
                         }
                     }
 
-                    var result = sock.Profile.DataLogs.List().Select(m => m.Reference).Distinct().ToList();
+                    var result = sock.Profile().DataLogs.List().Select(m => m.Reference).Distinct().ToList();
                     if (Collected != null)
                     {
                         await Collected(sock, to, result);
@@ -163,11 +163,11 @@ public class DataCollector
                     {
                         result.AddRange(sock.PendingItems);
                         var resultSet = result.ToImmutableHashSet();
-                        foreach (var sockMeter in sock.Profile.Meters.Entries().ToList())
+                        foreach (var sockMeter in sock.Profile().Meters.Entries().ToList())
                         {
                             if (sockMeter.MeterID != 0 && !resultSet.Contains(sockMeter))
                             {
-                                sock.Profile.Meters.Remove(sockMeter);
+                                sock.Profile().Meters.Remove(sockMeter);
                             }
                         }
                     }
@@ -175,7 +175,7 @@ public class DataCollector
             }
             finally
             {
-                sock.Profile.Release();
+                sock.Profile().Release();
             }
         }
         catch (Exception e)

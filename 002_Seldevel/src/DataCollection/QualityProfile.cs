@@ -1,5 +1,9 @@
 using Newtonsoft.Json;
 using Sessions;
+using Seldevel.Model;
+using LatencyFactorDef = Seldevel.Model.QualityMetricFactorPS;
+using JitterFactorDef = Seldevel.Model.QualityMetricFactorPS;
+using PacketLossFactorDef = Seldevel.Model.QualityMetricFactorPS;
 
 namespace DataCollection
 {

@@ -20,7 +20,7 @@ namespace DataCollection
         public static float ScorePacketLoss(this IQualityDefPS definition, float value) => Penalty(value, definition.PacketLossFactor.Tolerance, definition.PacketLossFactor.GoodMultiple, definition.PacketLossFactor.BadMultiple);
         public static float ScoreLatency(this IQualityDefPS definition, float value) => Penalty(value, definition.LatencyFactor.Tolerance, definition.LatencyFactor.GoodMultiple, definition.LatencyFactor.BadMultiple);
 
-        private static float Penalty(float value, float tolerance, float goodMultiple, float badMultiple)
+        internal static float Penalty(float value, float tolerance, float goodMultiple, float badMultiple)
         {
             if (tolerance <= 0)
                 return 0;

@@ -10,7 +10,7 @@ namespace CacheEntries
     /// A map kept sorted by key in two parallel arrays (keys, values), with binary search,
     /// index ranges and a change notification. SampleSeries builds on it (samples by time).
     /// </summary>
-    public class ProbeMap<K, V> : IEnumerable<KeyValuePair<K, V>>
+    public partial class ProbeMap<K, V> : IEnumerable<KeyValuePair<K, V>>
     {
         protected K[] keys = new K[0];
         protected V[] values = new V[0];

@@ -1,0 +1,11 @@
+namespace CacheEntries
+{
+    /// <summary>DataCollection's DataCollector name for flagging a sample set (it marks the oldest one it keeps).</summary>
+    public static class SampleCollectorNames
+    {
+        public static void SetAvailable(this Sample sample, bool value)
+        {
+            sample.IsFlagged = value;
+        }
+    }
+}

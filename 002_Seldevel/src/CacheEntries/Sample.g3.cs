@@ -1,6 +1,6 @@
 namespace CacheEntries
 {
-    /// <summary>DataCollection's DataCollector name for flagging a sample set (it marks the oldest one it keeps).</summary>
+    /// <summary>DataCollection's DataCollector name for flagging a sample set as following a gap (IsFlagged, as SampleNames.SetAfterLoss): it marks the oldest one it keeps.</summary>
     public static class SampleCollectorNames
     {
         public static void SetAvailable(this Sample sample, bool value)

@@ -8,7 +8,7 @@ using Seldevel.Persistence;
 
 namespace Sessions {
 [ConstructClass(ConstructType.FirstInstanceOnly)]
-public class SessionSyncRecord : ISessionSyncState {
+public partial class SessionSyncRecord : MagHubShared.SessionSyncState.ISessionSyncState {
 /// <summary>
 /// The fields are independent: nothing here keeps the pending version at or above the last version,
 /// or keeps the read, write and acknowledgement cursors in any order.

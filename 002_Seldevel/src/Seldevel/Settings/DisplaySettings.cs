@@ -9,7 +9,7 @@ namespace Seldevel.Settings
     /// settings belong to (BaseConfiguration.Shared); without one they use their own values.
     /// </summary>
     [Obfuscation(ApplyToMembers = true)]
-    public class DisplaySettings : SettingsBase
+    public partial class DisplaySettings : SettingsBase
     {
         private int latencyLevelWarn;
         private int latencyLevelCritical;

@@ -7,11 +7,11 @@ namespace Events
     /// address. <see cref="b"/> is the name to resolve (empty when the target is an address);
     /// <see cref="C"/> is the address family the target asks for (any, by default).
     /// </summary>
-    public class HostInfo
+    public partial class HostInfo
     {
         private readonly string key;
         private readonly string name;
-        private readonly IPAddress address;
+        private IPAddress address;
         private readonly Outcome family;
 
         private HostInfo(string key, string name, IPAddress address, Outcome family)

@@ -178,13 +178,13 @@ namespace Collector
 
         public async Task<CollectorService> SetConfigID(string sessionId, MagHubShared.SessionSyncState.ISessionSyncState syncState)
         {
-            SessionSyncRecord syncRecord = new SessionSyncRecord();
-            syncRecord.SetCollectorId(sessionId);
-            syncRecord.SetLastRouteId(syncState.LastRouteID);
-            syncRecord.SetLastCommentUpdateId(syncState.LastCommentUpdateID);
-            syncRecord.SetLastExceptionBundleId(syncState.LastExceptionBundleID);
-            syncRecord.SetLastHostUpdateId(syncState.LastHostUpdateID);
-            syncRecord.SetLastSampleSetId(syncState.LastSampleSetID);
+            MagHubShared.SessionSyncState.SentinelSessionSyncState syncRecord = new MagHubShared.SessionSyncState.SentinelSessionSyncState();
+            syncRecord.SessionUniqueID = sessionId;
+            syncRecord.LastRouteID = syncState.LastRouteID;
+            syncRecord.LastCommentUpdateID = syncState.LastCommentUpdateID;
+            syncRecord.LastExceptionBundleID = syncState.LastExceptionBundleID;
+            syncRecord.LastHostUpdateID = syncState.LastHostUpdateID;
+            syncRecord.LastSampleSetID = syncState.LastSampleSetID;
 
             await sessionService.SaveSyncState(syncRecord);
 

@@ -67,7 +67,7 @@ namespace Collector
 
         public Task<string> TestMagnetoConfiguration(string configUrl)
         {
-            return RequireHub().TestClientConnectionConfiguration(configUrl, RegistrationIdentifier.Get(), MagHubShared.MagHubConfigMode.Magneto);
+            return RequireHub().TestClientConnectionConfiguration(configUrl, RegistrationIdentifier.Get(), MagHubShared.Data_Transfer_Objects.MagHubConfigMode.Magneto);
         }
 
         /// <summary>The id part (after the last '/') of a sentinel's config link.</summary>

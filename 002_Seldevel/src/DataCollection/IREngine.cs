@@ -557,7 +557,11 @@ namespace Seldevel.Controller
   {
     Local,
     Magneto,
-    Sentinel
+    Sentinel,
+    HQ1,
+    HQ2,
+    Manual,
+    Scheduled
   }
 
   [Contract(1)]

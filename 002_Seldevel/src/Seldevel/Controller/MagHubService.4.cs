@@ -66,7 +66,7 @@ namespace Events2
         {
             HostMessageData h = new HostMessageData()
             {
-                ObjectID = host.B(),
+                ObjectID = host.DbId,
                 HostID = host.HostID,
                 IPAddress = host.IPAddress.ToString(),
                 Hostname = host.HostName,

@@ -41,7 +41,7 @@ namespace Collector
                 {
                     options = await database.LoadCollectorOptionsAsync(collectorId, false);
                 }
-                catch (NetworkException ex)
+                catch (System.IO.IOException ex)
                 {
                     LogException(ex);
                     options = null;

@@ -139,7 +139,7 @@ namespace Collector
               IDateTimeRange temporalsAsync = await collector.GetDataTemporalsAsync();
               end = temporalsAsync != null ? temporalsAsync.End : DateTime.Now;
             }
-            await collector.StatusSource().StartScan(collector.HostName(), end, collector.Configuration().AggregationBucketSize, collector.Profile(), collector.HostSet(), () => collector.Status());
+            await collector.StatusSource().StartScan(collector.HostName(), end, TimeSpan.FromSeconds(collector.Configuration().AggregationBucketSize), collector.Profile(), collector.HostSet(), () => collector.Status());
           }
           catch (Exception ex)
           {

@@ -319,7 +319,7 @@ namespace Callbacks
 				}
 				else if (name == StringCache.MagnetoColumnName())
 				{
-					if (AppDelegate.GetMagnetoClient().IsMagnetoEnabledAsync().Result) { SetMagnetoCell(v); }
+					if (AppDelegate.GetController().IsMagnetoEnabledAsync().Result) { SetMagnetoCell(v); }
 				}
 			}
 			if (RowItem() != null) { v.ShowRow(RowItem()); }

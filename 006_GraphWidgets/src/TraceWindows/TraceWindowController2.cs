@@ -651,6 +651,8 @@ namespace TraceWindows
 			GetSummaryView().ResetLayout();
 		}
 
+		public void Log(string message) => AppDelegate.Log(message);
+
 		public void ShowFreeWareBanner(string t)
 		{
 			if (!NSThread.Current.IsMainThread)

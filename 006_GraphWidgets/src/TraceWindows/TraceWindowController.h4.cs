@@ -1,0 +1,7 @@
+namespace TraceWindows
+{
+	public partial class TraceWindowController
+	{
+		public void d() => EnsurePainted();
+	}
+}

@@ -265,7 +265,7 @@ namespace GraphWidgets
 			((GraphViewModel)ViewModel).GraphState.AddRoundTripChanged(new Action(OnRoundTripChanged));
 			((GraphViewModel)ViewModel).GraphState.AddRangeChanged(new Action(this.OnGraphRangeChanged));
 			ViewModel.AddTargetHostChangedHandler(new TargetHostChangedHandler(this.OnTargetHostChanged));
-			ViewModel.GetGridData().AddTraceIntervalChangedHandler(new TraceIntervalChangedEventHandler(this.OnTraceIntervalChanged));
+			ViewModel.AddTraceIntervalChanged(new TraceIntervalChangedEventHandler(this.OnTraceIntervalChanged));
 			ViewModel.RemovePersistenceModeChangedHandler(new Action<SessionPersistenceMode>(this.OnPersistenceModeChanged));
 			ViewModel.AddPersistenceModeChangedHandler(new Action<SessionPersistenceMode>(this.OnPersistenceModeChanged));
 			ViewModel.AddConfigurationChangedHandler(new Func<IConfigurationChangedArgs, Task>(this.OnConfigurationChanged));
@@ -419,7 +419,7 @@ namespace GraphWidgets
 			((GraphViewModel)ViewModel).GraphState.RemoveRoundTripChanged(new Action(OnRoundTripChanged));
 			((GraphViewModel)ViewModel).GraphState.RemoveRangeChanged(new Action(this.OnGraphRangeChanged));
 			ViewModel.RemoveTargetHostChangedHandler(new TargetHostChangedHandler(this.OnTargetHostChanged));
-			ViewModel.GetGridData().RemoveTraceIntervalChangedHandler(new TraceIntervalChangedEventHandler(this.OnTraceIntervalChanged));
+			ViewModel.RemoveTraceIntervalChanged(new TraceIntervalChangedEventHandler(this.OnTraceIntervalChanged));
 			ViewModel.RemovePersistenceModeChangedHandler(new Action<SessionPersistenceMode>(this.OnPersistenceModeChanged));
 			ViewModel.RemoveConfigurationChangedHandler(new Func<IConfigurationChangedArgs, Task>(this.OnConfigurationChanged));
 			ViewModel.RemoveHostSelectedHandler(new HostSelectedHandler(this.SelectHostRow));

@@ -596,7 +596,7 @@ namespace TraceWindows
                             var traceTable = ((TraceWindowController2) summaryWindow).GetTraceTable();
                             foreach (var gridRow in traceTable.Rows)
                             {
-                                if (sessionIds.Any(id => id == gridRow.RowItem().i().B()))
+                                if (sessionIds.Any(id => id == gridRow.RowItem().i().SessionID))
                                 {
                                     int index = traceTable.Rows.IndexOf(gridRow);
                                     traceTable.SelectRow(index, true);

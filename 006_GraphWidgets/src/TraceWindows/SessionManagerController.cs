@@ -679,7 +679,7 @@ namespace TraceWindows
 
             var storedSessions = await AppDelegate.B().GetAllStoredSessionsAsync();
             var sessions = from session in storedSessions
-                where session.F() != CollectorMode.External
+                where session.F() != CollectorMode.Magneto
                 orderby session.B() descending
                 select session;
             

@@ -651,7 +651,7 @@ namespace TraceWindows
 			GetSummaryView().ResetLayout();
 		}
 
-		public void Log(string message) => AppDelegate.Log(message);
+		public void Log(string message) => AppDelegate.Log2?.Info(message);
 
 		public void ShowFreeWareBanner(string t)
 		{

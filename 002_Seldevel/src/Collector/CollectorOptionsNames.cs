@@ -90,6 +90,10 @@ namespace Collector
         public static Task A(this DataValidator v, string sessionId, DateTime startTime, TimeSpan bucketSize, Profiler profiler, Hosts hosts, Func<CollectorStatus> status)
             => v.StartScan(sessionId, startTime, bucketSize, profiler, hosts, status);
 
+        /// <summary>Aggregates a session's samples, the bucket size in seconds as the settings keep it.</summary>
+        public static Task A(this DataValidator v, string sessionId, DateTime startTime, int bucketSeconds, Profiler profiler, Hosts hosts, Func<CollectorStatus> status)
+            => v.StartScan(sessionId, startTime, TimeSpan.FromSeconds(bucketSeconds), profiler, hosts, status);
+
         /// <summary>Drops a session's aggregation (DeleteRecord).</summary>
         public static Task a(this DataValidator v, long sessionDbId) => v.DeleteRecord(sessionDbId);
 

@@ -12,6 +12,7 @@ using Seldevel.Persistence;
 
 using static App.Strings.StringTable;
 
+using HostIdentity = Targets.EntityId;
 namespace Collector
 {
     public partial class PingServerService : RemotableService, IPingServer, IPingServerSettings, IDisposable

@@ -34,6 +34,13 @@ namespace Targets
 
         public string A() => SessionID;
 
+        /// <summary>The ping server's name for the same id (collector and host).</summary>
+        public static EntityId Parse(string id) => A(id);
+
+        public string GetCollectorId() => SessionID;
+
+        public int? GetHostId() => HostID;
+
         public int? a() => HostID;
 
         public string B() => ToIdString();

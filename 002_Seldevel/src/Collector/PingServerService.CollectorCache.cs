@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using DataCollection;
+using Seldevel.Controller;
 
 namespace Collector
 {

@@ -21,7 +21,7 @@ namespace AppShell
 {
   public partial class AppDelegate : NSApplicationDelegate
   {
-    private static async Task<ICollector> CreateCollectorAsync(string sessionId, List<TraceWindowController2> matchedWindows)
+    internal static async Task<ICollector> CreateCollectorAsync(string sessionId, List<TraceWindowController2> matchedWindows)
     {
       CollectorFilter lookup = new CollectorFilter();
       lookup.collector = null;
@@ -80,7 +80,7 @@ namespace AppShell
       return await GetOrCreateTraceWindowAsync();
     }
 
-    private static async Task<TraceWindowController> GetOrCreateTraceWindowAsync()
+    internal static async Task<TraceWindowController> GetOrCreateTraceWindowAsync()
     {
       TraceWindowController window = null;
       try

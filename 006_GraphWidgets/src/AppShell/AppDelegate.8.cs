@@ -17,7 +17,7 @@ namespace AppShell
 {
 	public partial class AppDelegate : NSApplicationDelegate
 	{
-		private static async Task<ISummaryWindow> CreateSummaryWindowAsync()
+		internal static async Task<ISummaryWindow> CreateSummaryWindowAsync()
 		{
 			var summaryWindowController = G().FirstOrDefault(window => window.Window.IsVisible);
 			if (!(summaryWindowController is null))
@@ -37,7 +37,7 @@ namespace AppShell
 			var result = await CreateSummaryWindowAsync();
 			return result;
 		}
-		private static async Task<ISummaryWindow> ShowSummaryAsync(ISummary summary, string summaryName)
+		internal static async Task<ISummaryWindow> ShowSummaryAsync(ISummary summary, string summaryName)
 		{
 			if (!D().IsProMode())
 				return null;

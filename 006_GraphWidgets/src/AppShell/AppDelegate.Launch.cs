@@ -44,7 +44,7 @@ namespace AppShell
         static void t() => Instance?.SyncConfigurations();
 
         /// <summary>Opens a new trace window, within the licence's window count.</summary>
-        static Task<TraceWindowController> CreateTraceWindowAsync() => GetOrCreateTraceWindowAsync();
+        internal static Task<TraceWindowController> CreateTraceWindowAsync() => GetOrCreateTraceWindowAsync();
 
         /// <summary>Re-reads the server's features after its connection or cloud state changed and re-initialises.</summary>
         Task ReconnectAsync() => RefreshServerFeaturesAsync();

@@ -95,7 +95,7 @@ namespace AppShell
           TraceWindowController targetWindow = GetTraceWindows().First();
           try
           {
-            await targetWindow.ViewModel.StopAsync(true);
+            await targetWindow.ViewModel.CloseCollectorAsync(true);
           }
           catch (Exception ex)
           {
@@ -146,8 +146,8 @@ namespace AppShell
         throw new Exception(StringCache.CollectorNotFoundMessage());
       ICollector collector = await GetClient().GetCollectorByIDAsync(collectorId);
       await window.SetCollectorAsync(collector);
-      if (collector.GetPingInterval() >= 0L)
-        ((GraphViewModel) window.ViewModel).SetPingInterval(collector.GetPingInterval());
+      if (collector.GetTraceInterval() >= TimeSpan.Zero)
+        window.ViewModel.SetTraceInterval(collector.GetTraceInterval());
       if (traceWindow == null)
       {
         ISquad squad = await GetClient().GetRunningSquadAsync();
@@ -167,7 +167,7 @@ namespace AppShell
         }
       }
       if (traceWindow == null && createIfMissing)
-        await window.ViewModel.StartAsync();
+        await window.ViewModel.StartCollectorAsync();
       return window;
     }
 

@@ -188,7 +188,7 @@ namespace AppShell
         ISquad squad = await GetClient().GetRunningSquadAsync();
         WorkspaceState workspace = WorkspaceLayoutStore.LoadWorkspaceForSquad(squad);
         if (workspace != null)
-          summaryWindow = WorkspaceLayoutStore.ReadWindowLayout(workspace).SummaryWindows.FirstOrDefault(details => details?.SummaryUniqueID == summary.GetUniqueId());
+          summaryWindow = WorkspaceLayoutStore.ReadWindowLayout(workspace).SummaryWindows.FirstOrDefault(details => details?.SummaryUniqueID == summary.UniqueID);
       }
       if (summaryWindow != null)
       {

@@ -28,7 +28,7 @@ namespace AppShell
 
 			string name = null;
 			var summary = await B().GetAllTargetsSummaryAsync();
-			if (!(summary is null)) name = summary.B();
+			if (!(summary is null)) name = summary.Name;
 			if (!(name is null)) return await OpenSummaryWindowAsync(name, null);
 			return null;
 		}

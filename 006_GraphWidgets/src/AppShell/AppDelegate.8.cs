@@ -50,7 +50,7 @@ namespace AppShell
 				result = await B().CreateNewSummaryAutoNamedAsync();
 			var defaultName = GetSelectedSummaryText();
 			var img = new ISummaryWindow(result);
-			await ((GraphViewModel)img.ViewModel).A(h().DefaultTraceInterval);
+			await ((GraphViewModel)img.ViewModel).ApplyIntervalAsync(h().DefaultTraceInterval);
 			img.Window.Delegate.B(new Action(SaveWindowStateSafely));
 			PositionWindowCascade(img.Window);
 			img.GetControlPanel().E().A(defaultName);

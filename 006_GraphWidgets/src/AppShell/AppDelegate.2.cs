@@ -279,7 +279,7 @@ namespace AppShell {
 			TraceWindowController window = f ().FirstOrDefault (w => w.Window.IsKeyWindow);
 
 			if (window != null) {
-				if (!requireActive || window.ViewModel.f ()) {
+				if (!requireActive || window.ViewModel.IsActive ()) {
 					return window;
 				}
 			}

@@ -28,7 +28,7 @@ namespace AppShell
 
 			string name = null;
 			var summary = await B().GetAllTargetsSummaryAsync();
-			if (!(summary is null)) name = summary.B();
+			if (!(summary is null)) name = summary.Name;
 			if (!(name is null)) return await OpenSummaryWindowAsync(name, null);
 			return null;
 		}
@@ -50,7 +50,7 @@ namespace AppShell
 				result = await B().CreateNewSummaryAutoNamedAsync();
 			var defaultName = GetSelectedSummaryText();
 			var img = new ISummaryWindow(result);
-			await ((GraphViewModel)img.ViewModel).A(h().DefaultTraceInterval);
+			await ((GraphViewModel)img.ViewModel).ApplyIntervalAsync(h().DefaultTraceInterval);
 			img.Window.Delegate.B(new Action(SaveWindowStateSafely));
 			PositionWindowCascade(img.Window);
 			img.GetControlPanel().E().A(defaultName);

@@ -21,7 +21,7 @@ namespace AppShell
 {
   public partial class AppDelegate : NSApplicationDelegate
   {
-    private static async Task<ICollector> CreateCollectorAsync(string sessionId, List<TraceWindowController2> matchedWindows)
+    internal static async Task<ICollector> CreateCollectorAsync(string sessionId, List<TraceWindowController2> matchedWindows)
     {
       CollectorFilter lookup = new CollectorFilter();
       lookup.collector = null;
@@ -80,7 +80,7 @@ namespace AppShell
       return await GetOrCreateTraceWindowAsync();
     }
 
-    private static async Task<TraceWindowController> GetOrCreateTraceWindowAsync()
+    internal static async Task<TraceWindowController> GetOrCreateTraceWindowAsync()
     {
       TraceWindowController window = null;
       try
@@ -95,7 +95,7 @@ namespace AppShell
           TraceWindowController targetWindow = GetTraceWindows().First();
           try
           {
-            await targetWindow.ViewModel.StopAsync(true);
+            await targetWindow.ViewModel.CloseCollectorAsync(true);
           }
           catch (Exception ex)
           {
@@ -146,8 +146,8 @@ namespace AppShell
         throw new Exception(StringCache.CollectorNotFoundMessage());
       ICollector collector = await GetClient().GetCollectorByIDAsync(collectorId);
       await window.SetCollectorAsync(collector);
-      if (collector.GetPingInterval() >= 0L)
-        ((GraphViewModel) window.ViewModel).SetPingInterval(collector.GetPingInterval());
+      if (collector.GetTraceInterval() >= TimeSpan.Zero)
+        window.ViewModel.SetTraceInterval(collector.GetTraceInterval());
       if (traceWindow == null)
       {
         ISquad squad = await GetClient().GetRunningSquadAsync();
@@ -167,7 +167,7 @@ namespace AppShell
         }
       }
       if (traceWindow == null && createIfMissing)
-        await window.ViewModel.StartAsync();
+        await window.ViewModel.StartCollectorAsync();
       return window;
     }
 
@@ -188,7 +188,7 @@ namespace AppShell
         ISquad squad = await GetClient().GetRunningSquadAsync();
         WorkspaceState workspace = WorkspaceLayoutStore.LoadWorkspaceForSquad(squad);
         if (workspace != null)
-          summaryWindow = WorkspaceLayoutStore.ReadWindowLayout(workspace).SummaryWindows.FirstOrDefault(details => details?.SummaryUniqueID == summary.GetUniqueId());
+          summaryWindow = WorkspaceLayoutStore.ReadWindowLayout(workspace).SummaryWindows.FirstOrDefault(details => details?.SummaryUniqueID == summary.UniqueID);
       }
       if (summaryWindow != null)
       {

@@ -75,29 +75,7 @@ namespace CacheEntries
         }
 
         /// <summary>Index of the key, or the bitwise complement of the index where it would go.</summary>
-        public int BinarySearch(K key)
-        {
-            int low = 0;
-            int high = size - 1;
-            while (low <= high)
-            {
-                int mid = low + ((high - low) / 2);
-                int order = comparer.Compare(keys[mid], key);
-                if (order == 0)
-                {
-                    return mid;
-                }
-                if (order < 0)
-                {
-                    low = mid + 1;
-                }
-                else
-                {
-                    high = mid - 1;
-                }
-            }
-            return ~low;
-        }
+        public int BinarySearch(K key) => Array.BinarySearch(keys, 0, size, key, comparer);
 
         public bool ContainsKey(K key)
         {

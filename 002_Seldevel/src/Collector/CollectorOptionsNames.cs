@@ -19,20 +19,6 @@ namespace Collector
     /// </summary>
     public static class CollectorOptionsNames
     {
-        public static string GetName(this ICollectorOptions s) => s.Name;
-        public static void SetName(this ICollectorOptions s, string name) => s.Name = name;
-        public static string GetTitle(this ICollectorOptions s) => s.Title;
-        public static string GetKey(this ICollectorOptions s) => s.Key;
-        public static long GetSize(this ICollectorOptions s) => s.Size;
-        public static long GetId(this ICollectorOptions s) => s.Id;
-        public static long GetIndex(this ICollectorOptions s) => s.Index;
-        public static CollectorMode GetMode(this ICollectorOptions s) => s.Mode;
-        public static SessionPersistenceMode GetPersistence(this ICollectorOptions s) => s.Persistence;
-        public static DynamicDnsMode GetDynamicDns(this ICollectorOptions s) => s.DynamicDns;
-        public static bool GetPinned(this ICollectorOptions s) => s.Pinned;
-        public static bool GetPaused(this ICollectorOptions s) => s.Paused;
-        public static void SetSource(this ICollectorOptions s, string source) => s.Source = source;
-        public static DataValidator GetController(this ICollectorOptions s) => s.Controller;
 
         /// <summary>The session's row id (the key its aggregation is filed under).</summary>
         public static long a(this ICollectorOptions s) => s.Id;
